@@ -1,0 +1,18 @@
+using System.Runtime.Serialization;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Converters;
+
+namespace SelreBex.ProductManagerXamarin
+{
+	/// <summary>
+	/// Serialized as the EnumMember strings "free" and "purchase", not as numbers or member names.
+	/// </summary>
+	[JsonConverter (typeof (StringEnumConverter))]
+	public enum ProductType
+	{			
+		[EnumMember (Value = "free")]
+		Free,
+		[EnumMember (Value = "purchase")]
+		Purchasable,
+	}
+}

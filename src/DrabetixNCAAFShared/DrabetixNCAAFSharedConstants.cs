@@ -322,6 +322,13 @@ namespace SelreBex.DrabetixNCAAFShared
 				ReceiptValidationBaseUrl = "http://iap-staging.vendor.example/api/iap/v1/verify";
                 ReachabilityUrl = "https://cms.vendor.example/health";
             }
+            // IM_SERVER_URL points the app at another server (the local backend).
+            string serverUrl = Environment.GetEnvironmentVariable("IM_SERVER_URL");
+            if (!String.IsNullOrEmpty(serverUrl)) {
+                PushNotificationRegistrationBaseUrl = serverUrl.TrimEnd('/') + "/api/devices/v1/register";
+                ReceiptValidationBaseUrl = serverUrl.TrimEnd('/') + "/api/iap/v1/verify";
+                ReachabilityUrl = serverUrl.TrimEnd('/') + "/health";
+            }
 
 
             switch (AppFlavor) {

@@ -24,6 +24,12 @@ namespace SelreBex.ValdaLio
             {
                 _ApiBaseUrl = String.Format("{0}/{1}/", "https://cms.example/api/sports", ApiVersion);
             }
+            // IM_SERVER_URL points the app at another server (the local backend).
+            string serverUrl = Environment.GetEnvironmentVariable("IM_SERVER_URL");
+            if (!String.IsNullOrEmpty(serverUrl))
+            {
+                _ApiBaseUrl = String.Format("{0}/{1}/", serverUrl.TrimEnd('/') + "/api/sports", ApiVersion);
+            }
         }
 
         public static string ApiBaseUrl

@@ -211,7 +211,7 @@ static void fp_report_file(fp_engine *e, const char *what, const char *path)
 	fclose(f);
 	char bytes[32];
 	snprintf(bytes, sizeof bytes, "%ld", size);
-	fp_log(e, LOG_INFO, "Loaded %s (%s bytes), nothing to paint with in this engine", what, bytes);
+	fp_log(e, LOG_INFO, "Loaded %s (%s bytes); this engine paints nothing", what, bytes);
 }
 
 static void fp_begin_loading(fp_engine *e)

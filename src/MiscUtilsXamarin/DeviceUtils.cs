@@ -31,7 +31,7 @@ namespace SelreBex.MiscUtilsXamarin
 
         public static long GetFreeMemory()
         {
-            Process myProcess = Process.GetCurrentProcess();
+            System.Diagnostics.Process myProcess = System.Diagnostics.Process.GetCurrentProcess();
             // This is the process's private memory use, not free device memory.
             return (long)myProcess.PrivateMemorySize64;
         }

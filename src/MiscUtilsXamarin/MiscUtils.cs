@@ -4,7 +4,6 @@ using System.Text;
 using Android.Content;
 using Android.OS;
 using Android.Net;
-using Android.Webkit;
 using System.Threading.Tasks;
 using Plugin.Geolocator;
 using Plugin.Geolocator.Abstractions;

@@ -1,0 +1,48 @@
+// Stand-in for Mono.Android's Android.Runtime: the Java-object interface, JNIEnv, JavaCast and
+// the attributes the bindings carry.
+using System;
+
+namespace Android.Runtime
+{
+	public partial interface IJavaObject : IDisposable
+	{
+		IntPtr Handle { get; }
+	}
+
+	public static partial class JNIEnv
+	{
+		static readonly IntPtr _Handle = new IntPtr(1);
+
+		/// <summary>The JNI environment pointer handed to native code; there is no JVM, so it is a token.</summary>
+		public static IntPtr Handle
+		{
+			get { return _Handle; }
+		}
+	}
+
+	public static partial class Extensions
+	{
+		/// <summary>Without a JVM every Java object is its managed object, so the cast is a type check.</summary>
+		public static TResult JavaCast<TResult>(this IJavaObject instance) where TResult : class, IJavaObject
+		{
+			if (instance == null)
+				return null;
+			var result = instance as TResult;
+			if (result == null)
+				throw new InvalidCastException(instance.GetType().FullName + " is not " + typeof(TResult).FullName);
+			return result;
+		}
+	}
+
+	[AttributeUsage(AttributeTargets.Parameter | AttributeTargets.ReturnValue)]
+	public partial class GeneratedEnumAttribute : Attribute
+	{
+	}
+
+	[AttributeUsage(AttributeTargets.All, AllowMultiple = false)]
+	public partial class PreserveAttribute : Attribute
+	{
+		public bool AllMembers;
+		public bool Conditional;
+	}
+}

@@ -1,0 +1,63 @@
+// Stand-in for Android's Java.Lang.JavaSystem (java.lang.System): loading native libraries, time, GC.
+using System;
+using System.Diagnostics;
+using System.Runtime.InteropServices;
+
+namespace Java.Lang
+{
+	public static partial class JavaSystem
+	{
+		/// <summary>Loads the native library at the given path, as System.load does.</summary>
+		public static void Load(string pathName)
+		{
+			NativeLibrary.Load(pathName);
+		}
+
+		/// <summary>Loads lib&lt;name&gt;.so from the app's native library folder.</summary>
+		public static void LoadLibrary(string libName)
+		{
+			var dir = Android.App.Application.Context.ApplicationInfo.NativeLibraryDir;
+			NativeLibrary.Load(System.IO.Path.Combine(dir, "lib" + libName + ".so"));
+		}
+
+		public static long NanoTime()
+		{
+			return (long)(Stopwatch.GetTimestamp() * (1000000000.0 / Stopwatch.Frequency));
+		}
+
+		public static long CurrentTimeMillis()
+		{
+			return DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
+		}
+
+		public static void Gc()
+		{
+			GC.Collect();
+		}
+	}
+}
+
+namespace Java.Lang
+{
+	/// <summary>java.lang.String.format for the specifiers Android string resources use (%s, %d, %1$s...).</summary>
+	public static partial class JavaFormat
+	{
+		static readonly System.Text.RegularExpressions.Regex Specifier =
+			new System.Text.RegularExpressions.Regex(@"%(?:(\d+)\$)?([sdf%n])");
+
+		public static string Format(string format, params object[] args)
+		{
+			int next = 0;
+			return Specifier.Replace(format, m => {
+				var conversion = m.Groups[2].Value;
+				if (conversion == "%")
+					return "%";
+				if (conversion == "n")
+					return "\n";
+				int index = m.Groups[1].Success ? int.Parse(m.Groups[1].Value) - 1 : next++;
+				var arg = args != null && index < args.Length ? args[index] : null;
+				return arg == null ? "null" : System.Convert.ToString(arg, System.Globalization.CultureInfo.InvariantCulture);
+			});
+		}
+	}
+}

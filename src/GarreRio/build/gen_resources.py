@@ -118,7 +118,7 @@ def read_values(res_dir):
                     values[('attr', name)] = el.get('format')
                 elif tag == 'style':
                     items = {i.get('name'): (i.text or '') for i in el.findall('item')}
-                    style = {'items': items}
+                    style = {'xmlName': name, 'items': items}
                     if el.get('parent'):
                         style['parent'] = el.get('parent')
                     values[('style', name.replace('.', '_'))] = style
@@ -142,10 +142,22 @@ def unescape_string(text):
     return ''.join(out)
 
 
+CS_KEYWORDS = set('''abstract as base bool break byte case catch char checked class const continue decimal
+default delegate do double else enum event explicit extern false finally fixed float for foreach goto if
+implicit in int interface internal is lock long namespace new null object operator out override params
+private protected public readonly ref return sbyte sealed short sizeof stackalloc static string struct
+switch this throw true try typeof uint ulong unchecked unsafe ushort using virtual void volatile
+while'''.split())
+
+
 def cs_name(rtype, name, names):
     if rtype in FILE_TYPES:
         return names.get(rtype, {}).get(name, name)
     return name
+
+
+def cs_ident(name):
+    return '@' + name if name in CS_KEYWORDS else name
 
 
 def write_designer(path, namespace, r, names):
@@ -165,7 +177,7 @@ def write_designer(path, namespace, r, names):
         lines.append('\t\tpublic partial class ' + cls)
         lines.append('\t\t{')
         for name, value in r[rtype]:
-            n = cs_name(rtype, name, names)
+            n = cs_ident(cs_name(rtype, name, names))
             if isinstance(value, list):
                 arr = ', '.join('0x%08X' % (v & 0xffffffff) for v in value)
                 lines.append('\t\t\tpublic static readonly int[] %s = new int[] { %s };' % (n, arr))
@@ -198,8 +210,10 @@ def write_ids(path, package, r, names, files, values):
             f = file_of.get((rtype, name))
             if f:
                 entry['file'] = f.replace(os.sep, '/')
-            # aapt turns style dots into underscores; the XML spells the original name.
+            # aapt turns style dots into underscores (AppTheme_NoTitleBar); resName keeps the XML's dots.
             v = values.get((rtype, name))
+            if isinstance(v, dict) and 'xmlName' in v:
+                entry['resName'] = v.pop('xmlName')
             if v is not None:
                 entry['value'] = v
             resources.append(entry)

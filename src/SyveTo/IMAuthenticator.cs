@@ -59,11 +59,11 @@ namespace SelreBex.SyveTo
             // signature.
             foreach (var p in client.DefaultParameters.Where(p => p.Type == ParameterType.GetOrPost || p.Type == ParameterType.QueryString))
             {
-                x.Add(new Parameter() { Name = p.Name, Value = p.Value });
+                x.Add(new Parameter(p.Name, p.Value, p.Type));
             }
 		    foreach (var p in request.Parameters.Where(p => p.Type == ParameterType.GetOrPost || p.Type == ParameterType.QueryString))
 			{
-                x.Add(new Parameter() { Name = p.Name, Value = p.Value });
+                x.Add(new Parameter(p.Name, p.Value, p.Type));
             }
 			string resource = baseUri.PathAndQuery;
 
@@ -73,7 +73,7 @@ namespace SelreBex.SyveTo
             {
                 request.AddHeader("content-type","application/json");
                 var body = request.Parameters.Find(param => param.Type == ParameterType.RequestBody);
-                data = body == null ? string.Empty : body.Value.ToString();
+                data = body == null ? string.Empty : (request.Body != null ? request.Body.Value : body.Value).ToString();
                 if (x.Count > 0)
                 {
                     resource += "?" + NormalizeRequestParameters(x);

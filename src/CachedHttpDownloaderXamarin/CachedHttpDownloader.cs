@@ -31,7 +31,7 @@ namespace SelreBex.CachedHttpDownloaderXamarin
             var parent = Path.Combine(FileSystemUtils.GetCacheDir(), CACHE_FOLDER);
             var cacheFile = Path.Combine(parent, typeof(CachedHttpDownloader).Name);
             Directory.CreateDirectory(parent);
-            raw.SetProvider(new SQLite3Provider_esqlite3());
+            raw.SetProvider(new SQLite3Provider_e_sqlite3());
             return new SQLitePersistentBlobCache(cacheFile, BlobCache.TaskpoolScheduler);
         });
 
@@ -112,6 +112,7 @@ namespace SelreBex.CachedHttpDownloaderXamarin
                         }
                     }
                 });
+                _DownloadThreads[i].IsBackground = true;
                 _DownloadThreads[i].Start();
             }
             _UserAgent = MiscUtils.GetUserAgent();

@@ -8,6 +8,7 @@ using System.Threading.Tasks;
 using Android.Graphics.Drawables;
 using SelreBex.MiscUtilsXamarin;
 using Serilog;
+using Log = Serilog.Log;
 
 namespace SelreBex.CachedHttpDownloaderXamarin
 {

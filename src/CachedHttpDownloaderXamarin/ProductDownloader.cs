@@ -182,6 +182,7 @@ namespace SelreBex.CachedHttpDownloaderXamarin {
         }
 
         private static void ApplyUnzipHack(){
+            Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
             // Both values are read from the OEM code page, so they start equal and the block below
             // runs only when that code page cannot be loaded.
             int acp = CultureInfo.CurrentCulture.TextInfo.OEMCodePage;

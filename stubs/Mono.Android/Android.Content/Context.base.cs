@@ -146,12 +146,14 @@ namespace Android.Content
 
 		public virtual Java.Lang.Object GetSystemService(string name)
 		{
+			if (name == WindowService)
+				return Android.Views.WindowManagerImpl.Instance;
 			Java.Lang.Object service = null;
 			GetSystemServiceCore(name, ref service);
 			return service;
 		}
 
-		/// <summary>Filled in by the parts that provide system services (window manager, inflater...).</summary>
+		/// <summary>Filled in by the parts that provide the other system services (inflater, notifications...).</summary>
 		partial void GetSystemServiceCore(string name, ref Java.Lang.Object service);
 	}
 

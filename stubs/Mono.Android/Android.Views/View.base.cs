@@ -5,6 +5,13 @@ using System.Collections.Generic;
 
 namespace Android.Views
 {
+	public enum ViewStates
+	{
+		Visible = 0,
+		Invisible = 4,
+		Gone = 8,
+	}
+
 	public enum MeasureSpecMode
 	{
 		Unspecified = 0,
@@ -45,6 +52,8 @@ namespace Android.Views
 		public virtual Java.Lang.Object Tag { get; set; }
 
 		public virtual Android.Graphics.Drawables.Drawable Background { get; set; }
+
+		public virtual ViewStates Visibility { get; set; }
 
 		public virtual ViewGroup.LayoutParams LayoutParameters { get; set; }
 

@@ -50,6 +50,38 @@ namespace Android.Widget
 
 		public virtual Android.Graphics.Drawables.Drawable Drawable { get; private set; }
 
+		public ScaleType ImageScaleType { get; private set; } = ScaleType.FitCenter;
+
+		public void SetScaleType(ScaleType scaleType)
+		{
+			ImageScaleType = scaleType;
+		}
+
+		/// <summary>How the image fits the view (a class of constants, as Xamarin binds the Java enum).</summary>
+		public sealed partial class ScaleType : Java.Lang.Object
+		{
+			public static readonly ScaleType Matrix = new ScaleType("MATRIX");
+			public static readonly ScaleType FitXy = new ScaleType("FIT_XY");
+			public static readonly ScaleType FitStart = new ScaleType("FIT_START");
+			public static readonly ScaleType FitCenter = new ScaleType("FIT_CENTER");
+			public static readonly ScaleType FitEnd = new ScaleType("FIT_END");
+			public static readonly ScaleType Center = new ScaleType("CENTER");
+			public static readonly ScaleType CenterCrop = new ScaleType("CENTER_CROP");
+			public static readonly ScaleType CenterInside = new ScaleType("CENTER_INSIDE");
+
+			readonly string _Name;
+
+			ScaleType(string name)
+			{
+				_Name = name;
+			}
+
+			public override string ToString()
+			{
+				return _Name;
+			}
+		}
+
 		public virtual void SetImageDrawable(Android.Graphics.Drawables.Drawable drawable)
 		{
 			Drawable = drawable;
@@ -59,6 +91,28 @@ namespace Android.Widget
 		{
 			SetImageDrawable(bm == null ? null : new Android.Graphics.Drawables.BitmapDrawable(Resources, bm));
 		}
+	}
+
+	public partial class ProgressBar : Android.Views.View
+	{
+		public ProgressBar(Android.Content.Context context)
+			: base(context)
+		{
+		}
+
+		public ProgressBar(Android.Content.Context context, Android.Util.IAttributeSet attrs)
+			: base(context, attrs)
+		{
+		}
+
+		public ProgressBar(Android.Content.Context context, Android.Util.IAttributeSet attrs, int defStyle)
+			: base(context, attrs, defStyle)
+		{
+		}
+
+		public virtual int Max { get; set; } = 100;
+
+		public virtual int Progress { get; set; }
 	}
 
 	public partial class VideoView : Android.Views.View

@@ -39,6 +39,10 @@ namespace SelreBex.IMWebServicesAppActionXamarin
                 _BaseUrl = "https://cms.example/api/action/v1/";
                 break;
             }
+            // IM_SERVER_URL points the app at another server (a local one) in any environment.
+            var serverUrl = System.Environment.GetEnvironmentVariable("IM_SERVER_URL");
+            if (!string.IsNullOrEmpty(serverUrl))
+                _BaseUrl = serverUrl.TrimEnd('/') + "/api/action/v1/";
             _Brand = brand;
         }
 

@@ -7,6 +7,7 @@ using System.Threading.Tasks;
 using RestSharp;
 using SelreBex.SyveTo;
 using Xunit;
+using GarreRio.Tests;
 
 namespace GarreRio.Tests.SyveTo
 {

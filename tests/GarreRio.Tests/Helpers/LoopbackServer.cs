@@ -5,7 +5,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Threading.Tasks;
 
-namespace GarreRio.Tests.SyveTo
+namespace GarreRio.Tests
 {
 	/// <summary>A one-request HTTP server on 127.0.0.1 that records what the client sent and answers as told.</summary>
 	sealed class LoopbackServer : IDisposable
@@ -22,7 +22,7 @@ namespace GarreRio.Tests.SyveTo
 			public WebHeaderCollection Headers;
 		}
 
-		public LoopbackServer(string responseBody = "{}", IDictionary<string, string> responseHeaders = null)
+		public LoopbackServer(string responseBody = "{}", IDictionary<string, string> responseHeaders = null, int status = 200)
 		{
 			var port = FreePort();
 			Url = "http://127.0.0.1:" + port + "/";
@@ -44,7 +44,7 @@ namespace GarreRio.Tests.SyveTo
 					foreach (var header in responseHeaders)
 						context.Response.AddHeader(header.Key, header.Value);
 				var bytes = System.Text.Encoding.UTF8.GetBytes(responseBody);
-				context.Response.StatusCode = 200;
+				context.Response.StatusCode = status;
 				context.Response.ContentType = "application/json";
 				context.Response.OutputStream.Write(bytes, 0, bytes.Length);
 				context.Response.Close();

@@ -41,6 +41,11 @@ namespace SelreBex.CameraManagerXamarin
             Front = 1
         }
 
+        public enum CameraMode
+        {
+            FACE_TRACKING = CameraDirection.Front
+        }
+
         public class CameraSettings {
             /// <summary>
             /// Upper bound on width*height used when picking the preview size, e.g. 640*480 =

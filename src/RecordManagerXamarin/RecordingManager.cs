@@ -76,6 +76,46 @@ namespace SelreBex.RecordManagerXamarin
         private object _WriteMutex;
         private AutoResetEvent _CaptureEvent;
 
+        /// <summary>
+        /// The watermark bitmap's pixels are copied once, as the native blend reads them for every
+        /// frame. Recordings and snapshots go to fixed temporary files, replaced each time.
+        /// </summary>
+        public RecordingManager(int width, int height, string appName, object watermark, int maxVideoDataBytes,
+                                int audioSampleRate, int audioChannels, int audioBitRate)
+        {
+            _Width = width;
+            _Height = height;
+            _VideoBitRate = VIDEO_BITRATE;
+            _AudioSampleRate = audioSampleRate;
+            _AudioChannels = audioChannels;
+            _AudioBitRate = audioBitRate;
+
+            Bitmap watermarkBitmap = watermark as Bitmap;
+            if (watermarkBitmap != null)
+            {
+                _WatermarkObject = watermarkBitmap;
+                _WatermarkWidth = watermarkBitmap.Width;
+                _WatermarkHeight = watermarkBitmap.Height;
+                _Watermark = new byte[_WatermarkWidth * _WatermarkHeight * 4];
+                using (var buffer = Java.Nio.ByteBuffer.Allocate(_Watermark.Length))
+                {
+                    watermarkBitmap.CopyPixelsToBuffer(buffer);
+                    buffer.Rewind();
+                    buffer.Get(_Watermark);
+                }
+            }
+
+            string tempDir = SelreBex.MiscUtilsXamarin.FileSystemUtils.GetCacheDir();
+            _VideoPath = System.IO.Path.Combine(tempDir, TMP_FILENAME + "." + VIDEO_FORMAT);
+            _PhotoPath = System.IO.Path.Combine(tempDir, TMP_FILENAME + "." + IMAGE_FORMAT);
+
+            _WriteMutex = new object();
+            _CaptureEvent = new AutoResetEvent(false);
+
+            OnVideoSampleAvailable = VideoSampleAvailable;
+            OnAudioSampleAvailable = AudioSampleAvailable;
+        }
+
         public RecordingMode RecordingMode
         {
             get { return _RecordingMode; }

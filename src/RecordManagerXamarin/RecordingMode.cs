@@ -6,6 +6,7 @@ namespace SelreBex.RecordManagerXamarin
 		/// Unknown is the default value, so an unset mode never passes as Snapshot or Video.
 		/// </summary>
 		Unknown,
+		None = Unknown,
 		Snapshot,
 		Video
 	}

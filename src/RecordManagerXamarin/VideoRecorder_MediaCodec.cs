@@ -4,7 +4,6 @@ using Android.Media;
 using Android.OS;
 using Java.IO;
 using Java.Nio;
-using Java.Nio.Channels;
 using Serilog;
 
 namespace SelreBex.RecordManagerXamarin

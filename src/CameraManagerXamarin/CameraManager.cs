@@ -43,7 +43,7 @@ namespace SelreBex.CameraManagerXamarin
 
         public enum CameraMode
         {
-            FACE_TRACKING = CameraDirection.Front
+            FACE_TRACKING = (int)CameraDirection.Front
         }
 
         public class CameraSettings {

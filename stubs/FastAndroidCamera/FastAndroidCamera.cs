@@ -32,7 +32,6 @@ namespace ApxLabs.FastAndroidCamera
 			lock (_Lock) {
 				_Arrays[AddressOf(_Array)] = new WeakReference<byte[]>(_Array);
 			}
-			IsReadOnly = false;
 		}
 
 		/// <summary>Wraps the array a handle names, as a preview callback hands it over.</summary>
@@ -41,19 +40,11 @@ namespace ApxLabs.FastAndroidCamera
 			_Array = Find(handle);
 			if (_Array == null)
 				throw new ArgumentException("No Java byte array at handle " + handle, "handle");
-			IsReadOnly = readOnly;
 		}
-
-		public bool IsReadOnly { get; private set; }
 
 		public IntPtr Handle
 		{
 			get { return _Array == null ? IntPtr.Zero : AddressOf(_Array); }
-		}
-
-		public int Count
-		{
-			get { return _Array == null ? 0 : _Array.Length; }
 		}
 
 		public byte* Raw

@@ -5,32 +5,15 @@ namespace Android.Graphics
 	public enum ImageFormatType
 	{
 		Unknown = 0,
-		Rgb565 = 4,
-		Nv16 = 16,
 		Nv21 = 17,
-		Yuy2 = 20,
-		Jpeg = 256,
-		Yuv420888 = 35,
-		Yv12 = 842094169,
 	}
 
 	public static partial class ImageFormat
 	{
-		/// <summary>Bits per pixel of the format, -1 when it has no fixed size (JPEG).</summary>
+		/// <summary>Bits per pixel of the format, -1 for a format without a fixed size.</summary>
 		public static int GetBitsPerPixel(ImageFormatType format)
 		{
-			switch (format) {
-			case ImageFormatType.Rgb565:
-			case ImageFormatType.Nv16:
-			case ImageFormatType.Yuy2:
-				return 16;
-			case ImageFormatType.Nv21:
-			case ImageFormatType.Yv12:
-			case ImageFormatType.Yuv420888:
-				return 12;
-			default:
-				return -1;
-			}
+			return format == ImageFormatType.Nv21 ? 12 : -1;
 		}
 	}
 
@@ -39,16 +22,10 @@ namespace Android.Graphics
 	{
 		public SurfaceTexture(int texName)
 		{
-			TextureName = texName;
 		}
-
-		public int TextureName { get; private set; }
-
-		public bool IsReleased { get; private set; }
 
 		public void Release()
 		{
-			IsReleased = true;
 		}
 	}
 }

@@ -300,17 +300,6 @@ namespace Android.Hardware
 
 			public int Width { get; set; }
 			public int Height { get; set; }
-
-			public override bool Equals(object obj)
-			{
-				var other = obj as Size;
-				return other != null && other.Width == Width && other.Height == Height;
-			}
-
-			public override int GetHashCode()
-			{
-				return Width * 32713 + Height;
-			}
 		}
 
 		public partial interface IPreviewCallback : Android.Runtime.IJavaObject

@@ -1,6 +1,6 @@
 // Stand-in for Android's Android.Media.AudioRecord (Mono.Android): the phone's microphone. It has
-// nothing to hear here, so it records silence: 16-bit (or 8-bit) PCM at the requested rate and
-// channel count, handed out no faster than it would be recorded (a read waits for its time).
+// nothing to hear here, so it records silence: 16-bit PCM at the requested rate and channel count,
+// handed out no faster than it would be recorded (a read waits for its time).
 using System;
 using System.Diagnostics;
 using System.Runtime.InteropServices;
@@ -11,8 +11,8 @@ namespace Android.Media
 {
 	public partial class AudioRecord : Java.Lang.Object
 	{
-		public const int ErrorInvalidOperation = -3;
-		public const int ErrorBadValue = -2;
+		const int ErrorInvalidOperation = -3;
+		const int ErrorBadValue = -2;
 
 		readonly object _Lock = new object();
 		readonly int _BytesPerSecond;
@@ -24,7 +24,6 @@ namespace Android.Media
 		public AudioRecord(AudioSource audioSource, int sampleRateInHz, ChannelIn channelConfig, Encoding audioFormat, int bufferSizeInBytes)
 		{
 			int minimum = GetMinBufferSize(sampleRateInHz, channelConfig, audioFormat);
-			SampleRate = sampleRateInHz;
 			if (minimum > 0 && bufferSizeInBytes >= minimum) {
 				_FrameBytes = Channels(channelConfig) * BytesPerSample(audioFormat);
 				_BytesPerSecond = sampleRateInHz * _FrameBytes;
@@ -34,8 +33,6 @@ namespace Android.Media
 			}
 			RecordingState = RecordState.Stopped;
 		}
-
-		public int SampleRate { get; private set; }
 
 		public State State { get; private set; }
 
@@ -52,30 +49,12 @@ namespace Android.Media
 
 		static int Channels(ChannelIn config)
 		{
-			switch (config) {
-			case ChannelIn.Default:
-			case ChannelIn.Mono:
-				return 1;
-			case ChannelIn.Stereo:
-				return 2;
-			default:
-				return 0;
-			}
+			return config == ChannelIn.Mono ? 1 : 0;
 		}
 
 		static int BytesPerSample(Encoding encoding)
 		{
-			switch (encoding) {
-			case Encoding.Default:
-			case Encoding.Pcm16bit:
-				return 2;
-			case Encoding.Pcm8bit:
-				return 1;
-			case Encoding.PcmFloat:
-				return 4;
-			default:
-				return 0;
-			}
+			return encoding == Encoding.Pcm16bit ? 2 : 0;
 		}
 
 		public void StartRecording()

@@ -11,7 +11,6 @@ namespace Android.Media
 	{
 		None = 0,
 		KeyFrame = 1,
-		SyncFrame = 1,
 		CodecConfig = 2,
 		EndOfStream = 4,
 	}
@@ -42,9 +41,7 @@ namespace Android.Media
 
 	public enum MediaCodecProfileType
 	{
-		Aacobjectmain = 1,
 		Aacobjectlc = 2,
-		Aacobjecthe = 5,
 	}
 
 	public enum MuxerOutputType
@@ -54,33 +51,23 @@ namespace Android.Media
 
 	public enum AudioSource
 	{
-		Default = 0,
 		Mic = 1,
-		Camcorder = 5,
 	}
 
 	public enum ChannelIn
 	{
-		Default = 1,
-		Stereo = 12,
 		Mono = 16,
 	}
 
 	public enum ChannelOut
 	{
-		FrontLeft = 4,
-		Mono = 4,
-		FrontRight = 8,
 		Stereo = 12,
 		FrontCenter = 16,
 	}
 
 	public enum Encoding
 	{
-		Default = 1,
 		Pcm16bit = 2,
-		Pcm8bit = 3,
-		PcmFloat = 4,
 	}
 
 	public enum State
@@ -184,18 +171,6 @@ namespace Android.Media
 			if (!(value is int))
 				throw new InvalidCastException(name + " is not an integer");
 			return (int)value;
-		}
-
-		public long GetLong(string name)
-		{
-			object value;
-			lock (_Values) {
-				if (!_Values.TryGetValue(name, out value))
-					throw new Java.Lang.RuntimeException("No value for key " + name);
-			}
-			if (!(value is long))
-				throw new InvalidCastException(name + " is not a long");
-			return (long)value;
 		}
 
 		public string GetString(string name)

@@ -4,14 +4,7 @@ namespace Android.OS
 	/// <summary>Linux nice values Android gives its thread classes.</summary>
 	public enum ThreadPriority
 	{
-		Lowest = 19,
-		Background = 10,
-		Default = 0,
-		Foreground = -2,
-		Display = -4,
-		UrgentDisplay = -8,
 		Audio = -16,
-		UrgentAudio = -19,
 	}
 
 	public static partial class Process

@@ -5,9 +5,6 @@ namespace Android.Views
 	public enum SurfaceOrientation
 	{
 		Rotation0 = 0,
-		Rotation90 = 1,
-		Rotation180 = 2,
-		Rotation270 = 3,
 	}
 
 	public partial interface IWindowManager : Android.Runtime.IJavaObject
@@ -31,7 +28,7 @@ namespace Android.Views
 	public partial class Display : Java.Lang.Object
 	{
 		/// <summary>How far the screen is turned from its natural (portrait) orientation.</summary>
-		public SurfaceOrientation Rotation { get; set; } = SurfaceOrientation.Rotation0;
+		public SurfaceOrientation Rotation { get; } = SurfaceOrientation.Rotation0;
 	}
 
 	/// <summary>Something that holds a drawing surface (a SurfaceView's holder).</summary>

@@ -10,10 +10,5 @@ namespace Java.IO
 
 		/// <summary>The file the descriptor is open on.</summary>
 		internal string Path { get; private set; }
-
-		public bool Valid()
-		{
-			return Path != null && System.IO.File.Exists(Path);
-		}
 	}
 }

@@ -57,11 +57,6 @@ namespace Java.Nio
 			return _Limit - _Position;
 		}
 
-		public bool HasRemaining
-		{
-			get { return _Position < _Limit; }
-		}
-
 		public Buffer Clear()
 		{
 			_Position = 0;

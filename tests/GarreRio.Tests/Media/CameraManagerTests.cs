@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Concurrent;
+using System.Threading;
 using SelreBex.CameraManagerXamarin;
 using SelreBex.FacePaintSDKXamarin;
 using SelreBex.swig.FacePaintSDK;
@@ -13,7 +14,7 @@ namespace GarreRio.Tests.Media
 	{
 		/// <summary>
 		/// Camera frames go through the engine as ApplicationManagerAndroid wires them; returns the
-		/// size of the first painted frame's bitmap.
+		/// size of a painted frame's bitmap once the camera has settled.
 		/// </summary>
 		static (int, int) FirstPaintedFrame(CameraManager camera, FacePaintManager engine, Action start)
 		{
@@ -22,7 +23,12 @@ namespace GarreRio.Tests.Media
 				engine.ProcessVideoSample(sample, IImage.Format.YUV_IYUV, width, height);
 			engine.FrameAvailable = frame => sizes.TryAdd((frame.NativeImage.Width, frame.NativeImage.Height));
 			start();
+			// Frames the previous camera had already handed over may still be on their way.
+			Thread.Sleep(300);
 			(int, int) size;
+			while (sizes.TryTake(out size))
+			{
+			}
 			Assert.True(sizes.TryTake(out size, TimeSpan.FromSeconds(10)), "no frame came through the engine");
 			return size;
 		}

@@ -9,8 +9,8 @@ namespace Android.Content
 {
 	public partial class Context
 	{
-		static readonly object _ServicesLock = new object();
-		static readonly Dictionary<Type, Android.App.Service> _Services = new Dictionary<Type, Android.App.Service>();
+		static readonly object _StartedServicesLock = new object();
+		static readonly Dictionary<Type, Android.App.Service> _StartedServices = new Dictionary<Type, Android.App.Service>();
 		static int _NextStartId;
 
 		public virtual void StartService(Intent service)
@@ -27,10 +27,10 @@ namespace Android.Content
 				Android.App.Service running;
 				bool created = false;
 				int startId;
-				lock (_ServicesLock) {
-					if (!_Services.TryGetValue(type, out running)) {
+				lock (_StartedServicesLock) {
+					if (!_StartedServices.TryGetValue(type, out running)) {
 						running = (Android.App.Service)Activator.CreateInstance(type);
-						_Services[type] = running;
+						_StartedServices[type] = running;
 						created = true;
 					}
 					startId = ++_NextStartId;
@@ -44,11 +44,11 @@ namespace Android.Content
 		/// <summary>Drops a stopped service; false when it was not running.</summary>
 		internal static bool ForgetService(Android.App.Service service)
 		{
-			lock (_ServicesLock) {
+			lock (_StartedServicesLock) {
 				Android.App.Service running;
-				if (!_Services.TryGetValue(service.GetType(), out running) || running != service)
+				if (!_StartedServices.TryGetValue(service.GetType(), out running) || running != service)
 					return false;
-				_Services.Remove(service.GetType());
+				_StartedServices.Remove(service.GetType());
 				return true;
 			}
 		}

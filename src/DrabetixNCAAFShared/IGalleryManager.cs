@@ -11,25 +11,6 @@ using System.Text;
 namespace SelreBex.DrabetixNCAAFShared
 {
     /// <summary>
-    /// Description values map each sort order to a text key; Newest uses the date key and Liked the
-    /// likes key.
-    /// </summary>
-    public enum GallerySortOrder
-    {
-        [Description("date")]
-        Newest,
-        [Description("likes")]
-        Liked
-    };
-
-    [Serializable]
-    public enum GalleryMediaType
-    {
-        Image,
-        Video
-    };
-
-    /// <summary>
     /// Uses custom ISerializable so stored items carry a version number that the reading
     /// constructor checks.
     /// </summary>

@@ -14,7 +14,6 @@ using SelreBex.SyveTo;
 using SelreBex.MiscUtilsXamarin;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using ProductManagerXamarin;
 using RestSharp;
 using RestSharp.Authenticators;
 using Serilog;
@@ -633,6 +632,19 @@ namespace SelreBex.ProductManagerXamarin
 				LogDebug (IProductManager.TAG, "Continuation token: " + continuationToken);
 			} while (!TextUtils.IsEmpty(continuationToken));
 			return r;
+		}
+
+		/// <summary>
+		/// The billing response code in a service answer; a bundle without one means OK (0).
+		/// </summary>
+		static int GetResponseCodeFromBundle (Bundle bundle)
+		{
+			return bundle.GetInt ("RESPONSE_CODE", 0);
+		}
+
+		static void InvokeOnMainThread (Action action)
+		{
+			MiscUtils.RunOnUIThread (action);
 		}
 
 		private static int IABHELPER_ERROR_BASE = -1000;

@@ -14,5 +14,9 @@ namespace SelreBex.ProductManagerXamarin
 		Free,
 		[EnumMember (Value = "purchase")]
 		Purchasable,
+		/// <summary>
+		/// What the content manager checks for: a free product, downloadable without a purchase.
+		/// </summary>
+		Downloadable = Free,
 	}
 }

@@ -14,6 +14,7 @@ using RestSharp;
 using RestSharp.Authenticators;
 using Serilog;
 using SelreBex.AuthenticationManagerXamarin;
+using AuthenticationManager = SelreBex.AuthenticationManagerXamarin.AuthenticationManager;
 
 namespace SelreBex.ValdaLio.Gallery
 {

@@ -56,7 +56,8 @@ namespace GarreRio.Tests.ProductManager
 			var manager = new ProductManagerAndroid("public-key", "pm-tests-" + Guid.NewGuid(), _Server.Url + "/api/iap/v1/verify", "NCAAF", Secret, false);
 			var count = 0;
 			manager.ProductManagerInventoryUpdated += () => Interlocked.Increment(ref count);
-			manager.InitializeInAppBillingServiceConnection(new Android.App.Activity());
+			// As in the app, the activity connects on the UI thread, so the store answers after the call returns.
+			Android.App.Application.SynchronizationContext.Send(_ => manager.InitializeInAppBillingServiceConnection(new Android.App.Activity()), null);
 			updates = () => Volatile.Read(ref count);
 			return manager;
 		}

@@ -1,0 +1,26 @@
+// Stand-in for the activity-lifecycle part of Android's Android.App.Application (Mono.Android): registered
+// callbacks hear every activity's lifecycle steps.
+using System.Collections.Generic;
+using Android.OS;
+
+namespace Android.App
+{
+	public partial class Application
+	{
+		public partial interface IActivityLifecycleCallbacks
+		{
+			void OnActivityCreated(Activity activity, Bundle savedInstanceState);
+			void OnActivityDestroyed(Activity activity);
+			void OnActivityPaused(Activity activity);
+			void OnActivityResumed(Activity activity);
+			void OnActivitySaveInstanceState(Activity activity, Bundle outState);
+			void OnActivityStarted(Activity activity);
+			void OnActivityStopped(Activity activity);
+		}
+
+		internal static readonly List<IActivityLifecycleCallbacks> LifecycleCallbacks = new List<IActivityLifecycleCallbacks>();
+
+		public void RegisterActivityLifecycleCallbacks(IActivityLifecycleCallbacks callback) { LifecycleCallbacks.Add(callback); }
+		public void UnregisterActivityLifecycleCallbacks(IActivityLifecycleCallbacks callback) { LifecycleCallbacks.Remove(callback); }
+	}
+}

@@ -1,0 +1,82 @@
+// Stand-in support (not an Android API): what the phone's screen shows besides activities — dialogs, toasts,
+// notifications, the HUD, intents handed to other apps — recorded for the device program (stubs/Device).
+using System;
+using System.Collections.Generic;
+using Android.App;
+using Android.Content;
+
+namespace Android.StandIn
+{
+	/// <summary>An intent the app handed to another app (share chooser, URL, e-mail); the device answers it.</summary>
+	public class ExternalActivity
+	{
+		public Intent Intent;
+		public Activity Caller;
+		public int RequestCode;
+		public Fragment Fragment;
+	}
+
+	public class ToastRecord
+	{
+		public string Text;
+		public DateTime Until;
+	}
+
+	public class HudRecord
+	{
+		public string Status;
+		public int Progress = -1;
+		public string Kind;
+		public Action ClickCallback;
+		public Action CancelCallback;
+		public DateTime? Until;
+	}
+
+	public static partial class DeviceState
+	{
+		public static readonly object Lock = new object();
+		/// <summary>Activities of the app's task, bottom first.</summary>
+		public static readonly List<Activity> Stack = new List<Activity>();
+		public static bool InBackground;
+		public static readonly List<Dialog> Dialogs = new List<Dialog>();
+		public static readonly List<ToastRecord> Toasts = new List<ToastRecord>();
+		public static readonly SortedDictionary<int, Notification> Notifications = new SortedDictionary<int, Notification>();
+		public static readonly List<ExternalActivity> External = new List<ExternalActivity>();
+		public static HudRecord Hud;
+		/// <summary>Errors thrown by app code on the UI thread, printed by the device.</summary>
+		public static readonly List<Exception> Crashes = new List<Exception>();
+		public static System.Reflection.Assembly AppAssembly;
+		public static string AppDirectory;
+		/// <summary>The screen size the device reports, in pixels.</summary>
+		public static int ScreenWidth = 1080, ScreenHeight = 1920;
+		public static float Density = 3f;
+
+		public static Activity Top
+		{
+			get { lock (Lock) return Stack.Count == 0 ? null : Stack[Stack.Count - 1]; }
+		}
+
+		public static void ReportCrash(Exception e)
+		{
+			lock (Lock) Crashes.Add(e);
+			Console.Error.WriteLine("[device] app exception on UI thread: " + e);
+		}
+
+		/// <summary>Queues work on the UI thread (the main looper).</summary>
+		public static void Post(Action action)
+		{
+			new Android.OS.Handler(Android.OS.Looper.MainLooper).Post(() => Guard(action));
+		}
+
+		public static void PostDelayed(Action action, long ms)
+		{
+			new Android.OS.Handler(Android.OS.Looper.MainLooper).PostDelayed(() => Guard(action), ms);
+		}
+
+		public static void Guard(Action action)
+		{
+			try { action(); }
+			catch (Exception e) { ReportCrash(e); }
+		}
+	}
+}

@@ -15,9 +15,25 @@ using Android.Runtime;
 using Android.StandIn;
 using Android.Views;
 
+namespace Android.Content.PM
+{
+	public enum ScreenOrientation { Unspecified = -1, Landscape = 0, Portrait = 1, Sensor = 4, Nosensor = 5 }
+}
+
 namespace Android.App
 {
 	public enum Result { Canceled = 0, Ok = -1, FirstUser = 1 }
+
+	[AttributeUsage(AttributeTargets.Class, AllowMultiple = false, Inherited = false)]
+	public sealed partial class ApplicationAttribute : Attribute
+	{
+		public string Label { get; set; }
+		public string Icon { get; set; }
+		public string Theme { get; set; }
+		public bool Debuggable { get; set; }
+		public bool AllowBackup { get; set; }
+		public bool LargeHeap { get; set; }
+	}
 
 	[AttributeUsage(AttributeTargets.Class, AllowMultiple = false, Inherited = false)]
 	public sealed partial class ActivityAttribute : Attribute
@@ -56,14 +72,14 @@ namespace Android.App
 		string title;
 
 		public Activity() { }
-		protected Activity(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
+		public Activity(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
 
 		public Window Window { get { return window ?? (window = new Window(this)); } }
 		public virtual Intent Intent { get; set; }
 		public LayoutInflater LayoutInflater { get { return LayoutInflater.From(this); } }
 		public FragmentManager FragmentManager { get { return fragmentManager ?? (fragmentManager = new FragmentManager(this)); } }
 		public Application Application { get { return Application.Context as Application; } }
-		public bool IsFinishing { get; private set; }
+		public bool IsFinishing { get; protected set; }
 		public bool IsDestroyed { get { return destroyed; } }
 		public bool IsResumed { get { return resumed; } }
 		public int TaskId { get { return 1; } }
@@ -79,7 +95,7 @@ namespace Android.App
 		public T FindViewById<T>(int id) where T : View { return (T)Window.FindViewById(id); }
 		public void RunOnUiThread(Action action)
 		{
-			if (System.Threading.Thread.CurrentThread == Looper.MainLooper?.Thread) action(); else DeviceState.Post(action);
+			if (Looper.MainLooper.IsCurrentThread) action(); else DeviceState.Post(action);
 		}
 		public void RunOnUiThread(Java.Lang.IRunnable action) { RunOnUiThread(action.Run); }
 
@@ -114,7 +130,6 @@ namespace Android.App
 
 		// ---- starting and finishing ----
 
-		public void StartActivity(Type type) { StartActivity(new Intent(this, type)); }
 		public override void StartActivity(Intent intent) { StartActivityForResult(intent, -1); }
 		public void StartActivityForResult(Type activityType, int requestCode) { StartActivityForResult(new Intent(this, activityType), requestCode); }
 		public virtual void StartActivityForResult(Intent intent, int requestCode) { ActivityTask.Start(this, intent, requestCode); }
@@ -224,8 +239,8 @@ namespace Android.App
 
 		internal void PerformNewIntent(Intent intent) { OnNewIntent(intent); }
 
-		internal Result ResultCode { get { return resultCode; } }
-		internal Intent ResultData { get { return resultData; } }
+		public Result ResultCode { get { return resultCode; } }
+		public Intent ResultData { get { return resultData; } }
 		internal bool Started { get { return started; } }
 		internal bool Resumed { get { return resumed; } }
 		internal bool Created { get { return created; } }
@@ -253,9 +268,12 @@ namespace Android.App
 			DeviceState.Post(() => StartNow(from, intent, requestCode, fragment));
 		}
 
+		/// <summary>Whether the intent names one of the app's activities (else it is for another app).</summary>
+		public static bool NamesAppActivity(Intent intent) { return ActivityType(intent) != null; }
+
 		static Type ActivityType(Intent intent)
 		{
-			var t = intent.ComponentType;
+			var t = intent.Component;
 			return t != null && typeof(Activity).IsAssignableFrom(t) ? t : null;
 		}
 
@@ -266,6 +284,7 @@ namespace Android.App
 			if (type == null)
 			{
 				lock (DeviceState.Lock) DeviceState.External.Add(new ExternalActivity { Intent = intent, Caller = from ?? below, RequestCode = requestCode, Fragment = fragment });
+				Context.SentIntents.Add(intent);
 				if (below != null) { below.PerformPause(); below.PerformStop(); }
 				return;
 			}

@@ -18,6 +18,8 @@ namespace Android.App
 			void OnActivityStopped(Activity activity);
 		}
 
+		public virtual void OnTrimMemory(Android.Content.TrimMemory level) { }
+
 		internal static readonly List<IActivityLifecycleCallbacks> LifecycleCallbacks = new List<IActivityLifecycleCallbacks>();
 
 		public void RegisterActivityLifecycleCallbacks(IActivityLifecycleCallbacks callback) { LifecycleCallbacks.Add(callback); }

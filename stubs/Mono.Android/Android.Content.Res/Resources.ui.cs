@@ -1,25 +1,13 @@
-// Stand-in for Android's Android.Content.Res.Resources, Configuration and Android.Util.DisplayMetrics
-// (Mono.Android): values resolved from the app's resources (values/*.xml, layout and drawable files).
+// Stand-in for the value side of Android's Android.Content.Res.Resources and Configuration (Mono.Android):
+// dimensions, colours and drawables resolved from the app's resources (values/*.xml, drawable files).
 using System;
 using Android.Graphics;
 using Android.Graphics.Drawables;
-using Android.Util;
-using Android.StandIn;
 
 namespace Android.Content.Res
 {
-	public partial class Resources : Java.Lang.Object
+	public partial class Resources
 	{
-		static Resources shared;
-		internal static Resources Shared { get { return shared ?? (shared = new Resources()); } }
-
-		public virtual string GetString(int id)
-		{
-			var v = ResourceTable.GetValue(id);
-			if (v == null) throw new NotFoundException("String resource ID #0x" + id.ToString("x"));
-			return ResourceTable.Resolve(v);
-		}
-
 		public virtual float GetDimension(int id)
 		{
 			var v = ResourceTable.GetValue(id);
@@ -39,55 +27,18 @@ namespace Android.Content.Res
 			return new Color(c.Value);
 		}
 
-		public virtual int GetIdentifier(string name, string defType, string defPackage)
-		{
-			return ResourceTable.GetId(defType, name);
-		}
-
-		public virtual string GetResourceEntryName(int resid)
-		{
-			var n = ResourceTable.GetName(resid);
-			if (n == null) throw new NotFoundException("Unable to find resource ID #0x" + resid.ToString("x"));
-			return n;
-		}
-
 		public virtual Drawable GetDrawable(int id)
 		{
 			var d = Drawable.FromResource(this, id);
 			if (d == null) throw new NotFoundException("Drawable resource ID #0x" + id.ToString("x"));
 			return d;
 		}
-
-		DisplayMetrics metrics;
-		public virtual DisplayMetrics DisplayMetrics
-		{
-			get
-			{
-				return metrics ?? (metrics = new DisplayMetrics
-				{
-					WidthPixels = DeviceState.ScreenWidth,
-					HeightPixels = DeviceState.ScreenHeight,
-					Density = DeviceState.Density,
-					ScaledDensity = DeviceState.Density,
-					DensityDpi = (int)(160 * DeviceState.Density),
-				});
-			}
-		}
-
-		Configuration configuration;
-		public virtual Configuration Configuration { get { return configuration ?? (configuration = new Configuration()); } }
-
-		public partial class NotFoundException : Exception
-		{
-			public NotFoundException(string message) : base(message) { }
-		}
 	}
 
-	public partial class Configuration : Java.Lang.Object
+	public partial class Configuration
 	{
 		/// <summary>A normal-size, long, portrait phone screen.</summary>
 		public ScreenLayout ScreenLayout { get; set; } = ScreenLayout.SizeNormal | ScreenLayout.LongYes;
-		public Java.Util.Locale Locale { get; set; } = Java.Util.Locale.Default;
 	}
 
 	[Flags]
@@ -100,17 +51,5 @@ namespace Android.Content.Res
 		SizeMask = 15,
 		LongNo = 16,
 		LongYes = 32,
-	}
-}
-
-namespace Android.Util
-{
-	public partial class DisplayMetrics : Java.Lang.Object
-	{
-		public int WidthPixels { get; set; }
-		public int HeightPixels { get; set; }
-		public float Density { get; set; }
-		public float ScaledDensity { get; set; }
-		public int DensityDpi { get; set; }
 	}
 }

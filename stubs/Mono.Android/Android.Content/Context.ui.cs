@@ -1,5 +1,5 @@
-// Stand-in for the UI part of Android's Android.Content.Context (Mono.Android): styled attributes and the
-// UI system services (layout inflater, notifications, window manager).
+// Stand-in for the UI part of Android's Android.Content.Context (Mono.Android): styled attributes, the UI system
+// services (layout inflater, notifications) and starting the app's activities (see Android.App.ActivityTask).
 using Android.App;
 using Android.Content.Res;
 using Android.Util;
@@ -15,18 +15,34 @@ namespace Android.Content
 		}
 
 		static NotificationManager notificationManager;
-		static WindowManagerImpl windowManager;
 
-		/// <summary>The UI services GetSystemService hands out; null for others.</summary>
-		protected Java.Lang.Object UiSystemService(string name)
+		partial void GetSystemServiceCore(string name, ref Java.Lang.Object service)
 		{
 			switch (name)
 			{
-				case LayoutInflaterService: return LayoutInflater.From(this);
-				case NotificationService: return notificationManager ?? (notificationManager = new NotificationManager());
-				case WindowService: return windowManager ?? (windowManager = new WindowManagerImpl());
-				default: return null;
+				case LayoutInflaterService: service = LayoutInflater.From(this); break;
+				case NotificationService: service = notificationManager ?? (notificationManager = new NotificationManager()); break;
 			}
 		}
+
+		/// <summary>From a non-activity context (application, service): an activity of the app starts on the task;
+		/// any other intent goes to the other apps the device shows (and into SentIntents).</summary>
+		partial void StartActivityCore(Intent intent, ref bool handled)
+		{
+			if (!ActivityTask.NamesAppActivity(intent)) return;
+			handled = true;
+			ActivityTask.Start(this as Activity, intent, -1);
+		}
+	}
+
+	public enum TrimMemory
+	{
+		Complete = 80,
+		Moderate = 60,
+		Background = 40,
+		UiHidden = 20,
+		RunningCritical = 15,
+		RunningLow = 10,
+		RunningModerate = 5,
 	}
 }

@@ -7,10 +7,10 @@ using Android.Graphics;
 
 namespace Android.Graphics.Drawables
 {
-	public abstract partial class Drawable : Java.Lang.Object
+	public partial class Drawable : Java.Lang.Object
 	{
-		public partial interface ICallback { }
-		public ICallback Callback { get; set; }
+		public partial interface ICallback : Android.Runtime.IJavaObject { }
+		public virtual ICallback Callback { get; set; }
 		public virtual int Alpha { get; set; } = 255;
 		public virtual int IntrinsicWidth { get { return -1; } }
 		public virtual int IntrinsicHeight { get { return -1; } }

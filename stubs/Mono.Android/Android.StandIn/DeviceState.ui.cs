@@ -47,9 +47,10 @@ namespace Android.StandIn
 		public static readonly List<Exception> Crashes = new List<Exception>();
 		public static System.Reflection.Assembly AppAssembly;
 		public static string AppDirectory;
-		/// <summary>The screen size the device reports, in pixels.</summary>
-		public static int ScreenWidth = 1080, ScreenHeight = 1920;
-		public static float Density = 3f;
+		/// <summary>The screen size the device reports, in pixels (from the display metrics).</summary>
+		public static int ScreenWidth { get { return Android.Content.Res.Resources.System.DisplayMetrics.WidthPixels; } }
+		public static int ScreenHeight { get { return Android.Content.Res.Resources.System.DisplayMetrics.HeightPixels; } }
+		public static float Density { get { return Android.Content.Res.Resources.System.DisplayMetrics.Density; } }
 
 		public static Activity Top
 		{

@@ -17,7 +17,7 @@ namespace Android.Views
 {
 	public enum ViewStates { Visible = 0, Invisible = 4, Gone = 8 }
 
-	public partial interface IViewParent
+	public partial interface IViewParent : Android.Runtime.IJavaObject
 	{
 		IViewParent Parent { get; }
 		void RequestLayout();
@@ -32,10 +32,10 @@ namespace Android.Views
 			Context = context;
 			if (attrs is XmlAttributeSet x) ApplyAttributes(x);
 		}
-		protected View(IntPtr javaReference, Android.Runtime.JniHandleOwnership transfer) : base(javaReference, transfer) { }
+		public View(IntPtr javaReference, Android.Runtime.JniHandleOwnership transfer) : base(javaReference, transfer) { }
 
 		public Context Context { get; private set; }
-		public Resources Resources { get { return Context?.Resources ?? Resources.Shared; } }
+		public Resources Resources { get { return Context?.Resources ?? Resources.System; } }
 		public virtual int Id { get; set; } = -1;
 		public virtual Java.Lang.Object Tag { get; set; }
 		readonly Dictionary<int, Java.Lang.Object> keyedTags = new Dictionary<int, Java.Lang.Object>();
@@ -353,9 +353,12 @@ namespace Android.Views
 			OnMeasure(widthMeasureSpec, heightMeasureSpec);
 		}
 
+		protected virtual int SuggestedMinimumWidth { get { return MinimumWidth; } }
+		protected virtual int SuggestedMinimumHeight { get { return MinimumHeight; } }
+
 		protected virtual void OnMeasure(int widthMeasureSpec, int heightMeasureSpec)
 		{
-			SetMeasuredDimension(GetDefaultSize(MinimumWidth, widthMeasureSpec), GetDefaultSize(MinimumHeight, heightMeasureSpec));
+			SetMeasuredDimension(GetDefaultSize(SuggestedMinimumWidth, widthMeasureSpec), GetDefaultSize(SuggestedMinimumHeight, heightMeasureSpec));
 		}
 
 		protected void SetMeasuredDimension(int measuredWidth, int measuredHeight)

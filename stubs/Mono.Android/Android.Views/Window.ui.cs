@@ -2,7 +2,6 @@
 // dialog's) window holds the decor view with the content frame (android:id/content) that SetContentView fills.
 using System;
 using Android.Content;
-using Android.Graphics;
 using Android.StandIn;
 using Android.Widget;
 
@@ -96,23 +95,4 @@ namespace Android.Views
 	}
 
 	public enum WindowFeatures { NoTitle = 1 }
-
-	public partial interface IWindowManager
-	{
-		Display DefaultDisplay { get; }
-	}
-
-	public partial class WindowManagerImpl : Java.Lang.Object, IWindowManager
-	{
-		readonly Display display = new Display();
-		public Display DefaultDisplay { get { return display; } }
-	}
-
-	public partial class Display : Java.Lang.Object
-	{
-		public int Width { get { return DeviceState.ScreenWidth; } }
-		public int Height { get { return DeviceState.ScreenHeight; } }
-		public void GetSize(Point outSize) { outSize.X = DeviceState.ScreenWidth; outSize.Y = DeviceState.ScreenHeight; }
-		public void GetRealSize(Point outSize) { GetSize(outSize); }
-	}
 }

@@ -148,9 +148,9 @@ namespace Android.Widget
 			return args.Handled;
 		}
 
-		public override void AddView(View child, int index, LayoutParams @params) { throw new NotSupportedException("addView(View, int, LayoutParams) is not supported in AdapterView"); }
-		public override void RemoveView(View view) { throw new NotSupportedException("removeView(View) is not supported in AdapterView"); }
-		public override void RemoveAllViews() { throw new NotSupportedException("removeAllViews() is not supported in AdapterView"); }
+		public override void AddView(View child, int index, LayoutParams @params) { throw new Java.Lang.UnsupportedOperationException("addView(View, int, LayoutParams) is not supported in AdapterView"); }
+		public override void RemoveView(View view) { throw new Java.Lang.UnsupportedOperationException("removeView(View) is not supported in AdapterView"); }
+		public override void RemoveAllViews() { throw new Java.Lang.UnsupportedOperationException("removeAllViews() is not supported in AdapterView"); }
 
 		protected virtual int Columns { get { return 1; } }
 		protected virtual int ColumnSpacing { get { return 0; } }

@@ -14,7 +14,8 @@ namespace Android.Widget
 	{
 		LeftOf = 0, RightOf = 1, Above = 2, Below = 3, AlignBaseline = 4, AlignLeft = 5, AlignTop = 6, AlignRight = 7,
 		AlignBottom = 8, AlignParentLeft = 9, AlignParentTop = 10, AlignParentRight = 11, AlignParentBottom = 12,
-		CenterInParent = 13, CenterHorizontal = 14, CenterVertical = 15,
+		CenterInParent = 13, CenterHorizontal = 14, CenterVertical = 15, StartOf = 16, EndOf = 17, AlignStart = 18,
+		AlignEnd = 19, AlignParentStart = 20, AlignParentEnd = 21,
 	}
 
 	public partial class FrameLayout : ViewGroup
@@ -39,6 +40,8 @@ namespace Android.Widget
 
 	public partial class RelativeLayout : ViewGroup
 	{
+		public const int True = -1;
+
 		public RelativeLayout(Context context) : base(context) { }
 		public RelativeLayout(Context context, IAttributeSet attrs) : base(context, attrs) { }
 		public RelativeLayout(Context context, IAttributeSet attrs, int defStyle) : base(context, attrs, defStyle) { }
@@ -64,6 +67,8 @@ namespace Android.Widget
 					var name = "layout_" + char.ToLowerInvariant(rule.ToString()[0]) + rule.ToString().Substring(1);
 					if (rule == LayoutRules.LeftOf) name = "layout_toLeftOf";
 					if (rule == LayoutRules.RightOf) name = "layout_toRightOf";
+					if (rule == LayoutRules.StartOf) name = "layout_toStartOf";
+					if (rule == LayoutRules.EndOf) name = "layout_toEndOf";
 					var v = a.Android(name);
 					if (v == null) continue;
 					rules[(int)rule] = v == "true" ? -1 : v == "false" ? 0 : ResourceTable.ParseReference(v);

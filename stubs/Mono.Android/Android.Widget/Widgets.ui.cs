@@ -30,7 +30,7 @@ namespace Android.Widget
 		}
 
 		Drawable drawable;
-		public Drawable Drawable { get { return drawable; } }
+		public virtual Drawable Drawable { get { return drawable; } }
 		public virtual void SetImageDrawable(Drawable d) { drawable = d; }
 		public virtual void SetImageBitmap(Bitmap bm) { drawable = bm == null ? null : new BitmapDrawable(Resources, bm); }
 		public virtual void SetImageResource(int resId) { drawable = resId == 0 ? null : Drawable.FromResource(Resources, resId); }
@@ -46,18 +46,20 @@ namespace Android.Widget
 		{
 			readonly string name;
 			ScaleType(string name) { this.name = name; }
-			public static readonly ScaleType Center = new ScaleType("Center");
-			public static readonly ScaleType CenterCrop = new ScaleType("CenterCrop");
-			public static readonly ScaleType CenterInside = new ScaleType("CenterInside");
-			public static readonly ScaleType FitCenter = new ScaleType("FitCenter");
-			public static readonly ScaleType FitXy = new ScaleType("FitXy");
-			public static readonly ScaleType Matrix = new ScaleType("Matrix");
+			public static readonly ScaleType Matrix = new ScaleType("MATRIX");
+			public static readonly ScaleType FitXy = new ScaleType("FIT_XY");
+			public static readonly ScaleType FitStart = new ScaleType("FIT_START");
+			public static readonly ScaleType FitCenter = new ScaleType("FIT_CENTER");
+			public static readonly ScaleType FitEnd = new ScaleType("FIT_END");
+			public static readonly ScaleType Center = new ScaleType("CENTER");
+			public static readonly ScaleType CenterCrop = new ScaleType("CENTER_CROP");
+			public static readonly ScaleType CenterInside = new ScaleType("CENTER_INSIDE");
 			public override string ToString() { return name; }
 		}
 
-		ScaleType scaleType = ScaleType.FitCenter;
-		public virtual void SetScaleType(ScaleType type) { scaleType = type; }
-		public ScaleType GetScaleType() { return scaleType; }
+		public ScaleType ImageScaleType { get; private set; } = ScaleType.FitCenter;
+		public virtual void SetScaleType(ScaleType type) { ImageScaleType = type; }
+		public ScaleType GetScaleType() { return ImageScaleType; }
 		public virtual void SetAdjustViewBounds(bool adjust) { }
 		public virtual void SetColorFilter(Color color) { }
 	}

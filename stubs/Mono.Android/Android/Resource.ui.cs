@@ -12,7 +12,6 @@ namespace Android
 
 		public partial class Attribute
 		{
-			public const int ProgressBarStyle = 0x01010077;
 			public const int StateSelected = 0x010100a1;
 			public const int StatePressed = 0x010100a7;
 			public const int StateActivated = 0x010102fe;

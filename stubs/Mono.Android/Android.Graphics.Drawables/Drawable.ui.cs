@@ -60,12 +60,18 @@ namespace Android.Graphics.Drawables
 		{
 			get
 			{
-				if (bitmap == null && file != null) bitmap = BitmapFactory.DecodeFile(file);
+				if (bitmap == null && file != null) bitmap = Decode(file);
 				return bitmap;
 			}
 		}
-		public override int IntrinsicWidth { get { return Bitmap?.Width ?? -1; } }
-		public override int IntrinsicHeight { get { return Bitmap?.Height ?? -1; } }
+
+		/// <summary>BitmapFactory.DecodeFile (the engine's part of this assembly), found at run time so this file
+		/// builds on its own.</summary>
+		internal static Bitmap Decode(string file)
+		{
+			var m = typeof(Bitmap).Assembly.GetType("Android.Graphics.BitmapFactory")?.GetMethod("DecodeFile", new[] { typeof(string) });
+			return m == null ? null : (Bitmap)m.Invoke(null, new object[] { file });
+		}
 	}
 
 	public partial class TransitionDrawable : Drawable

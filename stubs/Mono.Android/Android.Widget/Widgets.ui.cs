@@ -39,7 +39,7 @@ namespace Android.Widget
 			if (uri == null) { drawable = null; return; }
 			var s = uri.ToString();
 			var path = s.StartsWith("file://") ? new System.Uri(s).LocalPath : s;
-			drawable = new BitmapDrawable(Resources, BitmapFactory.DecodeFile(path)) { ResourceName = System.IO.Path.GetFileName(path) };
+			drawable = new BitmapDrawable(Resources, BitmapDrawable.Decode(path)) { ResourceName = System.IO.Path.GetFileName(path) };
 		}
 
 		public sealed partial class ScaleType : Java.Lang.Object

@@ -7,6 +7,7 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Text.Json;
 using System.Text.RegularExpressions;
 using System.Xml.Linq;
 
@@ -43,9 +44,11 @@ namespace Android.Content.Res
 				loaded = true;
 				var asm = Android.StandIn.DeviceState.AppAssembly;
 				var dir = Android.StandIn.DeviceState.AppDirectory ?? (asm != null ? Path.GetDirectoryName(asm.Location) : AppContext.BaseDirectory);
+				var env = Environment.GetEnvironmentVariable("ANDROID_RES_DIR");
+				resDir = !string.IsNullOrEmpty(env) && Directory.Exists(env) ? env : FindResDir(dir) ?? FindResDir(AppContext.BaseDirectory);
 				LoadFromResourceClass(asm);
+				if (resDir != null) LoadJsonMap(Path.Combine(resDir, "resource-ids.json"));
 				LoadMapFiles(dir);
-				resDir = FindResDir(dir);
 				if (resDir != null) LoadValues(Path.Combine(resDir, "values"));
 			}
 		}
@@ -80,6 +83,40 @@ namespace Android.Content.Res
 				case "Dimension": return "dimen";
 				case "Boolean": return "bool";
 				default: return nested.ToLowerInvariant();
+			}
+		}
+
+		static readonly Dictionary<int, string> files = new Dictionary<int, string>();
+
+		/// <summary>The build's id map (Resources/resource-ids.json): {resources: [{id, type, name, resName, file, value}],
+		/// styleables: {name: {attrs, ids}}}.</summary>
+		static void LoadJsonMap(string path)
+		{
+			if (!File.Exists(path)) return;
+			using (var doc = JsonDocument.Parse(File.ReadAllText(path)))
+			{
+				if (doc.RootElement.TryGetProperty("resources", out var list))
+				{
+					foreach (var e in list.EnumerateArray())
+					{
+						var id = e.GetProperty("id").GetInt32();
+						var type = e.GetProperty("type").GetString();
+						var name = e.GetProperty("name").GetString();
+						Add(type, name, id);
+						if (e.TryGetProperty("resName", out var rn) && rn.ValueKind == JsonValueKind.String && rn.GetString() != name)
+							byName[Key(type, rn.GetString())] = id;
+						if (e.TryGetProperty("file", out var f) && f.ValueKind == JsonValueKind.String)
+							files[id] = Path.IsPathRooted(f.GetString()) ? f.GetString() : Path.Combine(resDir, f.GetString());
+						if (e.TryGetProperty("value", out var v) && v.ValueKind == JsonValueKind.String)
+							values[Key(type, name)] = v.GetString();
+					}
+				}
+				if (doc.RootElement.TryGetProperty("styleables", out var st))
+				{
+					foreach (var p in st.EnumerateObject())
+						if (p.Value.TryGetProperty("ids", out var ids))
+							styleables[p.Name] = ids.EnumerateArray().Select(x => unchecked((int)x.GetInt64())).ToArray();
+				}
 			}
 		}
 
@@ -145,7 +182,7 @@ namespace Android.Content.Res
 					if (name == null) continue;
 					var type = e.Name.LocalName == "item" ? (string)e.Attribute("type") ?? "item" : e.Name.LocalName;
 					if (type == "integer-array" || type == "string-array" || type == "declare-styleable" || type == "style") continue;
-					values[Key(type, name)] = UnescapeString(e.Value);
+					if (!values.ContainsKey(Key(type, name))) values[Key(type, name)] = UnescapeString(e.Value);
 				}
 			}
 		}
@@ -207,7 +244,10 @@ namespace Android.Content.Res
 		public static string FindFile(string type, string name)
 		{
 			EnsureLoaded();
-			if (resDir == null || name == null) return null;
+			if (name == null) return null;
+			var mapped = GetId(type, name);
+			if (mapped != 0 && files.TryGetValue(mapped, out var mf) && File.Exists(mf)) return mf;
+			if (resDir == null) return null;
 			foreach (var d in Directory.GetDirectories(resDir).Where(d => { var n = Path.GetFileName(d); return n == type || n.StartsWith(type + "-"); }).OrderBy(d => d.Length))
 			{
 				foreach (var f in Directory.GetFiles(d))
@@ -224,6 +264,7 @@ namespace Android.Content.Res
 		public static string FindFile(int id)
 		{
 			EnsureLoaded();
+			if (files.TryGetValue(id, out var f) && File.Exists(f)) return f;
 			return byId.TryGetValue(id, out var kv) ? FindFile(kv.Key, kv.Value) : null;
 		}
 

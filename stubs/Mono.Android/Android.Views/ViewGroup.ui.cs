@@ -93,6 +93,10 @@ namespace Android.Views
 
 		IViewParent IViewParent.Parent { get { return Parent; } }
 
+		/// <summary>Stand-in helper for the device: whether a child is on screen (a closed drawer, another pager
+		/// page are not).</summary>
+		public virtual bool IsChildOnScreen(View child) { return true; }
+
 		public virtual LayoutParams GenerateLayoutParams(IAttributeSet attrs) { return new LayoutParams(Context, attrs); }
 		protected virtual LayoutParams GenerateDefaultLayoutParams() { return new LayoutParams(LayoutParams.WrapContent, LayoutParams.WrapContent); }
 		protected virtual LayoutParams GenerateLayoutParams(LayoutParams p) { return p; }

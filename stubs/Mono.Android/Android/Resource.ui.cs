@@ -7,6 +7,7 @@ namespace Android
 		{
 			public const int Content = 0x01020002;
 			public const int Empty = 0x01020004;
+			public const int Home = 0x0102002c;
 			public const int List = 0x0102000a;
 		}
 

@@ -161,13 +161,13 @@ namespace Android.Support.V4.Widget
 			DrawerStateChanged?.Invoke(this, new DrawerStateChangedEventArgs(s));
 		}
 
-		/// <summary>Device helper: a finger drag of the drawer (opens the start drawer on a swipe right, closes on left).</summary>
-		public void DeviceSwipe(bool towardsEnd)
+		/// <summary>Device helper: a finger drag of the drawer (a swipe right opens the start drawer, left closes it).</summary>
+		public void DeviceSwipe(bool left)
 		{
 			var d = FindDrawer(GravityCompatStart) ?? FindDrawer(GravityCompatEnd);
 			if (d == null) return;
 			var isStart = Left((d.LayoutParameters as LayoutParams).Gravity);
-			var opening = isStart == towardsEnd;
+			var opening = isStart ? !left : left;
 			if (open.Contains(d) == opening) return;
 			State(StateDragging);
 			Move(d, opening);

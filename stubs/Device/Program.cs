@@ -49,6 +49,8 @@
 //   waitfor <text>               waits until the screen (as "screen" prints it) contains <text>; error on timeout
 //   waitgone <text>              waits until the screen no longer contains <text>; error on timeout
 //   timeout <ms>                 sets the waitfor/waitgone timeout (default 20000, or env DEVICE_TIMEOUT_MS)
+//                                (an action also fails when the UI thread does not come round to it within
+//                                env DEVICE_UI_TIMEOUT_MS, default 30000: the app blocks its UI thread)
 //   screen                       prints the screen between "--- screen" and "--- end":
 //                                  activity: <full class name> | (none) | (background) <name>
 //                                  stack: <bottom> > ... > <top>
@@ -275,7 +277,7 @@ namespace Device
 					catch (Exception e) { error = e; }
 					finally { done.Set(); }
 				});
-				done.Wait();
+				if (!done.Wait(UiTimeoutMs)) throw new DeviceError("the UI thread did not answer within " + UiTimeoutMs + " ms (the app blocks it)");
 			}
 			if (error != null) System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(error).Throw();
 			return result;
@@ -286,9 +288,22 @@ namespace Device
 		/// <summary>Lets what the action queued on the UI thread run (lifecycle steps, transactions, layout).</summary>
 		static void Settle()
 		{
-			for (int i = 0; i < 6; i++) ui.WaitForIdle();
+			for (int i = 0; i < 6; i++) WaitIdle();
 			OnUi(LayoutAll);
-			for (int i = 0; i < 3; i++) ui.WaitForIdle();
+			for (int i = 0; i < 3; i++) WaitIdle();
+		}
+
+		/// <summary>How long the UI thread may take to come round to the device's work (env DEVICE_UI_TIMEOUT_MS).</summary>
+		static readonly int UiTimeoutMs = int.TryParse(Environment.GetEnvironmentVariable("DEVICE_UI_TIMEOUT_MS"), out var ms) ? ms : 30000;
+
+		/// <summary>Waits until everything queued on the UI thread before now has run.</summary>
+		static void WaitIdle()
+		{
+			using (var done = new ManualResetEventSlim(false))
+			{
+				new Handler(ui).Post(() => done.Set());
+				if (!done.Wait(UiTimeoutMs)) throw new DeviceError("the UI thread did not answer within " + UiTimeoutMs + " ms (the app blocks it)");
+			}
 		}
 
 		static void LayoutAll()

@@ -106,7 +106,7 @@ namespace Android.Content.Res
 						if (e.TryGetProperty("resName", out var rn) && rn.ValueKind == JsonValueKind.String && rn.GetString() != name)
 							byName[Key(type, rn.GetString())] = id;
 						if (e.TryGetProperty("file", out var f) && f.ValueKind == JsonValueKind.String)
-							files[id] = Path.IsPathRooted(f.GetString()) ? f.GetString() : Path.Combine(resDir, f.GetString());
+							files[id] = MapFile(f.GetString());
 						if (e.TryGetProperty("value", out var v) && v.ValueKind == JsonValueKind.String)
 							values[Key(type, name)] = v.GetString();
 					}
@@ -118,6 +118,20 @@ namespace Android.Content.Res
 							styleables[p.Name] = ids.EnumerateArray().Select(x => unchecked((int)x.GetInt64())).ToArray();
 				}
 			}
+		}
+
+		/// <summary>A map's file path: absolute, or relative to the app folder (Resources/layout/x.axml) or to the resource folder.</summary>
+		static string MapFile(string f)
+		{
+			if (Path.IsPathRooted(f)) return f;
+			var app = Android.StandIn.DeviceState.AppDirectory ?? Path.GetDirectoryName(resDir);
+			foreach (var root in new[] { app, Path.GetDirectoryName(resDir), resDir })
+			{
+				if (root == null) continue;
+				var p = Path.Combine(root, f);
+				if (File.Exists(p)) return p;
+			}
+			return Path.Combine(resDir, f);
 		}
 
 		static readonly Regex rtxt = new Regex(@"^int\s+(\w+)\s+(\w+)\s+(0x[0-9a-fA-F]+|-?\d+)\s*$");

@@ -5,6 +5,7 @@
 // parent; <include layout="@layout/x"/> and <merge> are honoured; OnFinishInflate runs after the children.
 using System;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using System.Xml.Linq;
@@ -116,6 +117,46 @@ namespace Android.Views
 			}
 		}
 
+		/// <summary>The loaded assemblies and everything the app references (loaded here if needed), as the
+		/// view classes of a layout may live in a library nothing has touched yet.</summary>
+		static List<Assembly> Candidates()
+		{
+			var seen = new Dictionary<string, Assembly>();
+			foreach (var a in AppDomain.CurrentDomain.GetAssemblies().Where(a => !a.IsDynamic)) seen[a.GetName().Name] = a;
+			var queue = new Queue<Assembly>();
+			var app = Android.StandIn.DeviceState.AppAssembly ?? Assembly.GetEntryAssembly();
+			if (app != null) queue.Enqueue(app);
+			while (queue.Count > 0)
+			{
+				foreach (var r in queue.Dequeue().GetReferencedAssemblies())
+				{
+					if (seen.ContainsKey(r.Name) || r.Name.StartsWith("System") || r.Name.StartsWith("Microsoft") || r.Name == "netstandard" || r.Name == "mscorlib") continue;
+					try { var a = Assembly.Load(r); seen[r.Name] = a; queue.Enqueue(a); }
+					catch { seen[r.Name] = null; }
+				}
+			}
+			return seen.Values.Where(a => a != null).ToList();
+		}
+
+		/// <summary>Last resort: the assemblies in the app's folder that are not loaded yet.</summary>
+		static IEnumerable<Assembly> FolderAssemblies()
+		{
+			var loaded = new HashSet<string>(AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetName().Name));
+			var dirs = new[] { Android.StandIn.DeviceState.AppDirectory, AppContext.BaseDirectory }.Where(d => d != null && System.IO.Directory.Exists(d)).Distinct();
+			foreach (var dir in dirs)
+			{
+				foreach (var file in System.IO.Directory.GetFiles(dir, "*.dll"))
+				{
+					var name = System.IO.Path.GetFileNameWithoutExtension(file);
+					if (loaded.Contains(name) || name.StartsWith("System.") || name.StartsWith("Microsoft.")) continue;
+					Assembly a = null;
+					try { a = System.Runtime.Loader.AssemblyLoadContext.Default.LoadFromAssemblyPath(file); } catch { }
+					loaded.Add(name);
+					if (a != null) yield return a;
+				}
+			}
+		}
+
 		static readonly string[] frameworkPrefixes = { "Android.Widget.", "Android.Views.", "Android.Webkit." };
 
 		public static Type FindViewType(string name)
@@ -130,7 +171,7 @@ namespace Android.Views
 		static Type Search(string n)
 		{
 			{
-				var asms = AppDomain.CurrentDomain.GetAssemblies().Where(a => !a.IsDynamic).ToList();
+				var asms = Candidates();
 				if (!n.Contains("."))
 				{
 					foreach (var prefix in frameworkPrefixes)
@@ -147,6 +188,11 @@ namespace Android.Views
 				}
 				// Nested classes are written Outer$Inner in layouts.
 				foreach (var a in asms)
+				{
+					var t = a.GetType(n.Replace('$', '+'), false, true);
+					if (t != null && typeof(View).IsAssignableFrom(t)) return t;
+				}
+				foreach (var a in FolderAssemblies())
 				{
 					var t = a.GetType(n.Replace('$', '+'), false, true);
 					if (t != null && typeof(View).IsAssignableFrom(t)) return t;

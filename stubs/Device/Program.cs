@@ -42,7 +42,10 @@
 //   chooser <n|ok|cancel>        answers what the app handed to another app (share chooser, URL, e-mail, the most
 //                                recent first): cancel → Result.Canceled, anything else → Result.Ok (n is the pick,
 //                                printed only); the app comes back and gets OnActivityResult where it asked for one
+//   hud                          a tap on the shown HUD (its click callback); while a HUD is shown it covers the
+//                                screen: actions on views fail, and back only runs its cancel callback if any
 //   notification [id]            opens a posted notification (the newest without id): its intent is started
+//                                (an auto-cancel notification goes away)
 //   push <json | key=value ...>  delivers a push message to the app's GcmListenerService (OnMessageReceived with
 //                                from "device" and the pairs as string extras), on a background thread
 //   wait <ms>                    lets the phone run for <ms> milliseconds
@@ -116,6 +119,7 @@ namespace Device
 				Console.Error.WriteLine(inner);
 				return 1;
 			}
+			PrintCrashes();
 			output.WriteLine("ready");
 			string line;
 			while ((line = Console.In.ReadLine()) != null)
@@ -138,6 +142,9 @@ namespace Device
 				PrintCrashes();
 				output.WriteLine(status);
 			}
+			output.Flush();
+			// App threads (camera, timers) must not keep the phone running once the user is done.
+			Environment.Exit(0);
 			return 0;
 		}
 
@@ -385,13 +392,25 @@ namespace Device
 					{
 						HudRecord hud;
 						lock (DeviceState.Lock) hud = DeviceState.Hud;
-						if (hud != null && hud.CancelCallback != null)
+						if (hud != null)
 						{
+							// The HUD is a modal dialog: cancelable only where a cancel callback was given.
+							if (hud.CancelCallback == null) return;
 							lock (DeviceState.Lock) DeviceState.Hud = null;
 							hud.CancelCallback();
 							return;
 						}
 						ActivityTask.Back();
+					});
+					return;
+				case "hud":
+					Act(() =>
+					{
+						HudRecord hud;
+						lock (DeviceState.Lock) hud = DeviceState.Hud;
+						if (hud == null) throw new DeviceError("no HUD is shown");
+						if (hud.ClickCallback == null) throw new DeviceError("the HUD takes no tap");
+						hud.ClickCallback();
 					});
 					return;
 				case "home":
@@ -430,7 +449,7 @@ namespace Device
 							if (DeviceState.Notifications.Count == 0) throw new DeviceError("no notification");
 							id = rest.Length > 0 ? int.Parse(rest) : DeviceState.Notifications.Keys.Last();
 							if (!DeviceState.Notifications.TryGetValue(id, out n)) throw new DeviceError("no notification " + id);
-							DeviceState.Notifications.Remove(id);
+							if (n.AutoCancel) DeviceState.Notifications.Remove(id);
 						}
 						if (n.ContentIntent == null) throw new DeviceError("the notification has no intent");
 						n.ContentIntent.Send();
@@ -612,6 +631,8 @@ namespace Device
 		static View Find(string target)
 		{
 			if (string.IsNullOrEmpty(target)) throw new DeviceError("no target given");
+			lock (DeviceState.Lock)
+				if (DeviceState.Hud != null) throw new DeviceError("the HUD covers the screen (\"" + DeviceState.Hud.Status + "\")");
 			LayoutAll();
 			var views = Roots().SelectMany(r => Shown(r, 0)).Select(kv => kv.Key).ToList();
 			if (target.StartsWith("="))

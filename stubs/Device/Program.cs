@@ -33,8 +33,9 @@
 //                                its drawer (right opens the start drawer), a list/grid scrolls (up = later rows; down
 //                                at the top pulls to refresh where the list supports it); any other view gets a fling
 //                                (down, move, up over 400 px in 100 ms)
-//   back                         the back button: cancels a cancelable dialog or a HUD with a cancel callback, returns
-//                                from another app (its result: canceled), else the activity's OnBackPressed
+//   back                         the back button: a shown HUD takes it (runs its cancel callback, if any); else it
+//                                cancels a cancelable dialog, returns from another app (its result: canceled), or
+//                                goes to the activity's OnBackPressed
 //   home                         the home button: the app goes to the background (onPause/onStop, UI hidden)
 //   launch                       the launcher icon: brings the app back, or starts the MainLauncher when none is left
 //   dialog <answer>              answers the top dialog: a button by its text or by positive|negative|neutral, a list
@@ -57,8 +58,11 @@
 //   screen                       prints the screen between "--- screen" and "--- end":
 //                                  activity: <full class name> | (none) | (background) <name>
 //                                  stack: <bottom> > ... > <top>
+//                                  title: <activity title> (if set)
 //                                  then the shown views, indented by depth, each as
 //                                    view <Type> #<idName> "<text>" [flags]
+//                                  flags: checked|unchecked, disabled, alpha=0, progress=<p>/<max>,
+//                                  image=<drawable name|bitmap>, rows=<first>..<last>/<count> (lists; rows follow)
 //                                  (views with neither id nor text are left out; their children are kept), then
 //                                  dialog: <Type>, its lines ("title: ..", "message: ..", "button positive: ..",
 //                                  "item n: ..", "date: ..") and its views; hud: <kind> "<status>" [progress=n];

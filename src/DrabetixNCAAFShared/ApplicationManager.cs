@@ -11,7 +11,6 @@ using SelreBex.FacePaintSDKXamarin;
 using SelreBex.ValdaLio.Content;
 using SelreBex.IMWebServicesAppActionXamarin;
 using SelreBex.MiscUtilsXamarin;
-using SelreBex.PurchaseAPIGatewayXamarin;
 using SelreBex.ValdaLio;
 using SelreBex.ValdaLio.Gallery;
 using SelreBex.ProductManagerXamarin;
@@ -120,6 +119,14 @@ namespace SelreBex.DrabetixNCAAFShared
             {
                 PreferencesUtils.SetBoolPreference(HasUserBeenPromptedToEnableLocationKey, value);
             }
+        }
+
+        /// <summary>
+        /// True when the user has turned off sharing their location in the settings.
+        /// </summary>
+        public bool UserLocationOptedOut
+        {
+            get { return !SettingsViewManager.ShareLocation; }
         }
 
         #endregion
@@ -421,7 +428,7 @@ namespace SelreBex.DrabetixNCAAFShared
             // Community applies the list only when it holds two or more masks; other flavours
             // apply just the first. Either way the pending list is cleared, so one stored list is
             // applied at most once.
-            if (DrabetixNCAAFSharedConstants.Constants.AppFlavor == DrabetixNCAAFAppFlavor.Community)
+            if (DrabetixNCAAFSharedConstants.Constants.AppFlavor == AppFlavor.Community)
             {
                 if (MaskModelsToApply != null
                     && MaskModelsToApply.Count > 1)

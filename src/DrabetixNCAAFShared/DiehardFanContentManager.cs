@@ -2,20 +2,9 @@ using System.Threading.Tasks;
 using Serilog;
 using SelreBex.ValdaLio;
 using SelreBex.ValdaLio.Content;
-using SelreBex.ValdaLio.Video;
-using SelreBex.ValdaLio.MasterList;
-using SelreBex.ValdaLio.Teams;
-using SelreBex.ValdaLio.Expiring;
-using SelreBex.ValdaLio.News;
 using SelreBex.MiscUtilsXamarin;
-using SelreBex.IMWebServicesXamarin;
-using SelreBex.ValdaLio.PushNotification;
-using SelreBex.ValdaLio.Splash;
 using SelreBex.ProductManagerXamarin;
-using SelreBex.ValdaLio.Link;
-using SelreBex.ValdaLio.Deployment;
-using DrabetixNCAAFSharedConstants;
-using SelreBex.ValdaLio.Offers;
+using static SelreBex.DrabetixNCAAFShared.DrabetixNCAAFSharedConstants;
 
 namespace SelreBex.DrabetixNCAAFShared
 {

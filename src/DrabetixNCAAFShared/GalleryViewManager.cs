@@ -12,7 +12,7 @@ using SelreBex.CachedHttpDownloaderXamarin;
 using SelreBex.ValdaLio.Content;
 using SelreBex.ValdaLio.Gallery;
 using SelreBex.MiscUtilsXamarin;
-using DrabetixNCAAFSharedConstants;
+using static SelreBex.DrabetixNCAAFShared.DrabetixNCAAFSharedConstants;
 
 namespace SelreBex.DrabetixNCAAFShared
 {
@@ -79,7 +79,7 @@ namespace SelreBex.DrabetixNCAAFShared
             // The themes are keyed by display name and map to the server gallery ids. Without hall
             // of fame, only the localized "my gallery" entry exists.
             if (Constants.AppFlavorHasHallOfFame) {
-                if (Constants.AppFlavor == AppFlavor.NorvoMex) {
+                if (Constants.AppFlavor == AppFlavor.DieHardFan) {
                     this.GalleryThemes = new Dictionary<string, string> {
                         { GalleryTheme.LocalGallery.Value (), MyGalleryId },
                         { GalleryTheme.FanGallery.Value (), FanGalleryId },
@@ -241,7 +241,7 @@ namespace SelreBex.DrabetixNCAAFShared
                 // Off the phone platform, the user's resolution setting picks the URL first. Only
                 // the BandWidth setting falls through to the connectivity rules that phones always
                 // use.
-                if (Constants.RuntimeEnvironment != Platform.Phone) {
+                if (Constants.RuntimeEnvironment == RuntimeEnvironment.FreeplayKiosk) {
                     if (VideoPlayBackResolution == VideoPlaybackResolutonType.Low) {
                         url = remoteGalleryItem.media.lowRes.url;
                     }

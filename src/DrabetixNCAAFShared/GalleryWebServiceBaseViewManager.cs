@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 
 using SelreBex.AuthenticationManagerXamarin;
-using SelreBex.ContentManagerXamarin;
 using SelreBex.ValdaLio;
 using SelreBex.ValdaLio.Gallery;
 using SelreBex.MiscUtilsXamarin;

@@ -7,6 +7,8 @@ namespace SelreBex.DrabetixNCAAFShared
 	{
 		Production,
 		Staging,
-		Development
+		Development,
+		Live,
+		FreeplayKiosk
 	}
 }

@@ -116,7 +116,7 @@ namespace SelreBex.DrabetixNCAAFShared
 				ViewController.ShareMessenger();
 
 				// Record mode
-				var mediaType = ( ApplicationManager.Instance.RecordingManager.RecordingMode == RecordingMode.Snapshot ) ? GalleryMediaType.Picture : GalleryMediaType.Video;
+				var mediaType = ( ApplicationManager.Instance.RecordingManager.RecordingMode == RecordingMode.Snapshot ) ? GalleryMediaType.Image : GalleryMediaType.Video;
 
 				// End timed event
 				OnUserShared ( true, true, SharedFrom.ShareMessengerShare, mediaType, "com.facebook.messenger", string.Empty );

@@ -49,7 +49,7 @@ namespace SelreBex.DrabetixNCAAFShared
         {
             // Only these four flavours are handled; any other AppFlavor leaves AboutTheme null, so
             // callers must check before use.
-            switch (SelreBex.DrabetixNCAAFSharedConstants.Constants.AppFlavor) {
+            switch (DrabetixNCAAFSharedConstants.Constants.AppFlavor) {
 
                 case AppFlavor.DieHardFan:
                     AboutTheme = new AboutTheme {

@@ -1,6 +1,7 @@
 using Serilog;
 using System;
 using System.Collections.Generic;
+using SelreBex.ValdaLio.Content;
 namespace SelreBex.DrabetixNCAAFShared
 {
     /// <summary>

@@ -7,13 +7,8 @@ using System.Reactive.Linq;
 using System.Reactive.Subjects;
 using System.Reactive;
 using SelreBex.CameraManagerXamarin;
-using SelreBex.FaceDetectionManagerXamarin;
-using SelreBex.FacePaintManagerXamarin;
 using SelreBex.ValdaLio.Content;
-using SelreBex.ValdaLio.Preferences;
-using SelreBex.OrientationManagerXamarin;
 using SelreBex.RecordManagerXamarin;
-using SelreBex.TourManagerXamarin;
 using SelreBex.MiscUtilsXamarin;
 using SelreBex.ProductManagerXamarin;
 using Matrix = OpenTK.Matrix4;
@@ -21,10 +16,9 @@ using Plugin.Geolocator;
 using Plugin.Geolocator.Abstractions;
 using Serilog;
 using Microsoft.CSharp;
-using SelreBex.ActivityManagerXamarin;
 using Flurry.Analytics.Portable;
 
-namespace SelreBex.DrabetixSYTENIXShared
+namespace SelreBex.DrabetixNCAAFShared
 {
 	public class MainViewManager
 	{
@@ -90,7 +84,7 @@ namespace SelreBex.DrabetixSYTENIXShared
 
 			// Only this flavor has animated cheers, so only it restores or clears the animation on
 			// entry.
-			if (DrabetixSYTENIXSharedConstants.Constants.AppFlavor == AppFlavor.DrabetixSYTENIX)
+			if (DrabetixNCAAFSharedConstants.Constants.AppFlavor == AppFlavor.DieHardFan)
 			{
 				UpdateAnimation();
             }
@@ -244,7 +238,7 @@ namespace SelreBex.DrabetixSYTENIXShared
 
 			AnalyticsApi.LogEvent("Main-SwipeLeft");
 
-			if (DrabetixSYTENIXSharedConstants.Constants.AppFlavor != AppFlavor.DrabetixSYTENIX)
+			if (DrabetixNCAAFSharedConstants.Constants.AppFlavor != AppFlavor.DieHardFan)
 			{
 				HideTutorialOverlay();
 			}
@@ -258,7 +252,7 @@ namespace SelreBex.DrabetixSYTENIXShared
 
 			AnalyticsApi.LogEvent("Main-SwipeRight");
 
-			if (DrabetixSYTENIXSharedConstants.Constants.AppFlavor != AppFlavor.DrabetixSYTENIX)
+			if (DrabetixNCAAFSharedConstants.Constants.AppFlavor != AppFlavor.DieHardFan)
 			{
 				HideTutorialOverlay();
 			}
@@ -387,7 +381,7 @@ namespace SelreBex.DrabetixSYTENIXShared
 
 				// Resets the label to zero against the configured maximum before the recorder
 				// starts. With a 15 s maximum it reads "0:00 / 0:15".
-				var recordingTimerFormatString = string.Format(RecordingTimerFormatString, 0.ToString("D2"), DrabetixSYTENIXSharedConstants.Constants.MaxRecordingTimeInSeconds.ToString("D2"));
+				var recordingTimerFormatString = string.Format(RecordingTimerFormatString, 0.ToString("D2"), DrabetixNCAAFSharedConstants.Constants.MaxRecordingTimeInSeconds.ToString("D2"));
 				_ViewController.UpdateRecordTimerLabel(recordingTimerFormatString, 0f);
 
                 PreferencesUtils.SetBoolPreference(MessengerUserCaptureVideoKey, true);
@@ -495,7 +489,7 @@ namespace SelreBex.DrabetixSYTENIXShared
 		private void UpdateRecordingTimer()
 		{
 			var recordingTime = DateTime.Now - _RecordingStartTime;
-			var maxRecordingTime = new TimeSpan(0, 0, DrabetixSYTENIXSharedConstants.Constants.MaxRecordingTimeInSeconds);
+			var maxRecordingTime = new TimeSpan(0, 0, DrabetixNCAAFSharedConstants.Constants.MaxRecordingTimeInSeconds);
 
 			// Past the limit the recording is stopped, but this tick still formats and posts one
 			// more label update. Consumed seconds can then read one past the maximum, and progress
@@ -957,7 +951,7 @@ namespace SelreBex.DrabetixSYTENIXShared
 
 		private bool GetAnimationSettingStatus()
 		{
-			if (DrabetixSYTENIXSharedConstants.Constants.AppFlavor == AppFlavor.DrabetixSYTENIX)
+			if (DrabetixNCAAFSharedConstants.Constants.AppFlavor == AppFlavor.DieHardFan)
 			{
 				var status = ApplicationManager.Instance.SettingsViewManager.AnimatedCheers;
 				return status;

@@ -1,0 +1,7 @@
+namespace SelreBex.DrabetixNCAAFShared
+{
+	public interface IAppInfoGeneralInfoViewController
+	{
+		void Dismiss();
+	}
+}

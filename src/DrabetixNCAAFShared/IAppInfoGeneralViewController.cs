@@ -1,0 +1,7 @@
+namespace SelreBex.DrabetixNCAAFShared
+{
+	public interface IAppInfoGeneralViewController
+	{
+		void Dismiss();
+	}
+}

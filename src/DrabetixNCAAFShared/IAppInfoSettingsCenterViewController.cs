@@ -1,0 +1,8 @@
+namespace SelreBex.DrabetixNCAAFShared
+{
+	public interface IAppInfoSettingsCenterViewController
+	{
+		void WipeUserDefaults();
+		void Dismiss();
+	}
+}

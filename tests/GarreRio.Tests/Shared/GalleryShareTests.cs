@@ -1,0 +1,122 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using SelreBex.AuthenticationManagerXamarin;
+using SelreBex.DrabetixNCAAFShared;
+using SelreBex.MiscUtilsXamarin;
+using SelreBex.ValdaLio.Content;
+using SelreBex.ValdaLio.Gallery;
+using Xunit;
+
+namespace GarreRio.Tests.Shared
+{
+	/// <summary>
+	/// Sharing: a capture goes into the local gallery once per share screen; a public share asks first
+	/// (or not, once the user chose "always" on that screen) and signs in before uploading; the gallery
+	/// offers its three galleries.
+	/// </summary>
+	[Collection("SharedApp")]
+	public class GalleryShareTests
+	{
+		static TestApp StartedApp()
+		{
+			var app = new TestApp();
+			app.InitializeManagers();
+			var conference = new ConferenceModel { code = "SEC", teams = new List<TeamModel>() };
+			var team = new TeamModel { id = "ala-id", code = "ALA", school = "Alabama", conference = conference };
+			app.ContentManager.CurrentTeam = team;
+			app.MainViewManager.CurrentMasks = new List<MaskModel> { new MaskModel { id = "m1" } };
+			return app;
+		}
+
+		static string Capture()
+		{
+			var path = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".jpg");
+			File.WriteAllBytes(path, new byte[] { 0xFF, 0xD8, 0xFF, 0xD9 });
+			return path;
+		}
+
+		[Fact]
+		public void CaptureIsSavedToTheLocalGalleryOncePerShareScreen()
+		{
+			var app = StartedApp();
+			ViewRecorder share, age;
+			app.ShareViewManager.OnCreate();
+			app.ShareViewManager.OnEnter(ViewRecorder.Create<IShareViewController>(out share), ViewRecorder.Create<IAgeVerificationView>(out age));
+			var saved = app.GalleryManager.LocalGalleryItems.Count;
+
+			var capture = Capture();
+			app.ShareViewManager.OnShareButtonTapped(GalleryMediaType.Image, capture);
+			app.ShareViewManager.OnShareButtonTapped(GalleryMediaType.Image, capture);
+			Assert.Equal(2, share.Calls("ShowNativeShareView").Count);
+			Assert.Equal(saved + 1, app.GalleryManager.LocalGalleryItems.Count);
+			var item = app.GalleryManager.LocalGalleryItems[0];
+			Assert.Equal("ala-id", item.Team);
+			Assert.Equal(new List<string> { "m1" }, item.MaskIds);
+
+			// A capture that cannot be saved is not shared.
+			app.ShareViewManager.OnCreate();
+			app.ShareViewManager.OnShareButtonTapped(GalleryMediaType.Image, capture + ".gone");
+			Assert.Single(share.Calls("ShowSaveLocalGalleryFailedMessage"));
+			Assert.Equal(2, share.Calls("ShowNativeShareView").Count);
+			app.ShareViewManager.OnExit();
+		}
+
+		[Fact]
+		public void PublicUploadAsksFirstUnlessAlwaysWasChosenAndThenSignsIn()
+		{
+			var app = StartedApp();
+			var item = new LocalGalleryItem { MediaType = GalleryMediaType.Image, Team = "ala-id" };
+			var results = new List<bool>();
+
+			// No screen to ask on: the upload does not happen.
+			app.GalleryViewManager.VerifyAndUpload(SharedFrom.GalleryPublicShare, item, results.Add);
+			Assert.Equal(new[] { false }, results);
+
+			ViewRecorder gallery, age;
+			var view = ViewRecorder.Create<IGalleryViewController>(out gallery);
+			var alwaysKey = view.GetType().Name + "AlwaysShareRemotely";
+			PreferencesUtils.SetBoolPreference(alwaysKey, false);
+			app.GalleryViewManager.OnEnter(view, ViewRecorder.Create<IAgeVerificationView>(out age));
+
+			app.GalleryViewManager.VerifyAndUpload(SharedFrom.GalleryPublicShare, item, results.Add);
+			var prompt = gallery.Calls("ShowShareRemotelyPrompt")[0];
+			Assert.Equal("Join the Fan Gallery!", prompt[0]);
+			((Action<ShareRemotelyResult>)prompt[2])(ShareRemotelyResult.No);
+			Assert.Equal(new[] { false, true }, results);
+			Assert.Empty(gallery.Calls("ShowProgressOverlay"));
+
+			// Yes: this edition skips the age prompt and goes on to the sign-in.
+			app.GalleryViewManager.VerifyAndUpload(SharedFrom.GalleryPublicShare, item, results.Add);
+			((Action<ShareRemotelyResult>)gallery.Calls("ShowShareRemotelyPrompt")[1][2])(ShareRemotelyResult.Yes);
+			Assert.Equal("Authenticating", gallery.Calls("ShowProgressOverlay")[0][0]);
+			gallery.WaitFor("ShowAuthUI");
+			Assert.Empty(age.Calls("PromptUserForAge"));
+
+			// "Always" chosen earlier on this screen: no question.
+			PreferencesUtils.SetBoolPreference(alwaysKey, true);
+			app.GalleryViewManager.VerifyAndUpload(SharedFrom.GalleryPublicShare, item, results.Add);
+			Assert.Equal(2, gallery.Calls("ShowShareRemotelyPrompt").Count);
+			Assert.Equal(2, gallery.Calls("ShowProgressOverlay").Count);
+			PreferencesUtils.SetBoolPreference(alwaysKey, false);
+			app.GalleryViewManager.OnExit();
+		}
+
+		[Fact]
+		public void GalleryOffersMyFanAndHallOfFameGalleriesAndReloadsOnlyOnAChange()
+		{
+			var app = new TestApp();
+			ViewRecorder gallery, age;
+			app.GalleryViewManager.OnCreate();
+			app.GalleryViewManager.OnEnter(ViewRecorder.Create<IGalleryViewController>(out gallery), ViewRecorder.Create<IAgeVerificationView>(out age));
+			Assert.Equal(new[] { "MY GALLERY", "FAN GALLERY", "HALL OF FAME" }, app.GalleryViewManager.GalleryThemes.Keys);
+			Assert.True(app.GalleryViewManager.IsLocalGalleryTheme("MY GALLERY"));
+			Assert.False(app.GalleryViewManager.IsLocalGalleryTheme("HALL OF FAME"));
+
+			app.GalleryViewManager.OnGalleryThemeChanged("MY GALLERY").Wait();
+			app.GalleryViewManager.OnGalleryThemeChanged("MY GALLERY").Wait();
+			Assert.Equal(new object[] { true }, gallery.Calls("Reload").ConvertAll(a => a[0]));
+			app.GalleryViewManager.OnExit();
+		}
+	}
+}

@@ -1,0 +1,73 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using SelreBex.DrabetixNCAAFShared;
+using SelreBex.MiscUtilsXamarin;
+using SelreBex.ProductManagerXamarin;
+using SelreBex.ValdaLio;
+using SelreBex.ValdaLio.Content;
+using Xunit;
+
+namespace GarreRio.Tests.Shared
+{
+	/// <summary>
+	/// The camera screen's masks: a new team's first mask goes on at once, swipes step through the
+	/// team's masks (wrapping round), and each choice reaches the face-paint engine through the app.
+	/// </summary>
+	[Collection("SharedApp")]
+	public class MainViewTests
+	{
+		[Fact]
+		public void NewTeamsFirstMaskThenEachSwipedMaskReachesTheEngine()
+		{
+			var app = new TestApp();
+			app.Init();
+			app.InitializeNotifications();
+			var loaded = new List<string>();
+			app.FacePaintManager.LogInfo += line => { lock (loaded) loaded.Add(line); };
+			PreferencesUtils.SetBoolPreference("AnimatedCheers", true);
+
+			var dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"))).FullName;
+			var pack = new ContentPackModel { productType = ProductType.Free };
+			var masks = new[] { "m1", "m2", "m3" }.Select(id => {
+				var file = Path.Combine(dir, id + ".imbin");
+				File.WriteAllBytes(file, new byte[] { 1 });
+				return new MaskModel { id = id, name = id, category = "faces", filePath = file, pack = new WeakReference(pack), triggers = new List<TriggerModel>() };
+			}).ToList();
+			var cheer = new MaskModel { id = "c1", category = "other", filePath = masks[0].filePath, pack = new WeakReference(pack) };
+			typeof(ContentManager).GetProperty("Categories").SetValue(app.ContentManager, new List<CategoryModel> {
+				new CategoryModel { id = "faces", type = "mask" }, new CategoryModel { id = "cheers", type = "animation" } });
+			app.ContentManager.AllMasks.AddRange(masks);
+			app.ContentManager.AllMasks.Add(cheer);
+
+			Action<string> reaches = id => {
+				var line = "Loading mask: " + Path.Combine(dir, id + ".imbin");
+				var until = DateTime.UtcNow.AddSeconds(10);
+				while (true) {
+					lock (loaded)
+						if (loaded.Remove(line))
+							return;
+					Assert.True(DateTime.UtcNow < until, "the engine was not given " + id);
+					Thread.Sleep(20);
+				}
+			};
+
+			var conference = new ConferenceModel { code = "SEC", teams = new List<TeamModel>() };
+			app.ContentManager.CurrentTeam = new TeamModel { id = "ala-id", code = "ALA", school = "Alabama", conference = conference };
+			Assert.Equal(new[] { "m1", "m2", "m3" }, app.MainViewManager.AllMasks.Select(m => m.id));
+			Assert.Same(masks[0], app.MainViewManager.CurrentMask);
+			reaches("m1");
+
+			app.MainViewManager.OnSwipeLeft();
+			Assert.Equal(new[] { masks[1] }, app.MainViewManager.CurrentMasks);
+			reaches("m2");
+			app.MainViewManager.OnSwipeRight();
+			app.MainViewManager.OnSwipeRight();
+			Assert.Same(masks[2], app.MainViewManager.CurrentMask);
+			reaches("m1");
+			reaches("m3");
+		}
+	}
+}

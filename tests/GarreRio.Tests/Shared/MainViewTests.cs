@@ -14,7 +14,8 @@ namespace GarreRio.Tests.Shared
 {
 	/// <summary>
 	/// The camera screen's masks: a new team's first mask goes on at once, swipes step through the
-	/// team's masks (wrapping round), and each choice reaches the face-paint engine through the app.
+	/// team's masks (wrapping round), and each choice reaches the face-paint engine through the app;
+	/// the face scan reports the engine's calibration and marks the app calibrated when it succeeds.
 	/// </summary>
 	[Collection("SharedApp")]
 	public class MainViewTests
@@ -68,6 +69,28 @@ namespace GarreRio.Tests.Shared
 			Assert.Same(masks[2], app.MainViewManager.CurrentMask);
 			reaches("m1");
 			reaches("m3");
+		}
+
+		[Fact]
+		public void FaceScanShowsTheEnginesProgressAndMarksTheAppCalibratedOnSuccess()
+		{
+			var app = new TestApp();
+			app.Init();
+			ViewRecorder scan;
+			app.CalibrationViewManager.OnEnter(ViewRecorder.Create<ICalibrationViewController>(out scan));
+			Assert.Single(scan.Calls("ClearCalibrationProgress"));
+
+			app.FacePaintManager.CalibrationStarted();
+			app.FacePaintManager.CalibrationReset();
+			Assert.Equal("SCAN FAILED. PLEASE TRY AGAIN", scan.WaitFor("ShowCalibrationFailedMessage")[0]);
+			Assert.False(app.IsCalibrated);
+			app.FacePaintManager.CalibrationFinished();
+			Assert.True(app.IsCalibrated);
+			Assert.Equal(1.5, scan.WaitFor("ShowCalibrationFinishedProgressAndAutoDismissAfterDelay")[0]);
+			Assert.Single(scan.Calls("ShowCalibartionStartedProgress"));
+
+			app.CalibrationViewManager.OnExit();
+			Assert.Null(app.FacePaintManager.CalibrationStarted);
 		}
 	}
 }

@@ -125,7 +125,7 @@ namespace SelreBex.GarreRio
             var bitmap = BitmapFactory.DecodeFile(filename);
             if (mediaType == GalleryMediaType.Image)
             {
-                if (DrabetixNCAAFSharedConstants.Constants.AppFlavor == DrabetixNCAAFFlavor.Fan)
+                if (DrabetixNCAAFSharedConstants.Constants.AppFlavor == AppFlavor.DieHardFan)
                 {
                     // mediaType is already Image inside this branch, so this expression always
                     // yields ".jpg".

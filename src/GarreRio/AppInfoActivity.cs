@@ -2,7 +2,6 @@ using System;
 using Android.OS;
 using Android.Support.V4.Widget;
 using Android.Support.V7.App;
-using Android.Support.V7.Widget;
 using Android.Views;
 using Android.Widget;
 using SelreBex.DrabetixNCAAFShared;

@@ -25,7 +25,6 @@ using Plugin.Permissions;
 using Plugin.Permissions.Abstractions;
 using System.Threading.Tasks;
 using Flurry.Analytics.Portable;
-using SelreBex.AuditAppXamarin;
 
 namespace SelreBex.GarreRio {
     /// <summary>

@@ -6,7 +6,6 @@ using Android.Content;
 using SelreBex.MiscUtilsXamarin;
 using HockeyApp;
 using SelreBex.DrabetixNCAAFShared;
-using SelreBex.DrabetixNCAAFShared.Resources;
 using AuditApp.Android;
 using SelreBex.SerilogMobileXamarin;
 using SelreBex.CachedHttpDownloaderXamarin;

@@ -4,7 +4,7 @@ using Android.Content;
 using Android.Widget;
 using Android.Views;
 using Android.Graphics;
-using SelreBex.DrabetixSYTENIXShared;
+using SelreBex.DrabetixNCAAFShared;
 
 using SelreBex.ValdaLio.Gallery;
 using Serilog;
@@ -184,7 +184,7 @@ namespace SelreBex.GarreRio {
             // Only the Fan flavor offers the public gallery. Other flavors hide its buttons and
             // re-centre the three local buttons vertically, with try on in the middle and delete
             // on the right.
-            if (SelreBex.DrabetixSYTENIXShared.DrabetixSYTENIXSharedConstants.Constants.AppFlavor == SelreBex.DrabetixSYTENIXShared.DrabetixSYTENIXSharedConstants.AppFlavor.Fan) {
+            if (DrabetixNCAAFSharedConstants.Constants.AppFlavor == AppFlavor.DieHardFan) {
                 GallerySharePublicBackgroundImage.SetImageResource (Resource.Drawable.gallery_share_public_background);
             } else {
                 // Public Gallery :: Hide Share to Gallery Backgorund Image

@@ -138,7 +138,7 @@ namespace SelreBex.GarreRio
 					int previousRow = e.TotalItemCount;
 					bool success = false;
 
-					success = await ApplicationManager.Instance.GalleryViewManager.RefreshRemoteGallery(pullToRefresh:false, source:GalleryViewManager.RefreshSource.Scroll);
+					success = await ApplicationManager.Instance.GalleryViewManager.RefreshRemoteGallery(fullRefresh:false, refreshSource:GalleryViewManager.RefreshSource.Scroll);
 
 					if (success)
 					{
@@ -237,7 +237,7 @@ namespace SelreBex.GarreRio
 			// spinner.
 			if (_GalleryType == GalleryTypeExtensions.Value(GalleryViewManager.GalleryTheme.FanGallery))
 			{
-				success = await ApplicationManager.Instance.GalleryViewManager.RefreshRemoteGallery(pullToRefresh: true, source:GalleryViewManager.RefreshSource.PullToRefresh);
+				success = await ApplicationManager.Instance.GalleryViewManager.RefreshRemoteGallery(fullRefresh: true, refreshSource:GalleryViewManager.RefreshSource.PullToRefresh);
 				_GalleryItemAdapter.Reload();
 			}
 		

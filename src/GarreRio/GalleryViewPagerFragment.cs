@@ -14,7 +14,6 @@ using SelreBex.ValdaLio.Content;
 using PullToRefresharp.Android.Views;
 using PullToRefresharp.Android.Views.RefreshView;
 using PullToRefresharp.Android.Base;
-using SelreBex.IMStudioSDK;
 
 namespace SelreBex.GarreRio
 {
@@ -418,7 +417,7 @@ namespace SelreBex.GarreRio
             Teams = new List<TeamModel>(ApplicationManager.Instance.ContentManager.Teams);
             Teams.AddRange(ApplicationManager.Instance.ContentManager.OtherTeams);
 
-            TeamsListView.Adapter = new TeamsListViewAdapter(Activity, Teams, isHeaderViewVisible: true);
+            TeamsListView.Adapter = new TeamsListViewAdapter(Activity, Teams, allowSelection: true);
             // The list reopens scrolled to the team picked last time.
             TeamsListView.SetSelection(_TeamSelectedFromFilterPosition);
             TeamsListView.ItemClick -= TeamFilterItemClick;

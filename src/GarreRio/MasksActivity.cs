@@ -9,7 +9,6 @@ using Android.OS;
 using Android.Views;
 using Android.Widget;
 using Android.Content.PM;
-using FastAndroidCamera;
 
 namespace SelreBex.GarreRio
 {

@@ -70,7 +70,7 @@ namespace SelreBex.GarreRio
 
         public bool OnTouch(View v, MotionEvent e)
         {
-            if (DrabetixNCAAFSharedConstants.Constants.RuntimeEnvironment != DrabetixNCAAFSharedConstants.RuntimeEnvironments.Production)
+            if (DrabetixNCAAFSharedConstants.Constants.RuntimeEnvironment != RuntimeEnvironment.Production)
             {
                 // The tap result is ignored; the gesture detector alone decides whether the event
                 // is consumed.

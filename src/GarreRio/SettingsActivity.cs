@@ -6,7 +6,6 @@ using Android.Graphics.Drawables;
 using Android.OS;
 using Android.Support.V4.Content;
 using Android.Widget;
-using FastAndroidCamera;
 using SelreBex.MiscUtilsXamarin;
 using SelreBex.DrabetixNCAAFShared;
 using System;

@@ -13,7 +13,6 @@ using Android.Provider;
 using Android.Runtime;
 using Android.Support.V4.Content;
 using Android.Support.V7.App;
-using Android.Support.V7.Widget;
 using Android.Text;
 using Android.Text.Method;
 using Android.Views;

@@ -72,6 +72,10 @@ namespace SelreBex.MiscUtilsXamarin
 			OpenUrl(fbPageUrl);
 		}
 
+		public static void AlertToastWithText(Android.App.Activity activity, String text) {
+			Android.Widget.Toast.MakeText (activity, text, Android.Widget.ToastLength.Short).Show ();
+		}
+
 		/// <summary>
 		/// The key, not the message, selects the resource; the message is the fallback returned
 		/// when no such string exists.

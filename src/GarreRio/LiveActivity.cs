@@ -56,7 +56,7 @@ namespace SelreBex.GarreRio
             if (_FpsLayout != null)
             {
                 // if we're live, and we have an fps layout, hide it - we're not debug
-                if (DrabetixNCAAFSharedConstants.Constants.RuntimeEnvironment == RuntimeEnvironment.Live)
+                if (DrabetixNCAAFSharedConstants.Constants.RuntimeEnvironment == RuntimeEnvironment.Production)
                 {
                     _FpsLayout.Visibility = ViewStates.Gone;
                     // Setting the field to null turns off all diagnostics work in FrameAvailable.

@@ -47,7 +47,7 @@ namespace Android.Content.PM
 		/// <summary>Where the app's native libraries (libFacePaintSDK.so) sit: the app's base directory.</summary>
 		public string NativeLibraryDir
 		{
-			get { return AppContext.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar); }
+			get { return Android.StandIn.DeviceState.AppFolder.TrimEnd(Path.DirectorySeparatorChar); }
 		}
 
 		/// <summary>The manifest: env ANDROID_MANIFEST, else AndroidManifest.xml in the app's base directory.</summary>
@@ -57,7 +57,7 @@ namespace Android.Content.PM
 				var path = Environment.GetEnvironmentVariable("ANDROID_MANIFEST");
 				if (!string.IsNullOrEmpty(path))
 					return path;
-				return Path.Combine(AppContext.BaseDirectory, "AndroidManifest.xml");
+				return Path.Combine(Android.StandIn.DeviceState.AppFolder, "AndroidManifest.xml");
 			}
 		}
 

@@ -94,7 +94,7 @@ namespace Android.Content.Res
 				var dir = global::System.Environment.GetEnvironmentVariable("ANDROID_RES_DIR");
 				if (!string.IsNullOrEmpty(dir))
 					return dir;
-				return Path.Combine(AppContext.BaseDirectory, "Resources");
+				return Path.Combine(Android.StandIn.DeviceState.AppFolder, "Resources");
 			}
 		}
 
@@ -173,7 +173,7 @@ namespace Android.Content.Res
 				var dir = global::System.Environment.GetEnvironmentVariable("ANDROID_ASSETS_DIR");
 				if (!string.IsNullOrEmpty(dir))
 					return dir;
-				return Path.Combine(AppContext.BaseDirectory, "Assets");
+				return Path.Combine(Android.StandIn.DeviceState.AppFolder, "Assets");
 			}
 		}
 

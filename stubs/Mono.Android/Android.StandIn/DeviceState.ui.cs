@@ -47,6 +47,13 @@ namespace Android.StandIn
 		public static readonly List<Exception> Crashes = new List<Exception>();
 		public static System.Reflection.Assembly AppAssembly;
 		public static string AppDirectory;
+
+		/// <summary>The app's folder (its assembly, native libraries, manifest, Resources/ and Assets/): the one the device
+		/// loaded it from, else this program's own.</summary>
+		public static string AppFolder
+		{
+			get { return AppDirectory ?? System.AppContext.BaseDirectory; }
+		}
 		/// <summary>The screen size the device reports, in pixels (from the display metrics).</summary>
 		public static int ScreenWidth { get { return Android.Content.Res.Resources.System.DisplayMetrics.WidthPixels; } }
 		public static int ScreenHeight { get { return Android.Content.Res.Resources.System.DisplayMetrics.HeightPixels; } }

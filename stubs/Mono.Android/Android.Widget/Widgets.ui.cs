@@ -148,7 +148,8 @@ namespace Android.Widget
 		public Switch(Context context) : base(context) { }
 		public Switch(Context context, IAttributeSet attrs) : base(context, attrs) { }
 		public Switch(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr) { }
-		public Drawable TrackDrawable { get; set; }
+		/// <summary>The track; the theme gives a switch a plain one.</summary>
+		public Drawable TrackDrawable { get; set; } = new ColorDrawable(Color.Gray);
 		public Drawable ThumbDrawable { get; set; }
 	}
 

@@ -13,7 +13,7 @@ namespace Java.Lang
 		/// </summary>
 		public static void Load(string pathName)
 		{
-			string inAppFolder = Path.Combine(AppContext.BaseDirectory, Path.GetFileName(pathName));
+			string inAppFolder = Path.Combine(Android.StandIn.DeviceState.AppFolder, Path.GetFileName(pathName));
 			NativeLibrary.Load(File.Exists(inAppFolder) ? inAppFolder : pathName);
 		}
 	}

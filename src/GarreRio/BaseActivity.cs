@@ -12,7 +12,7 @@ using Application = Android.App.Application;
 
 namespace SelreBex.GarreRio
 {
-    public class BaseActivity : Android.Support.V4.App.FragmentActivity
+    public class BaseActivity : Activity
     {
         public BaseActivity()
         {

@@ -1,0 +1,193 @@
+using System;
+using System.Collections.Concurrent;
+using System.Diagnostics;
+using System.IO;
+using System.Text;
+using System.Threading;
+
+namespace GarreRio.Tests.Jobs
+{
+	/// <summary>A child program whose standard output is read line by line and whose standard error is kept.</summary>
+	sealed class ChildProcess : IDisposable
+	{
+		readonly Process _Process;
+		readonly BlockingCollection<string> _Lines = new BlockingCollection<string>();
+		readonly StringBuilder _Errors = new StringBuilder();
+
+		public ChildProcess(string dll, string args, params (string, string)[] env)
+		{
+			var info = new ProcessStartInfo("dotnet", "\"" + dll + "\" " + args) {
+				RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true, UseShellExecute = false,
+			};
+			foreach (var (name, value) in env)
+				info.Environment[name] = value;
+			_Process = Process.Start(info);
+			new Thread(() => {
+				string line;
+				while ((line = _Process.StandardOutput.ReadLine()) != null)
+					_Lines.Add(line);
+				_Lines.CompleteAdding();
+			}) { IsBackground = true }.Start();
+			_Process.ErrorDataReceived += (s, e) => { if (e.Data != null) lock (_Errors) _Errors.AppendLine(e.Data); };
+			_Process.BeginErrorReadLine();
+		}
+
+		/// <summary>The next line of standard output; throws when none comes within the timeout or the program ended.</summary>
+		public string ReadLine(int timeoutMs, string sofar)
+		{
+			string line;
+			try {
+				if (_Lines.TryTake(out line, timeoutMs))
+					return line;
+			} catch (InvalidOperationException) {
+			}
+			throw new TimeoutException((_Lines.IsCompleted ? "the program ended" : "no answer within " + timeoutMs + " ms")
+				+ "\n--- output so far\n" + sofar + "\n--- standard error (end)\n" + ErrorTail());
+		}
+
+		public void WriteLine(string line)
+		{
+			_Process.StandardInput.WriteLine(line);
+			_Process.StandardInput.Flush();
+		}
+
+		public string ErrorTail()
+		{
+			lock (_Errors) {
+				var text = _Errors.ToString();
+				return text.Length > 6000 ? text.Substring(text.Length - 6000) : text;
+			}
+		}
+
+		public void Dispose()
+		{
+			try {
+				if (!_Process.HasExited) {
+					_Process.Kill(true);
+					_Process.WaitForExit(5000);
+				}
+			} catch (InvalidOperationException) {
+			}
+			_Process.Dispose();
+		}
+	}
+
+	/// <summary>Where the built programs are: bin/&lt;cfg&gt;/net10.0 of each project, the configuration this test was built in.</summary>
+	static class Built
+	{
+		static readonly DirectoryInfo Here = new DirectoryInfo(AppContext.BaseDirectory.TrimEnd('/'));
+
+		public static string Repo {
+			get {
+				var dir = Here;
+				while (dir != null && !File.Exists(Path.Combine(dir.FullName, "GarreRio.sln")))
+					dir = dir.Parent;
+				return dir?.FullName ?? throw new InvalidOperationException("no GarreRio.sln above " + Here.FullName);
+			}
+		}
+
+		public static string Program(string folder, string name)
+		{
+			var path = Path.Combine(Repo, folder, name, "bin", Here.Parent.Name, Here.Name, name + ".dll");
+			return File.Exists(path) ? path : throw new FileNotFoundException("not built: " + path);
+		}
+
+		public static string NewFolder(string kind)
+		{
+			var dir = Path.Combine(Path.GetTempPath(), "garrerio-jobs", kind + "-" + Guid.NewGuid().ToString("N"));
+			Directory.CreateDirectory(dir);
+			return dir;
+		}
+	}
+
+	/// <summary>The web server (stubs/Backend) on a loopback port, with a fresh data folder; it can be stopped and started again on the same port.</summary>
+	sealed class BackendServer : IDisposable
+	{
+		readonly string _DataDir = Built.NewFolder("backend");
+		ChildProcess _Process;
+
+		public int Port { get; private set; }
+		public string Url => "http://127.0.0.1:" + Port;
+		public string DataDir => _DataDir;
+
+		public BackendServer() => Start();
+
+		public void Start()
+		{
+			_Process = new ChildProcess(Built.Program("stubs", "Backend"), "", ("PORT", Port.ToString()), ("BACKEND_DATA_DIR", _DataDir));
+			const string listening = "Backend listening on http://127.0.0.1:";
+			var output = new StringBuilder();
+			string line;
+			while (!(line = _Process.ReadLine(30000, output.ToString())).StartsWith(listening))
+				output.AppendLine(line);
+			Port = int.Parse(line.Substring(listening.Length).Split(' ')[0]);
+		}
+
+		public void Stop()
+		{
+			_Process?.Dispose();
+			_Process = null;
+		}
+
+		public void Dispose() => Stop();
+	}
+
+	/// <summary>
+	/// The phone (stubs/Device) running the built app against a backend, in a data folder of its own (fresh unless given).
+	/// <see cref="Run"/> sends one action and returns its output; it throws when the action's status is not "ok".
+	/// </summary>
+	sealed class DeviceSession : IDisposable
+	{
+		readonly ChildProcess _Process;
+
+		public string DataDir { get; }
+
+		/// <summary>What the device printed while booting, up to "ready".</summary>
+		public string BootOutput { get; }
+
+		public DeviceSession(BackendServer backend, string dataDir = null)
+		{
+			DataDir = dataDir ?? Built.NewFolder("device");
+			var tmp = Path.Combine(DataDir, "tmp");
+			Directory.CreateDirectory(tmp);
+			_Process = new ChildProcess(Built.Program("stubs", "Device"),
+				"--app \"" + Built.Program("src", "GarreRio") + "\" --data \"" + DataDir + "\"",
+				("IM_SERVER_URL", backend.Url), ("TMPDIR", tmp));
+			BootOutput = ReadAnswer(60000, "ready");
+		}
+
+		/// <summary>The action's output (crash lines included) without its status line; throws unless the status is "ok".</summary>
+		public string Run(string action, int timeoutMs = 60000)
+		{
+			var output = Send(action, timeoutMs);
+			if (!output.EndsWith("\nok\n") && output != "ok\n")
+				throw new InvalidOperationException(action + " → " + output + "--- standard error (end)\n" + _Process.ErrorTail());
+			return output.Substring(0, output.Length - 3);
+		}
+
+		/// <summary>The action's whole output, ending with its status line ("ok" or "error: ...").</summary>
+		public string Send(string action, int timeoutMs = 60000)
+		{
+			_Process.WriteLine(action);
+			return ReadAnswer(timeoutMs, null);
+		}
+
+		/// <summary>The device's log (standard error: the app's console output), its last part.</summary>
+		public string Log => _Process.ErrorTail();
+
+		string ReadAnswer(int timeoutMs, string end)
+		{
+			var output = new StringBuilder();
+			while (true) {
+				var line = _Process.ReadLine(timeoutMs, output.ToString());
+				output.Append(line).Append('\n');
+				if (end != null ? line == end || line.StartsWith("error: ") : line == "ok" || line.StartsWith("error: "))
+					return end != null && line != end
+						? throw new InvalidOperationException("boot: " + output + "\n--- standard error (end)\n" + _Process.ErrorTail())
+						: output.ToString();
+			}
+		}
+
+		public void Dispose() => _Process.Dispose();
+	}
+}

@@ -44,20 +44,20 @@ namespace Android.Content.PM
 			get { return Android.App.Application.DeviceDataDir; }
 		}
 
-		/// <summary>Where the app's native libraries (libFacePaintSDK.so) sit: the app's base directory.</summary>
+		/// <summary>Where the app's native libraries (libFacePaintSDK.so) sit: the app's folder (the device's --app), else the base directory.</summary>
 		public string NativeLibraryDir
 		{
-			get { return AppContext.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar); }
+			get { return (Android.StandIn.DeviceState.AppDirectory ?? AppContext.BaseDirectory).TrimEnd(Path.DirectorySeparatorChar); }
 		}
 
-		/// <summary>The manifest: env ANDROID_MANIFEST, else AndroidManifest.xml in the app's base directory.</summary>
+		/// <summary>The manifest: env ANDROID_MANIFEST, else AndroidManifest.xml in the app's folder (or base directory).</summary>
 		public static string ManifestPath
 		{
 			get {
 				var path = Environment.GetEnvironmentVariable("ANDROID_MANIFEST");
 				if (!string.IsNullOrEmpty(path))
 					return path;
-				return Path.Combine(AppContext.BaseDirectory, "AndroidManifest.xml");
+				return Path.Combine(Android.StandIn.DeviceState.AppDirectory ?? AppContext.BaseDirectory, "AndroidManifest.xml");
 			}
 		}
 

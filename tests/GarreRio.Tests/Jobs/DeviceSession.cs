@@ -165,6 +165,13 @@ namespace GarreRio.Tests.Jobs
 			return output.Substring(0, output.Length - 3);
 		}
 
+		/// <summary>Waits until the screen shows the text, and returns the screen.</summary>
+		public string WaitFor(string text)
+		{
+			Run("waitfor " + text);
+			return Run("screen");
+		}
+
 		/// <summary>The action's whole output, ending with its status line ("ok" or "error: ...").</summary>
 		public string Send(string action, int timeoutMs = 60000)
 		{

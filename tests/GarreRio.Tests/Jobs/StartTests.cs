@@ -1,0 +1,71 @@
+using System.IO;
+using System.Linq;
+using Xunit;
+
+namespace GarreRio.Tests.Jobs
+{
+	/// <summary>The app starts on the device and reaches the main camera screen.</summary>
+	public class StartTests
+	{
+		const string Teams = "activity: SelreBex.GarreRio.TeamsActivity";
+		const string Calibration = "activity: SelreBex.GarreRio.CalibrationActivity";
+		const string Main = "activity: SelreBex.GarreRio.MainActivity";
+
+		[Fact]
+		public void FirstStartAsksForATeamAndTheSecondDoesNot()
+		{
+			using (var backend = new BackendServer()) {
+				string data;
+				using (var device = new DeviceSession(backend)) {
+					data = device.DataDir;
+					Assert.Contains("#splash_image_view image=testHome", device.Run("screen"));
+					// The second image fades in, then the info shows.
+					Assert.Contains("#splash_image_view image=TransitionDrawable", device.WaitFor("#splash_info_container"));
+
+					var teams = device.WaitFor(Teams);
+					Assert.Contains("\"HARBOR STATE UNIVERSITY\"", teams);
+					device.Run("pick ACTIVITY_TEAMS_LIST 0");
+					device.WaitFor(Calibration);
+
+					// The team's manifest and every free mask of it are in the packs folder.
+					var packs = Directory.GetFiles(Path.Combine(data, "files", "packs"), "*", SearchOption.AllDirectories).Select(Path.GetFileName).ToList();
+					Assert.Contains("hrb_stripes.imbin", packs);
+					Assert.Contains("hrb_cheeks.imbin", packs);
+					Assert.DoesNotContain("bay_stripes.imbin", packs);
+
+					device.Run("tap closeButton");
+					device.WaitFor(Main);
+					Assert.Contains(Main, device.WaitFor("#LiveImageView image=bitmap"));
+
+					// The engine got the team's first mask.
+					var log = string.Join("\n", Directory.GetFiles(Path.Combine(data, "cache", "Logs")).Select(File.ReadAllText));
+					Assert.Contains("hrb_stripes.imbin", log);
+				}
+
+				using (var device = new DeviceSession(backend, data)) {
+					Assert.Contains("stack: MainActivity > CalibrationActivity", device.WaitFor(Calibration));
+				}
+			}
+		}
+
+		[Fact]
+		public void SplashAsksToRetryUntilTheServerAnswersThenShowsItsMessage()
+		{
+			using (var backend = new BackendServer()) {
+				backend.Stop();
+				using (var device = new DeviceSession(backend)) {
+					Assert.Contains("message: You must be connected to the internet", device.WaitFor("You must be connected"));
+					// The server comes back with a message for this start.
+					File.WriteAllText(Path.Combine(backend.DataDir, "appactions.json"), "[{\"_id\": \"welcome\", \"brand\": \"sports\", "
+						+ "\"location\": \"startup\", \"platform\": \"android\", \"verb\": \"Message\", \"text\": {\"en\": \"Kickoff at noon\"}, "
+						+ "\"allowCancel\": true, \"okAction\": \"\", \"maxDisplay\": 0}]");
+					backend.Start();
+					device.Run("dialog OK");
+					Assert.Contains("message: Kickoff at noon", device.WaitFor("Kickoff at noon"));
+					device.Run("dialog Cancel");
+					device.WaitFor(Teams);
+				}
+			}
+		}
+	}
+}

@@ -27,11 +27,9 @@ namespace GarreRio.Tests.Jobs
 					device.Run("pick ACTIVITY_TEAMS_LIST 0");
 					device.WaitFor(Calibration);
 
-					// The team's manifest and every free mask of it are in the packs folder.
-					var packs = Directory.GetFiles(Path.Combine(data, "files", "packs"), "*", SearchOption.AllDirectories).Select(Path.GetFileName).ToList();
-					Assert.Contains("hrb_stripes.imbin", packs);
-					Assert.Contains("hrb_cheeks.imbin", packs);
-					Assert.DoesNotContain("bay_stripes.imbin", packs);
+					// Every free mask of the team is in the packs folder; the pack for sale is not.
+					var packs = Directory.GetFiles(Path.Combine(data, "files", "packs"), "*", SearchOption.AllDirectories).Select(Path.GetFileName);
+					Assert.Equal(new[] { "hrb_cheeks.imbin", "hrb_roar.imbin", "hrb_stripes.imbin", "hrb_tint.imbin" }, packs.OrderBy(x => x));
 
 					device.Run("tap closeButton");
 					device.WaitFor(Main);
@@ -39,7 +37,7 @@ namespace GarreRio.Tests.Jobs
 
 					// The engine got the team's first mask.
 					var log = string.Join("\n", Directory.GetFiles(Path.Combine(data, "cache", "Logs")).Select(File.ReadAllText));
-					Assert.Contains("hrb_stripes.imbin", log);
+					Assert.Contains("Loading mask: " + Path.Combine(data, "files", "packs", "Harbor State", "Stripes", "hrb_stripes.imbin"), log);
 				}
 
 				using (var device = new DeviceSession(backend, data)) {

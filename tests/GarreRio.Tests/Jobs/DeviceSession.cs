@@ -134,16 +134,13 @@ namespace GarreRio.Tests.Jobs
 
 	/// <summary>
 	/// The phone (stubs/Device) running the built app against a backend, in a data folder of its own (fresh unless given).
-	/// <see cref="Run"/> sends one action and returns its output; it throws when the action's status is not "ok".
+	/// <see cref="Run"/> sends one action and returns its output; it throws when the status is not "ok" or the app crashed.
 	/// </summary>
 	sealed class DeviceSession : IDisposable
 	{
 		readonly ChildProcess _Process;
 
 		public string DataDir { get; }
-
-		/// <summary>What the device printed while booting, up to "ready".</summary>
-		public string BootOutput { get; }
 
 		public DeviceSession(BackendServer backend, string dataDir = null)
 		{
@@ -153,15 +150,15 @@ namespace GarreRio.Tests.Jobs
 			_Process = new ChildProcess(Built.Program("stubs", "Device"),
 				"--app \"" + Built.Program("src", "GarreRio") + "\" --data \"" + DataDir + "\"",
 				("IM_SERVER_URL", backend.Url), ("TMPDIR", tmp));
-			BootOutput = ReadAnswer(60000, "ready");
+			Check("boot", ReadAnswer(60000), "ready");
 		}
 
-		/// <summary>The action's output (crash lines included) without its status line; throws unless the status is "ok".</summary>
+		/// <summary>The action's output without its status line.</summary>
 		public string Run(string action, int timeoutMs = 60000)
 		{
-			var output = Send(action, timeoutMs);
-			if (!output.EndsWith("\nok\n") && output != "ok\n")
-				throw new InvalidOperationException(action + " → " + output + "--- standard error (end)\n" + _Process.ErrorTail());
+			_Process.WriteLine(action);
+			var output = ReadAnswer(timeoutMs);
+			Check(action, output, "ok");
 			return output.Substring(0, output.Length - 3);
 		}
 
@@ -172,27 +169,22 @@ namespace GarreRio.Tests.Jobs
 			return Run("screen");
 		}
 
-		/// <summary>The action's whole output, ending with its status line ("ok" or "error: ...").</summary>
-		public string Send(string action, int timeoutMs = 60000)
-		{
-			_Process.WriteLine(action);
-			return ReadAnswer(timeoutMs, null);
-		}
-
-		/// <summary>The device's log (standard error: the app's console output), its last part.</summary>
-		public string Log => _Process.ErrorTail();
-
-		string ReadAnswer(int timeoutMs, string end)
+		/// <summary>The lines up to the status line ("ready", "ok" or "error: ..."), that one included.</summary>
+		string ReadAnswer(int timeoutMs)
 		{
 			var output = new StringBuilder();
-			while (true) {
-				var line = _Process.ReadLine(timeoutMs, output.ToString());
+			string line;
+			do {
+				line = _Process.ReadLine(timeoutMs, output.ToString());
 				output.Append(line).Append('\n');
-				if (end != null ? line == end || line.StartsWith("error: ") : line == "ok" || line.StartsWith("error: "))
-					return end != null && line != end
-						? throw new InvalidOperationException("boot: " + output + "\n--- standard error (end)\n" + _Process.ErrorTail())
-						: output.ToString();
-			}
+			} while (line != "ready" && line != "ok" && !line.StartsWith("error: "));
+			return output.ToString();
+		}
+
+		void Check(string action, string output, string status)
+		{
+			if (!("\n" + output).EndsWith("\n" + status + "\n") || ("\n" + output).Contains("\ncrash: "))
+				throw new InvalidOperationException(action + " → " + output + "--- standard error (end)\n" + _Process.ErrorTail());
 		}
 
 		public void Dispose() => _Process.Dispose();

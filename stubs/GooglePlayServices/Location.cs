@@ -2,8 +2,6 @@
 // Android.Gms.Location): the fused provider's last known location. The phone stays at one place,
 // the same as Plugin.Geolocator's stand-in: env ANDROID_GPS_POSITION ("latitude,longitude"), by
 // default Bryant-Denny Stadium, Tuscaloosa; ANDROID_GPS_POSITION=off means no location (null).
-using System;
-using System.Globalization;
 using Android.Gms.Common.Apis;
 
 namespace Android.Gms.Location
@@ -28,21 +26,10 @@ namespace Android.Gms.Location
 				throw new Java.Lang.IllegalStateException("GoogleApiClient is not connected yet.");
 			if (!client.Has(LocationServices.API))
 				throw new Java.Lang.IllegalArgumentException("GoogleApiClient is not configured to use the LocationServices.API Api.");
-			var value = Environment.GetEnvironmentVariable("ANDROID_GPS_POSITION");
-			if (string.IsNullOrWhiteSpace(value))
-				value = "33.2083,-87.5504";
-			var parts = value.Split(',');
-			double latitude, longitude;
-			if (parts.Length < 2
-				|| !double.TryParse(parts[0].Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out latitude)
-				|| !double.TryParse(parts[1].Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out longitude))
-				return null;
-			return new Android.Locations.Location("fused") {
-				Latitude = latitude,
-				Longitude = longitude,
-				Accuracy = 100,
-				Time = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds(),
-			};
+			var fix = Android.Locations.Location.DeviceFix("fused");
+			if (fix != null)
+				fix.Accuracy = 100;
+			return fix;
 		}
 	}
 }

@@ -2,7 +2,6 @@
 // env ANDROID_GPS_POSITION ("latitude,longitude"), by default Bryant-Denny Stadium, Tuscaloosa;
 // ANDROID_GPS_POSITION=off means no fix, and GetPositionAsync then times out.
 using System;
-using System.Globalization;
 using System.Threading.Tasks;
 using Plugin.Geolocator.Abstractions;
 
@@ -66,16 +65,8 @@ namespace Plugin.Geolocator
 
 		static Position ReadFix()
 		{
-			var value = Environment.GetEnvironmentVariable("ANDROID_GPS_POSITION");
-			if (string.IsNullOrWhiteSpace(value))
-				value = "33.2083,-87.5504";
-			var parts = value.Split(',');
-			double latitude, longitude;
-			if (parts.Length < 2
-				|| !double.TryParse(parts[0].Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out latitude)
-				|| !double.TryParse(parts[1].Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out longitude))
-				return null;
-			return new Position(latitude, longitude);
+			var fix = Android.Locations.Location.DeviceFix("gps");
+			return fix == null ? null : new Position(fix.Latitude, fix.Longitude);
 		}
 
 		public async Task<Position> GetPositionAsync(int timeoutMilliseconds = -1, System.Threading.CancellationToken? token = null, bool includeHeading = false)

@@ -20,24 +20,25 @@ namespace GarreRio.Tests.Content
 	[Collection("ContentManager")]
 	public class ContentManagerTests : IDisposable
 	{
-		readonly WebServer _Server = new WebServer();
-		readonly string _PacksDir = Path.Combine(Path.GetTempPath(), "garrerio-packs-" + Guid.NewGuid().ToString("N"));
+		readonly LoopbackServer _Server = new LoopbackServer();
+		readonly IDisposable _SportsApi;
+		readonly string _PacksDir = Temp.Folder("packs");
 
 		public ContentManagerTests()
 		{
-			SportsBallConstants.ApiBaseUrl = _Server.Url + "/api/sports";
+			_SportsApi = _Server.ServeSportsApi();
 		}
 
 		public void Dispose()
 		{
+			_SportsApi.Dispose();
 			_Server.Dispose();
-			if (Directory.Exists(_PacksDir))
-				Directory.Delete(_PacksDir, true);
+			Directory.Delete(_PacksDir, true);
 		}
 
 		ContentManager NewContentManager()
 		{
-			var products = new ProductManagerAndroid("public-key", "content-tests-" + Guid.NewGuid(), _Server.Url + "/api/iap/v1/verify", "NCAAF", "secret", false);
+			var products = new ProductManagerAndroid("public-key", "content-tests-" + Guid.NewGuid(), _Server.Url + "api/iap/v1/verify", "NCAAF", "secret", false);
 			return new ContentManager("NCAAF", _PacksDir, products, new ContentJson.TestAppStringsFactory(), ContentManager.PurchaseLevel.Packs);
 		}
 
@@ -89,14 +90,14 @@ namespace GarreRio.Tests.Content
 			_Server.Answer("/api/sports/v2/leagues/NCAAF", "{\"name\":\"College Football\",\"code\":\"NCAAF\",\"conferences\":[]}");
 			Assert.False(LoadLeague(NewContentManager()));
 
-			SportsBallConstants.ApiBaseUrl = _Server.Url + "/api/elsewhere";
+			SportsBallConstants.ApiBaseUrl = _Server.Url + "api/elsewhere";
 			Assert.False(LoadLeague(NewContentManager()));
 		}
 
 		[Fact]
 		public void ManifestDownloadsTheFreeMasksThenMakesTheTeamCurrent()
 		{
-			var files = _Server.Url + "/files";
+			var files = _Server.Url + "files";
 			_Server.Answer("/api/sports/v2/leagues/NCAAF", ContentJson.League);
 			_Server.Answer("/api/sports/v2/NCAAF/CST/HRB/monolithic", ContentJson.Manifest(files));
 			foreach (var mask in new[] { "m-war:war.imbin", "m-stripes:stripes.imbin", "m-tint:tint.osgb", "m-cheeks:cheeks.imbin" }) {

@@ -14,7 +14,7 @@ namespace GarreRio.Tests.FacePaint
 	public class FacePaintManagerTests
 	{
 		// An I420 frame of one colour, as the camera manager hands it on after rotating.
-		static byte[] I420(int width, int height, byte y, byte u, byte v)
+		internal static byte[] I420(int width, int height, byte y, byte u, byte v)
 		{
 			var frame = new byte[width * height * 3 / 2];
 			Array.Fill(frame, y, 0, width * height);
@@ -23,7 +23,7 @@ namespace GarreRio.Tests.FacePaint
 			return frame;
 		}
 
-		static void Hand(FacePaintManager manager, byte[] frame, int width, int height)
+		internal static void Hand(FacePaintManager manager, byte[] frame, int width, int height)
 		{
 			var pin = GCHandle.Alloc(frame, GCHandleType.Pinned);
 			try

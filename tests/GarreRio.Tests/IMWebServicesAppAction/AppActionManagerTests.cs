@@ -108,7 +108,7 @@ namespace GarreRio.Tests.IMWebServicesAppAction
 		[Fact]
 		public void FailedOrUnreadableStartupActionGivesNull()
 		{
-			using (var server = new LoopbackServer("not found", null, 404))
+			using (var server = new LoopbackServer("not found", 404))
 				Assert.Null(FetchStartupAction(server));
 			using (var server = new LoopbackServer("{\"_id\":"))
 				Assert.Null(FetchStartupAction(server));

@@ -91,19 +91,12 @@ namespace GarreRio.Tests.Jobs
 			var path = Path.Combine(Repo, folder, name, "bin", Here.Parent.Name, Here.Name, name + ".dll");
 			return File.Exists(path) ? path : throw new FileNotFoundException("not built: " + path);
 		}
-
-		public static string NewFolder(string kind)
-		{
-			var dir = Path.Combine(Path.GetTempPath(), "garrerio-jobs", kind + "-" + Guid.NewGuid().ToString("N"));
-			Directory.CreateDirectory(dir);
-			return dir;
-		}
 	}
 
 	/// <summary>The web server (stubs/Backend) on a loopback port, with a fresh data folder; it can be stopped and started again on the same port.</summary>
 	sealed class BackendServer : IDisposable
 	{
-		readonly string _DataDir = Built.NewFolder("backend");
+		readonly string _DataDir = Temp.Folder("backend");
 		ChildProcess _Process;
 
 		public int Port { get; private set; }
@@ -144,7 +137,7 @@ namespace GarreRio.Tests.Jobs
 
 		public DeviceSession(BackendServer backend, string dataDir = null)
 		{
-			DataDir = dataDir ?? Built.NewFolder("device");
+			DataDir = dataDir ?? Temp.Folder("device");
 			var tmp = Path.Combine(DataDir, "tmp");
 			Directory.CreateDirectory(tmp);
 			_Process = new ChildProcess(Built.Program("stubs", "Device"),

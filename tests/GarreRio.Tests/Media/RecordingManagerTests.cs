@@ -1,11 +1,10 @@
 using System;
 using System.IO;
-using System.Runtime.InteropServices;
 using System.Threading;
 using Android.Graphics;
 using SelreBex.FacePaintSDKXamarin;
 using SelreBex.RecordManagerXamarin;
-using SelreBex.swig.FacePaintSDK;
+using GarreRio.Tests.FacePaint;
 using SkiaSharp;
 using Xunit;
 
@@ -29,18 +28,7 @@ namespace GarreRio.Tests.Media
 		/// <summary>Hands the engine a dark grey camera frame (I420), as the camera manager does.</summary>
 		static void Film(FacePaintManager engine)
 		{
-			var frame = new byte[Width * Height * 3 / 2];
-			Array.Fill(frame, (byte)40, 0, Width * Height);
-			Array.Fill(frame, (byte)128, Width * Height, Width * Height / 2);
-			var pin = GCHandle.Alloc(frame, GCHandleType.Pinned);
-			try
-			{
-				engine.ProcessVideoSample(pin.AddrOfPinnedObject(), IImage.Format.YUV_IYUV, Width, Height);
-			}
-			finally
-			{
-				pin.Free();
-			}
+			FacePaintManagerTests.Hand(engine, FacePaintManagerTests.I420(Width, Height, 40, 128, 128), Width, Height);
 		}
 
 		[Fact]

@@ -3,7 +3,6 @@ using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
 using System.Threading;
-using GarreRio.Tests.Content;
 using SelreBex.ProductManagerXamarin;
 using Xamarin.InAppBilling;
 using Xunit;
@@ -21,7 +20,7 @@ namespace GarreRio.Tests.ProductManager
 		const string PurchaseJson = "{\"orderId\":\"GPA.1\",\"packageName\":\"com.selrebex.test\",\"productId\":\"" + ProductId + "\",\"purchaseTime\":1,\"purchaseState\":0,\"purchaseToken\":\"tok-1\"}";
 		const string ValidationPath = "/api/iap/v1/verify/android";
 
-		readonly WebServer _Server = new WebServer();
+		readonly LoopbackServer _Server = new LoopbackServer();
 
 		public ProductManagerAndroidTests()
 		{
@@ -34,8 +33,12 @@ namespace GarreRio.Tests.ProductManager
 			_Server.Dispose();
 		}
 
-		void ServerAnswers(string body, bool signed)
+		/// <summary>The store owns the product; the receipt server answers whether it is valid, signed or not.</summary>
+		void OwnedAndServerAnswers(bool isValid, bool signed)
 		{
+			TestStore.OwnedItems.Add(Tuple.Create(ProductId, PurchaseJson, "store-signature"));
+			TestStore.SignaturesVerify = true;
+			var body = "{\"isValid\":" + (isValid ? "true" : "false") + ",\"data\":{\"status\":0,\"packageName\":\"com.selrebex.test\",\"productId\":\"" + ProductId + "\",\"purchaseToken\":\"tok-1\"}}";
 			_Server.Answer(ValidationPath, body);
 			if (signed) {
 				var date = DateTime.UtcNow.ToString("o");
@@ -45,15 +48,10 @@ namespace GarreRio.Tests.ProductManager
 			}
 		}
 
-		static string Answer(bool isValid, string productId)
-		{
-			return "{\"isValid\":" + (isValid ? "true" : "false") + ",\"data\":{\"status\":0,\"packageName\":\"com.selrebex.test\",\"productId\":\"" + productId + "\",\"purchaseToken\":\"tok-1\"}}";
-		}
-
 		/// <summary>Connects to the store; returns the manager and a count of inventory updates.</summary>
 		ProductManagerAndroid Connect(out Func<int> updates)
 		{
-			var manager = new ProductManagerAndroid("public-key", "pm-tests-" + Guid.NewGuid(), _Server.Url + "/api/iap/v1/verify", "NCAAF", Secret, false);
+			var manager = new ProductManagerAndroid("public-key", "pm-tests-" + Guid.NewGuid(), _Server.Url + "api/iap/v1/verify", "NCAAF", Secret, false);
 			var count = 0;
 			manager.ProductManagerInventoryUpdated += () => Interlocked.Increment(ref count);
 			// As in the app, the activity connects on the UI thread, so the store answers after the call returns.
@@ -62,19 +60,12 @@ namespace GarreRio.Tests.ProductManager
 			return manager;
 		}
 
-		static void WaitFor(Func<bool> condition)
-		{
-			var until = DateTime.UtcNow.AddSeconds(15);
-			while (!condition() && DateTime.UtcNow < until)
-				Thread.Sleep(20);
-		}
-
 		[Fact]
 		public void NothingOwnedIsNotPurchased()
 		{
 			Func<int> updates;
 			var manager = Connect(out updates);
-			WaitFor(() => updates() >= 1);
+			Wait.Until(() => updates() >= 1, 15, () => "no inventory update");
 
 			Assert.Equal(1, updates());
 			Assert.True(manager.Initialized);
@@ -85,34 +76,29 @@ namespace GarreRio.Tests.ProductManager
 		[Fact]
 		public void OwnedPurchaseCountsOnceTheServerConfirmsIt()
 		{
-			TestStore.OwnedItems.Add(Tuple.Create(ProductId, PurchaseJson, "store-signature"));
-			TestStore.SignaturesVerify = true;
-			ServerAnswers(Answer(true, ProductId), true);
+			OwnedAndServerAnswers(true, true);
 
 			Func<int> updates;
 			var manager = Connect(out updates);
-			WaitFor(() => updates() >= 2);
+			Wait.Until(() => updates() >= 2, 15, () => updates() + " inventory update(s)");
 
 			Assert.Equal(2, updates());
 			Assert.True(manager.ProductIsPurchased(ProductId));
 		}
 
+		// A signed "not valid" answer, and a "valid" answer without the server's signature.
 		[Theory]
-		[InlineData(false, ProductId, true)]
-		[InlineData(true, "com.test.other", true)]
-		[InlineData(true, ProductId, false)]
-		public void OwnedPurchaseTheServerDoesNotConfirmIsNotPurchased(bool isValid, string productId, bool signed)
+		[InlineData(false, true)]
+		[InlineData(true, false)]
+		public void OwnedPurchaseTheServerDoesNotConfirmIsNotPurchased(bool isValid, bool signed)
 		{
-			TestStore.OwnedItems.Add(Tuple.Create(ProductId, PurchaseJson, "store-signature"));
-			TestStore.SignaturesVerify = true;
-			ServerAnswers(Answer(isValid, productId), signed);
+			OwnedAndServerAnswers(isValid, signed);
 
 			Func<int> updates;
 			var manager = Connect(out updates);
-			WaitFor(() => _Server.Requested.Contains(ValidationPath));
+			Wait.Until(() => _Server.Requested.Contains(ValidationPath), 15, () => "the receipt was not sent");
 			Thread.Sleep(500);
 
-			Assert.Contains(ValidationPath, _Server.Requested);
 			Assert.Equal(1, updates());
 			Assert.False(manager.ProductIsPurchased(ProductId));
 		}

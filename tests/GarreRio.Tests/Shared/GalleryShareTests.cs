@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using SelreBex.AuthenticationManagerXamarin;
 using SelreBex.DrabetixNCAAFShared;
 using SelreBex.MiscUtilsXamarin;
@@ -22,18 +21,9 @@ namespace GarreRio.Tests.Shared
 		{
 			var app = new TestApp();
 			app.InitializeManagers();
-			var conference = new ConferenceModel { code = "SEC", teams = new List<TeamModel>() };
-			var team = new TeamModel { id = "ala-id", code = "ALA", school = "Alabama", conference = conference };
-			app.ContentManager.CurrentTeam = team;
+			app.ContentManager.CurrentTeam = TestApp.Team("ALA");
 			app.MainViewManager.CurrentMasks = new List<MaskModel> { new MaskModel { id = "m1" } };
 			return app;
-		}
-
-		static string Capture()
-		{
-			var path = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".jpg");
-			File.WriteAllBytes(path, new byte[] { 0xFF, 0xD8, 0xFF, 0xD9 });
-			return path;
 		}
 
 		[Fact]
@@ -45,13 +35,13 @@ namespace GarreRio.Tests.Shared
 			app.ShareViewManager.OnEnter(ViewRecorder.Create<IShareViewController>(out share), ViewRecorder.Create<IAgeVerificationView>(out age));
 			var saved = app.GalleryManager.LocalGalleryItems.Count;
 
-			var capture = Capture();
+			var capture = Temp.Jpeg();
 			app.ShareViewManager.OnShareButtonTapped(GalleryMediaType.Image, capture);
 			app.ShareViewManager.OnShareButtonTapped(GalleryMediaType.Image, capture);
 			Assert.Equal(2, share.Calls("ShowNativeShareView").Count);
 			Assert.Equal(saved + 1, app.GalleryManager.LocalGalleryItems.Count);
 			var item = app.GalleryManager.LocalGalleryItems[0];
-			Assert.Equal("ala-id", item.Team);
+			Assert.Equal("ALA-id", item.Team);
 			Assert.Equal(new List<string> { "m1" }, item.MaskIds);
 
 			// A capture that cannot be saved is not shared.
@@ -66,7 +56,7 @@ namespace GarreRio.Tests.Shared
 		public void PublicUploadAsksFirstUnlessAlwaysWasChosenAndThenSignsIn()
 		{
 			var app = StartedApp();
-			var item = new LocalGalleryItem { MediaType = GalleryMediaType.Image, Team = "ala-id" };
+			var item = new LocalGalleryItem { MediaType = GalleryMediaType.Image, Team = "ALA-id" };
 			var results = new List<bool>();
 
 			// No screen to ask on: the upload does not happen.

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Threading;
 using SelreBex.DrabetixNCAAFShared;
 using SelreBex.MiscUtilsXamarin;
 using SelreBex.ProductManagerXamarin;
@@ -30,7 +29,7 @@ namespace GarreRio.Tests.Shared
 			app.FacePaintManager.LogInfo += line => { lock (loaded) loaded.Add(line); };
 			PreferencesUtils.SetBoolPreference("AnimatedCheers", true);
 
-			var dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"))).FullName;
+			var dir = Temp.Folder("masks");
 			var pack = new ContentPackModel { productType = ProductType.Free };
 			var masks = new[] { "m1", "m2", "m3" }.Select(id => {
 				var file = Path.Combine(dir, id + ".imbin");
@@ -45,18 +44,10 @@ namespace GarreRio.Tests.Shared
 
 			Action<string> reaches = id => {
 				var line = "Loading mask: " + Path.Combine(dir, id + ".imbin");
-				var until = DateTime.UtcNow.AddSeconds(10);
-				while (true) {
-					lock (loaded)
-						if (loaded.Remove(line))
-							return;
-					Assert.True(DateTime.UtcNow < until, "the engine was not given " + id);
-					Thread.Sleep(20);
-				}
+				Wait.Until(() => { lock (loaded) return loaded.Remove(line); }, 10, () => "the engine was not given " + id);
 			};
 
-			var conference = new ConferenceModel { code = "SEC", teams = new List<TeamModel>() };
-			app.ContentManager.CurrentTeam = new TeamModel { id = "ala-id", code = "ALA", school = "Alabama", conference = conference };
+			app.ContentManager.CurrentTeam = TestApp.Team("ALA");
 			Assert.Equal(new[] { "m1", "m2", "m3" }, app.MainViewManager.AllMasks.Select(m => m.id));
 			Assert.Same(masks[0], app.MainViewManager.CurrentMask);
 			reaches("m1");

@@ -1,11 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Net;
 using System.Reflection;
-using System.Threading;
-using System.Threading.Tasks;
 using SelreBex.DrabetixNCAAFShared;
+using SelreBex.ValdaLio.Content;
 using SelreBex.RemoteNotificationManagerXamarin;
 using Xunit;
 
@@ -22,6 +20,15 @@ namespace GarreRio.Tests.Shared
 	{
 		/// <summary>What the background start-up throws (null: it succeeds).</summary>
 		public Exception InitFailure = new Exception("no network here");
+
+		/// <summary>A team of the SEC conference (a new one unless given), listed in it.</summary>
+		public static TeamModel Team(string code, ConferenceModel conference = null)
+		{
+			conference = conference ?? new ConferenceModel { code = "SEC", teams = new List<TeamModel>() };
+			var team = new TeamModel { id = code + "-id", code = code, school = code + " U", name = code, conference = conference };
+			conference.teams.Add(team);
+			return team;
+		}
 
 		public TestApp()
 		{
@@ -101,64 +108,9 @@ namespace GarreRio.Tests.Shared
 		/// <summary>Waits until name has been called count times; its arguments then.</summary>
 		public object[] WaitFor(string name, int count = 1, int seconds = 20)
 		{
-			var until = DateTime.UtcNow.AddSeconds(seconds);
-			while (Calls(name).Count < count) {
-				if (DateTime.UtcNow > until)
-					throw new TimeoutException(name + " was not called " + count + " time(s); calls: " + string.Join(", ", Names()));
-				Thread.Sleep(20);
-			}
+			Wait.Until(() => Calls(name).Count >= count, seconds,
+				() => name + " was not called " + count + " time(s); calls: " + string.Join(", ", Names()));
 			return Calls(name)[count - 1];
-		}
-	}
-
-	/// <summary>A web server on 127.0.0.1 that answers every request with 404.</summary>
-	sealed class NotFoundServer : IDisposable
-	{
-		readonly HttpListener _Listener = new HttpListener();
-
-		public NotFoundServer()
-		{
-			var socket = new System.Net.Sockets.TcpListener(IPAddress.Loopback, 0);
-			socket.Start();
-			Url = "http://127.0.0.1:" + ((IPEndPoint)socket.LocalEndpoint).Port + "/";
-			socket.Stop();
-			_Listener.Prefixes.Add(Url);
-			_Listener.Start();
-			Task.Run(async () => {
-				while (_Listener.IsListening) {
-					HttpListenerContext context;
-					try {
-						context = await _Listener.GetContextAsync();
-					} catch (Exception) {
-						return;
-					}
-					context.Response.StatusCode = 404;
-					context.Response.Close();
-				}
-			});
-		}
-
-		public string Url { get; private set; }
-
-		static readonly FieldInfo _ApiBaseUrl = typeof(SelreBex.ValdaLio.SportsBallConstants).GetField("_ApiBaseUrl", BindingFlags.NonPublic | BindingFlags.Static);
-
-		/// <summary>Runs test with the sports API (leagues, manifests) answered by a 404 server.</summary>
-		public static void ForSportsApi(Action test)
-		{
-			var before = SelreBex.ValdaLio.SportsBallConstants.ApiBaseUrl;
-			using (var server = new NotFoundServer()) {
-				SelreBex.ValdaLio.SportsBallConstants.ApiBaseUrl = server.Url + "api/sports";
-				try {
-					test();
-				} finally {
-					_ApiBaseUrl.SetValue(null, before);
-				}
-			}
-		}
-
-		public void Dispose()
-		{
-			_Listener.Close();
 		}
 	}
 }

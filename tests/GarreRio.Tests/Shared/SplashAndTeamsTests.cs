@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.Linq;
 using SelreBex.DrabetixNCAAFShared;
 using SelreBex.ValdaLio.Content;
@@ -15,14 +14,6 @@ namespace GarreRio.Tests.Shared
 	[Collection("SharedApp")]
 	public class SplashAndTeamsTests
 	{
-		static TeamModel Team(string code, ConferenceModel conference)
-		{
-			var team = new TeamModel { id = code + "-id", code = code, school = code + " U", name = code };
-			team.conference = conference;
-			conference.teams.Add(team);
-			return team;
-		}
-
 		[Fact]
 		public void SplashClosesOnlyAfterBothIntroImagesAndTheLeagueDownload()
 		{
@@ -49,7 +40,9 @@ namespace GarreRio.Tests.Shared
 		[Fact]
 		public void FailedLeagueOrLoneTeamDownloadOffersARetryThatLoadsTheLeagueAgain()
 		{
-			NotFoundServer.ForSportsApi(() => {
+			// The sports API answers 404.
+			using (var server = new LoopbackServer())
+			using (server.ServeSportsApi()) {
 				var app = new TestApp();
 				ViewRecorder splash;
 				app.SplashViewManager.OnEnter(ViewRecorder.Create<ISplashViewController>(out splash));
@@ -66,15 +59,14 @@ namespace GarreRio.Tests.Shared
 				splash.WaitFor("ShowMustBeConnectedMessage", 2);
 
 				// A league of one team picks it and loads its content; a failure there is offered again too.
-				var conference = new ConferenceModel { code = "SEC", teams = new List<TeamModel>() };
-				var only = Team("ALA", conference);
+				var only = TestApp.Team("ALA");
 				app.ContentManager.Teams.Add(only);
 				app.ContentManager.DownloadLeagueSucceeded();
 				Assert.Same(only, app.ContentManager.CurrentTeam);
 				splash.WaitFor("ShowMustBeConnectedMessage", 3);
 				Assert.Empty(splash.Calls("Dismiss"));
 				app.SplashViewManager.OnExit();
-			});
+			}
 		}
 
 		[Fact]
@@ -83,9 +75,9 @@ namespace GarreRio.Tests.Shared
 			var app = new TestApp();
 			ViewRecorder splash;
 			app.SplashViewManager.OnEnter(ViewRecorder.Create<ISplashViewController>(out splash));
-			var conference = new ConferenceModel { code = "SEC", teams = new List<TeamModel>() };
-			app.ContentManager.Teams.Add(Team("ALA", conference));
-			app.ContentManager.Teams.Add(Team("LSU", conference));
+			var ala = TestApp.Team("ALA");
+			app.ContentManager.Teams.Add(ala);
+			app.ContentManager.Teams.Add(TestApp.Team("LSU", ala.conference));
 			app.ContentManager.CurrentTeam = app.ContentManager.Teams[1];
 
 			app.ContentManager.BulkDownloadContentFinished(false);
@@ -98,11 +90,12 @@ namespace GarreRio.Tests.Shared
 		[Fact]
 		public void PickedTeamIsDownloadedOnceAtATimeAndTheScreenClosesWhenItsContentIsIn()
 		{
-			NotFoundServer.ForSportsApi(() => {
+			// The sports API answers 404.
+			using (var server = new LoopbackServer())
+			using (server.ServeSportsApi()) {
 				var app = new TestApp();
 				typeof(ContentManager).GetProperty("AppStrings").SetValue(app.ContentManager, new DiehardFanAppStringsModel { teamSelectText = "PICK YOUR TEAM" });
-				var conference = new ConferenceModel { code = "SEC", teams = new List<TeamModel>() };
-				var team = Team("ALA", conference);
+				var team = TestApp.Team("ALA");
 				ViewRecorder teams;
 				app.TeamsViewManager.OnEnter(ViewRecorder.Create<ITeamsViewController>(out teams));
 				Assert.Equal("PICK YOUR TEAM", teams.Calls("SetTitle").Single()[0]);
@@ -124,7 +117,7 @@ namespace GarreRio.Tests.Shared
 				app.ContentManager.BulkDownloadContentFinished(true);
 				teams.WaitFor("Dismiss");
 				app.TeamsViewManager.OnExit();
-			});
+			}
 		}
 	}
 }

@@ -7,7 +7,6 @@ using System.Threading.Tasks;
 using RestSharp;
 using SelreBex.SyveTo;
 using Xunit;
-using GarreRio.Tests;
 
 namespace GarreRio.Tests.SyveTo
 {
@@ -29,7 +28,7 @@ namespace GarreRio.Tests.SyveTo
 
 		static LoopbackServer.SentRequest Send(string path, Func<RestRequest> build)
 		{
-			using (var server = new LoopbackServer()) {
+			using (var server = new LoopbackServer("{}")) {
 				var client = new RestClient(server.Url + path);
 				client.Authenticator = new IMAuthenticator(Id, Secret);
 				var response = client.ExecuteTaskAsync(build()).Result;
@@ -83,8 +82,7 @@ namespace GarreRio.Tests.SyveTo
 		[Fact]
 		public void MultipartUploadSignsTheFormFieldsAsDataAndNotTheFile()
 		{
-			var file = Path.Combine(Path.GetTempPath(), "imauth-" + Guid.NewGuid().ToString("N") + ".jpg");
-			File.WriteAllBytes(file, new byte[] { 0xFF, 0xD8, 0xFF, 0xD9 });
+			var file = Temp.Jpeg();
 			try {
 				var sent = Send("api/sports/v2/gallery", () => {
 					var request = new RestRequest(Method.POST);
@@ -106,7 +104,9 @@ namespace GarreRio.Tests.SyveTo
 
 		static IRestResponse Fetch(string body, IDictionary<string, string> headers)
 		{
-			using (var server = new LoopbackServer(body, headers)) {
+			using (var server = new LoopbackServer(body)) {
+				foreach (var header in headers)
+					server.ResponseHeaders[header.Key] = header.Value;
 				var client = new RestClient(server.Url + "api/iap/v1/verify/android");
 				return client.ExecuteTaskAsync(new RestRequest(Method.POST)).Result;
 			}

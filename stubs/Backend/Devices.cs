@@ -22,7 +22,7 @@ namespace Backend
                 return Results.Unauthorized();
             }
             var body = request.BodyJson;
-            string token = body?["token"] is JsonValue v && v.TryGetValue(out string t) ? t : null;
+            string token = Program.Str(body, "token");
             if (string.IsNullOrEmpty(token))
             {
                 return Results.BadRequest();

@@ -10,6 +10,7 @@ using System.Text.Json.Nodes;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using Microsoft.AspNetCore.Http;
+using static Backend.Program;
 
 namespace Backend
 {
@@ -26,11 +27,6 @@ namespace Backend
         {
             var settings = Program.Store.Read("settings.json") as JsonObject;
             return settings?[name] is JsonValue v && v.TryGetValue(out int n) ? n : fallback;
-        }
-
-        static string Str(JsonNode node, string key)
-        {
-            return node?[key] is JsonValue v && v.TryGetValue(out string s) ? s : null;
         }
 
         static List<string> Set(JsonObject item, string key)
@@ -67,6 +63,29 @@ namespace Backend
                 return Results.NotFound();
             }
             return allowed ? Program.Json(body) : Results.StatusCode(403);
+        }
+
+        // Runs change on the item when userId owns it: 404 for an unknown id, 403 for another's item.
+        static IResult ChangeOwn(string id, string userId, Action<JsonObject> change)
+        {
+            var item = Change(id, i =>
+            {
+                if (Str(i, "userID") != userId)
+                {
+                    return false;
+                }
+                change(i);
+                return true;
+            }, out bool allowed);
+            return Answer(item, allowed, new JsonObject());
+        }
+
+        static void SetPrivacy(JsonObject item, string privacy)
+        {
+            if (privacy != null)
+            {
+                item["privacy"] = !string.Equals(privacy, "False", StringComparison.OrdinalIgnoreCase);
+            }
         }
 
         // The item as the app's RemoteGalleryItem reads it; place only when the owner made it public.
@@ -214,20 +233,11 @@ namespace Backend
             }
             string userId = request.Field("userId");
             string privacy = request.Field("privacy");
-            var item = Change(id, i =>
+            return ChangeOwn(id, userId, i =>
             {
-                if (Str(i, "userID") != userId)
-                {
-                    return false;
-                }
                 i["visible"] = true;
-                if (privacy != null)
-                {
-                    i["privacy"] = !string.Equals(privacy, "False", StringComparison.OrdinalIgnoreCase);
-                }
-                return true;
-            }, out bool allowed);
-            return Answer(item, allowed, new JsonObject());
+                SetPrivacy(i, privacy);
+            });
         }
 
         // DELETE {api}/gallery/{id} {userId}: the owner hides the item (kept, as show uses it again).
@@ -239,16 +249,7 @@ namespace Backend
                 return Results.Unauthorized();
             }
             string userId = request.Field("userId");
-            var item = Change(id, i =>
-            {
-                if (Str(i, "userID") != userId)
-                {
-                    return false;
-                }
-                i["visible"] = false;
-                return true;
-            }, out bool allowed);
-            return Answer(item, allowed, new JsonObject());
+            return ChangeOwn(id, userId, i => i["visible"] = false);
         }
 
         // POST {api}/gallery/{id}/location {userId, longitude, latitude, privacy}: the owner sets the place.
@@ -266,44 +267,30 @@ namespace Backend
             {
                 return Results.BadRequest();
             }
-            var item = Change(id, i =>
+            return ChangeOwn(id, userId, i =>
             {
-                if (Str(i, "userID") != userId)
-                {
-                    return false;
-                }
                 i["longitude"] = lon;
                 i["latitude"] = lat;
                 i["geoLocation"] = string.Format(CultureInfo.InvariantCulture, "{0:F3}, {1:F3}", lat, lon);
-                if (privacy != null)
-                {
-                    i["privacy"] = !string.Equals(privacy, "False", StringComparison.OrdinalIgnoreCase);
-                }
-                return true;
-            }, out bool allowed);
-            return Answer(item, allowed, new JsonObject());
+                SetPrivacy(i, privacy);
+            });
         }
 
         // PUT {api}/gallery/like/{id} and /unlike/{id} {userId}: adds or removes the user among the likers.
-        public static async Task<IResult> Like(HttpContext ctx, string id, bool like)
+        public static Task<IResult> Like(HttpContext ctx, string id, bool like)
         {
-            var request = await SignedRequest.ReadAsync(ctx);
-            if (request == null)
-            {
-                return Results.Unauthorized();
-            }
-            string userId = request.Field("userId");
-            if (string.IsNullOrEmpty(userId))
-            {
-                return Results.BadRequest();
-            }
-            var item = Change(id, i => SetMember(i, "likers", userId, like), out bool allowed);
-            return Answer(item, item != null, new JsonObject { ["likes"] = item == null ? 0 : Set(item, "likers").Count });
+            return Mark(ctx, id, "likers", like, "likes");
         }
 
         // PUT {api}/gallery/flag/{id} {userId}: adds the user among the flaggers; at the limit the item
         // leaves the list.
-        public static async Task<IResult> Flag(HttpContext ctx, string id)
+        public static Task<IResult> Flag(HttpContext ctx, string id)
+        {
+            return Mark(ctx, id, "flaggers", true, "flags");
+        }
+
+        // Adds (member) or removes the request's user in the item's set under key; answers its size as count.
+        static async Task<IResult> Mark(HttpContext ctx, string id, string key, bool member, string count)
         {
             var request = await SignedRequest.ReadAsync(ctx);
             if (request == null)
@@ -315,8 +302,8 @@ namespace Backend
             {
                 return Results.BadRequest();
             }
-            var item = Change(id, i => SetMember(i, "flaggers", userId, true), out bool allowed);
-            return Answer(item, item != null, new JsonObject { ["flags"] = item == null ? 0 : Set(item, "flaggers").Count });
+            var item = Change(id, i => SetMember(i, key, userId, member), out bool allowed);
+            return Answer(item, item != null, new JsonObject { [count] = item == null ? 0 : Set(item, key).Count });
         }
 
         static bool SetMember(JsonObject item, string key, string userId, bool member)

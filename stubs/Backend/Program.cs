@@ -159,7 +159,8 @@ namespace Backend
             return host + "/files/" + relative.TrimStart('/');
         }
 
-        static string Str(JsonNode node, string key)
+        // The string under key, or null.
+        internal static string Str(JsonNode node, string key)
         {
             return node?[key] is JsonValue v && v.TryGetValue(out string s) ? s : null;
         }

@@ -7,6 +7,7 @@ using System.Text;
 using System.Text.Json.Nodes;
 using System.Threading.Tasks;
 using Microsoft.AspNetCore.Http;
+using static Backend.Program;
 
 namespace Backend
 {
@@ -53,11 +54,6 @@ namespace Backend
             ctx.Response.Headers["x-im-date"] = date;
             ctx.Response.Headers["x-im-signature"] = Signing.Sign(date + " " + body, request.Secret);
             return Results.Bytes(Encoding.UTF8.GetBytes(body), "application/json; charset=utf-8");
-        }
-
-        static string Str(JsonNode node, string key)
-        {
-            return node?[key] is JsonValue v && v.TryGetValue(out string s) ? s : null;
         }
     }
 }

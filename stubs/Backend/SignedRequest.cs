@@ -104,7 +104,7 @@ namespace Backend
                 return envSecret;
             }
             var keys = Program.Store.Read("keys.json") as JsonObject;
-            return keys?[keyId] is JsonValue v && v.TryGetValue(out string secret) ? secret : null;
+            return Program.Str(keys, keyId);
         }
     }
 }

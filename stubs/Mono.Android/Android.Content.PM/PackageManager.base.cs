@@ -53,12 +53,7 @@ namespace Android.Content.PM
 		/// <summary>The manifest: env ANDROID_MANIFEST, else AndroidManifest.xml in the app's base directory.</summary>
 		public static string ManifestPath
 		{
-			get {
-				var path = Environment.GetEnvironmentVariable("ANDROID_MANIFEST");
-				if (!string.IsNullOrEmpty(path))
-					return path;
-				return Path.Combine(Android.StandIn.DeviceState.AppFolder, "AndroidManifest.xml");
-			}
+			get { return Android.StandIn.DeviceState.InAppFolder("ANDROID_MANIFEST", "AndroidManifest.xml"); }
 		}
 
 		static ApplicationInfo Read()

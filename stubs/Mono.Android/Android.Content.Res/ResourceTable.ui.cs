@@ -201,7 +201,7 @@ namespace Android.Content.Res
 			}
 		}
 
-		static string UnescapeString(string s)
+		internal static string UnescapeString(string s)
 		{
 			s = s.Trim();
 			if (s.Length >= 2 && s[0] == '"' && s[s.Length - 1] == '"') s = s.Substring(1, s.Length - 2);

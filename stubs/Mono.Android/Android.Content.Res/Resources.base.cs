@@ -90,12 +90,7 @@ namespace Android.Content.Res
 		/// <summary>The app's resource folder: env ANDROID_RES_DIR, else Resources/ in the app's base directory.</summary>
 		public static string ResourceDir
 		{
-			get {
-				var dir = global::System.Environment.GetEnvironmentVariable("ANDROID_RES_DIR");
-				if (!string.IsNullOrEmpty(dir))
-					return dir;
-				return Path.Combine(Android.StandIn.DeviceState.AppFolder, "Resources");
-			}
+			get { return Android.StandIn.DeviceState.InAppFolder("ANDROID_RES_DIR", "Resources"); }
 		}
 
 		Dictionary<string, string> Strings()
@@ -107,20 +102,12 @@ namespace Android.Content.Res
 					if (Directory.Exists(values)) {
 						foreach (var file in Directory.GetFiles(values, "*.xml")) {
 							foreach (var element in XDocument.Load(file).Root.Elements("string"))
-								_Strings[(string)element.Attribute("name")] = UnescapeString(element.Value);
+								_Strings[(string)element.Attribute("name")] = ResourceTable.UnescapeString(element.Value);
 						}
 					}
 				}
 				return _Strings;
 			}
-		}
-
-		static string UnescapeString(string value)
-		{
-			value = value.Trim();
-			if (value.Length >= 2 && value[0] == '"' && value[value.Length - 1] == '"')
-				value = value.Substring(1, value.Length - 2);
-			return value.Replace("\\n", "\n").Replace("\\'", "'").Replace("\\\"", "\"");
 		}
 
 		public string GetString(int id)
@@ -169,12 +156,7 @@ namespace Android.Content.Res
 		/// <summary>The app's assets: env ANDROID_ASSETS_DIR, else Assets/ in the app's base directory.</summary>
 		public static string AssetsDir
 		{
-			get {
-				var dir = global::System.Environment.GetEnvironmentVariable("ANDROID_ASSETS_DIR");
-				if (!string.IsNullOrEmpty(dir))
-					return dir;
-				return Path.Combine(Android.StandIn.DeviceState.AppFolder, "Assets");
-			}
+			get { return Android.StandIn.DeviceState.InAppFolder("ANDROID_ASSETS_DIR", "Assets"); }
 		}
 
 		static string Resolve(string path)

@@ -54,6 +54,13 @@ namespace Android.StandIn
 		{
 			get { return AppDirectory ?? System.AppContext.BaseDirectory; }
 		}
+
+		/// <summary>The path in env variable, else name in the app's folder.</summary>
+		public static string InAppFolder(string variable, string name)
+		{
+			var path = System.Environment.GetEnvironmentVariable(variable);
+			return string.IsNullOrEmpty(path) ? System.IO.Path.Combine(AppFolder, name) : path;
+		}
 		/// <summary>The screen size the device reports, in pixels (from the display metrics).</summary>
 		public static int ScreenWidth { get { return Android.Content.Res.Resources.System.DisplayMetrics.WidthPixels; } }
 		public static int ScreenHeight { get { return Android.Content.Res.Resources.System.DisplayMetrics.HeightPixels; } }

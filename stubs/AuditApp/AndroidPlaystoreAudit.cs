@@ -94,9 +94,7 @@ namespace AuditApp.Android
 				_PromptActivity = activity;
 			}
 			Log.ForContext("TAG", "AuditApp").Information("Rating prompt shown on {Activity}", prompt.ActivityName);
-			var handler = PromptShown;
-			if (handler != null)
-				handler(prompt);
+			PromptShown?.Invoke(prompt);
 		}
 
 		/// <summary>The user chose to rate: the Play Store page of the app is opened.</summary>
@@ -110,9 +108,7 @@ namespace AuditApp.Android
 				activity.StartActivity(new Intent(Intent.ActionView, uri));
 			} catch (Exception e) {
 				Log.ForContext("TAG", "AuditApp").Warning("Play Store not found: {Message}", e.Message);
-				var handler = AppStoreNotFound;
-				if (handler != null)
-					handler(this, EventArgs.Empty);
+				AppStoreNotFound?.Invoke(this, EventArgs.Empty);
 			}
 		}
 

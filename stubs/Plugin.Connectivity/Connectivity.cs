@@ -68,9 +68,7 @@ namespace Plugin.Connectivity
 			if (_IsConnected == connected)
 				return;
 			_IsConnected = connected;
-			var handler = ConnectivityChanged;
-			if (handler != null)
-				handler(this, new ConnectivityChangedEventArgs { IsConnected = connected });
+			ConnectivityChanged?.Invoke(this, new ConnectivityChangedEventArgs { IsConnected = connected });
 		}
 
 		public void Dispose()

@@ -101,9 +101,7 @@ namespace Xamarin.Auth
 
 		internal void OnCompleted(Account account)
 		{
-			var handler = Completed;
-			if (handler != null)
-				handler(this, new AuthenticatorCompletedEventArgs(account));
+			Completed?.Invoke(this, new AuthenticatorCompletedEventArgs(account));
 		}
 	}
 

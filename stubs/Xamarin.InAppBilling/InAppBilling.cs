@@ -124,9 +124,7 @@ namespace Xamarin.InAppBilling
 				Service = new InAppBillingService();
 				BillingHandler = new InAppBillingHandler(_Activity, Service);
 				Connected = true;
-				var handler = OnConnected;
-				if (handler != null)
-					handler();
+				OnConnected?.Invoke();
 			});
 		}
 
@@ -137,9 +135,7 @@ namespace Xamarin.InAppBilling
 			Connected = false;
 			Service = null;
 			BillingHandler = null;
-			var handler = OnDisconnected;
-			if (handler != null)
-				handler();
+			OnDisconnected?.Invoke();
 		}
 	}
 
@@ -185,18 +181,14 @@ namespace Xamarin.InAppBilling
 		public void BuyProduct(string sku, string itemType, string payload)
 		{
 			new Handler(Looper.MainLooper).Post(() => {
-				var handler = OnUserCanceled;
-				if (handler != null)
-					handler();
+				OnUserCanceled?.Invoke();
 			});
 		}
 
 		/// <summary>A purchase screen's result: anything but OK is the user cancelling.</summary>
 		public void HandleActivityResult(int requestCode, Result resultCode, Intent data)
 		{
-			var handler = OnUserCanceled;
-			if (handler != null)
-				handler();
+			OnUserCanceled?.Invoke();
 		}
 	}
 }

@@ -168,9 +168,7 @@ namespace Android.Content
 		{
 			lock (_Intents)
 				_Intents.Add(intent);
-			var handler = Sent;
-			if (handler != null)
-				handler(intent);
+			Sent?.Invoke(intent);
 		}
 
 		public List<Intent> ToList()

@@ -37,16 +37,6 @@ namespace AndroidHUD
 			Set(new HudRecord { Kind = "image " + image, Status = status, ClickCallback = clickCallback, CancelCallback = cancelCallback }, timeout);
 		}
 
-		public void ShowSuccess(Context context, string status = null, MaskType maskType = MaskType.Black, TimeSpan? timeout = null, Action clickCallback = null, Action cancelCallback = null)
-		{
-			Set(new HudRecord { Kind = "success", Status = status, ClickCallback = clickCallback, CancelCallback = cancelCallback }, timeout);
-		}
-
-		public void ShowError(Context context, string status = null, MaskType maskType = MaskType.Black, TimeSpan? timeout = null, Action clickCallback = null, Action cancelCallback = null)
-		{
-			Set(new HudRecord { Kind = "error", Status = status, ClickCallback = clickCallback, CancelCallback = cancelCallback }, timeout);
-		}
-
 		void Set(HudRecord record, TimeSpan? timeout)
 		{
 			int gen;

@@ -22,11 +22,6 @@ namespace Android.Gms.Common
 
 		public int ErrorCode { get; private set; }
 
-		public bool IsSuccess
-		{
-			get { return ErrorCode == Success; }
-		}
-
 		public override string ToString()
 		{
 			return "ConnectionResult{statusCode=" + ErrorCode + "}";

@@ -62,15 +62,6 @@ namespace Plugin.Connectivity
 
 		public event ConnectivityChangedEventHandler ConnectivityChanged;
 
-		/// <summary>The device switches the network on or off (e.g. airplane mode); listeners hear of a change.</summary>
-		public void SetConnected(bool connected)
-		{
-			if (_IsConnected == connected)
-				return;
-			_IsConnected = connected;
-			ConnectivityChanged?.Invoke(this, new ConnectivityChangedEventArgs { IsConnected = connected });
-		}
-
 		public void Dispose()
 		{
 		}

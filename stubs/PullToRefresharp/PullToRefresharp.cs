@@ -10,7 +10,6 @@ namespace PullToRefresharp.Android.Views
 	{
 		event EventHandler RefreshActivated;
 		void OnRefreshCompleted();
-		bool IsPullEnabled { get; set; }
 		bool IsRefreshing { get; }
 	}
 
@@ -45,14 +44,13 @@ namespace PullToRefresharp.Android.Widget
 		public ListView(Context context, IAttributeSet attrs, int defStyle) : base(context, attrs, defStyle) { }
 
 		public event EventHandler RefreshActivated;
-		public bool IsPullEnabled { get; set; } = true;
 		public bool IsRefreshing { get; private set; }
 		public void OnRefreshCompleted() { IsRefreshing = false; }
 
 		/// <summary>Device helper: the user pulls the list down at its top.</summary>
 		public bool DevicePull()
 		{
-			if (!IsPullEnabled || IsRefreshing || FirstVisiblePosition != 0) return false;
+			if (IsRefreshing || FirstVisiblePosition != 0) return false;
 			IsRefreshing = true;
 			RefreshActivated?.Invoke(this, EventArgs.Empty);
 			return true;
@@ -66,14 +64,13 @@ namespace PullToRefresharp.Android.Widget
 		public GridView(Context context, IAttributeSet attrs, int defStyle) : base(context, attrs, defStyle) { }
 
 		public event EventHandler RefreshActivated;
-		public bool IsPullEnabled { get; set; } = true;
 		public bool IsRefreshing { get; private set; }
 		public void OnRefreshCompleted() { IsRefreshing = false; }
 
 		/// <summary>Device helper: the user pulls the grid down at its top.</summary>
 		public bool DevicePull()
 		{
-			if (!IsPullEnabled || IsRefreshing || FirstVisiblePosition != 0) return false;
+			if (IsRefreshing || FirstVisiblePosition != 0) return false;
 			IsRefreshing = true;
 			RefreshActivated?.Invoke(this, EventArgs.Empty);
 			return true;

@@ -59,18 +59,14 @@ namespace Android.Support.V4.Widget
 		public event EventHandler<DrawerOpenedEventArgs> DrawerOpened;
 		public event EventHandler<DrawerClosedEventArgs> DrawerClosed;
 
-		readonly List<IDrawerListener> listeners = new List<IDrawerListener>();
 		IDrawerListener listener;
 		readonly HashSet<global::Android.Views.View> open = new HashSet<global::Android.Views.View>();
 
 		public void SetDrawerListener(IDrawerListener l) { listener = l; }
-		public void AddDrawerListener(IDrawerListener l) { listeners.Add(l); }
-		public void RemoveDrawerListener(IDrawerListener l) { listeners.Remove(l); }
 
 		IEnumerable<IDrawerListener> All()
 		{
 			if (listener != null) yield return listener;
-			foreach (var l in listeners.ToArray()) yield return l;
 		}
 
 		public new partial class LayoutParams : MarginLayoutParams
@@ -118,7 +114,6 @@ namespace Android.Support.V4.Widget
 
 		public bool IsDrawerOpen(int drawerGravity) { var d = FindDrawer(drawerGravity); return d != null && open.Contains(d); }
 		public bool IsDrawerOpen(global::Android.Views.View drawer) { return open.Contains(drawer); }
-		public bool IsDrawerVisible(int drawerGravity) { return IsDrawerOpen(drawerGravity); }
 
 		public void OpenDrawer(int gravity)
 		{
@@ -130,7 +125,6 @@ namespace Android.Support.V4.Widget
 		public void OpenDrawer(global::Android.Views.View drawer) { Move(drawer, true); }
 		public void CloseDrawer(int gravity) { var d = FindDrawer(gravity); if (d != null) CloseDrawer(d); }
 		public void CloseDrawer(global::Android.Views.View drawer) { Move(drawer, false); }
-		public void CloseDrawers() { foreach (var d in new List<global::Android.Views.View>(open)) CloseDrawer(d); }
 
 		/// <summary>The drawer settles open or closed on the UI thread, as the slide animation ends on a phone.</summary>
 		void Move(global::Android.Views.View drawer, bool toOpen)

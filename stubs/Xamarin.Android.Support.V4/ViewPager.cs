@@ -26,7 +26,6 @@ namespace Android.Support.V4.View
 		public virtual void FinishUpdate(ViewGroup container) { }
 		public virtual void SetPrimaryItem(ViewGroup container, int position, Java.Lang.Object @object) { }
 		public virtual int GetItemPosition(Java.Lang.Object @object) { return PositionUnchanged; }
-		public virtual string GetPageTitle(int position) { return null; }
 
 		public void RegisterDataSetObserver(DataSetObserver o) { observers.Add(o); }
 		public void UnregisterDataSetObserver(DataSetObserver o) { observers.Remove(o); }

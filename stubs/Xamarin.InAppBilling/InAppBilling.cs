@@ -14,7 +14,6 @@ namespace Xamarin.InAppBilling
 	public static class ItemType
 	{
 		public const string Product = "inapp";
-		public const string Subscription = "subs";
 	}
 
 	public enum InAppBillingErrorType

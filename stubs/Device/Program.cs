@@ -453,7 +453,6 @@ namespace Device
 							if (DeviceState.Notifications.Count == 0) throw new DeviceError("no notification");
 							id = rest.Length > 0 ? int.Parse(rest) : DeviceState.Notifications.Keys.Last();
 							if (!DeviceState.Notifications.TryGetValue(id, out n)) throw new DeviceError("no notification " + id);
-							if (n.AutoCancel) DeviceState.Notifications.Remove(id);
 						}
 						if (n.ContentIntent == null) throw new DeviceError("the notification has no intent");
 						n.ContentIntent.Send();

@@ -27,7 +27,6 @@ namespace Android.Support.V4.App
 		public string Tag { get; internal set; }
 		public global::Android.Views.View View { get; internal set; }
 		public FragmentManager FragmentManager { get; internal set; }
-		public bool IsAdded { get { return Activity != null; } }
 		internal int ContainerId;
 
 		public virtual void OnAttach(Context context) { }

@@ -85,7 +85,6 @@ namespace Android.Animation
 		readonly List<Animator> children = new List<Animator>();
 
 		public void PlayTogether(params Animator[] items) { children.AddRange(items); }
-		public void PlaySequentially(params Animator[] items) { children.AddRange(items); }
 
 		public override Animator SetDuration(long duration)
 		{

@@ -30,9 +30,6 @@ namespace Android.App
 		public string Label { get; set; }
 		public string Icon { get; set; }
 		public string Theme { get; set; }
-		public bool Debuggable { get; set; }
-		public bool AllowBackup { get; set; }
-		public bool LargeHeap { get; set; }
 	}
 
 	[AttributeUsage(AttributeTargets.Class, AllowMultiple = false, Inherited = false)]
@@ -55,8 +52,6 @@ namespace Android.App
 		public string[] Actions { get; }
 		public string[] Categories { get; set; }
 		public string DataScheme { get; set; }
-		public string DataHost { get; set; }
-		public string DataMimeType { get; set; }
 		public string Label { get; set; }
 	}
 
@@ -81,8 +76,6 @@ namespace Android.App
 		public Application Application { get { return Application.Context as Application; } }
 		public bool IsFinishing { get; protected set; }
 		public bool IsDestroyed { get { return destroyed; } }
-		public bool IsResumed { get { return resumed; } }
-		public int TaskId { get { return 1; } }
 		public virtual string Title { get { return title; } set { title = value; } }
 		public ComponentNameStandIn ComponentName { get { return new ComponentNameStandIn(GetType()); } }
 
@@ -112,15 +105,12 @@ namespace Android.App
 		protected virtual void OnDestroy() { }
 		protected virtual void OnNewIntent(Intent intent) { }
 		protected virtual void OnActivityResult(int requestCode, Result resultCode, Intent data) { }
-		protected virtual void OnSaveInstanceState(Bundle outState) { }
 		public virtual void OnAttachedToWindow() { }
 		public virtual void OnDetachedFromWindow() { }
 		public virtual void OnConfigurationChanged(Configuration newConfig) { }
 		public virtual bool OnOptionsItemSelected(IMenuItem item) { return false; }
-		public virtual bool OnCreateOptionsMenu(IMenu menu) { return false; }
 		public virtual void OnRequestPermissionsResult(int requestCode, string[] permissions, [GeneratedEnum] Permission[] grantResults) { }
 		public virtual void OnLowMemory() { }
-		public virtual void OnWindowFocusChanged(bool hasFocus) { }
 
 		public virtual void OnBackPressed()
 		{
@@ -138,12 +128,6 @@ namespace Android.App
 			ActivityTask.Start(this, intent, requestCode, fragment);
 		}
 		public virtual void StartActivityFromFragment(Fragment fragment, Intent intent, int requestCode) { StartActivityFromFragment(fragment, intent, requestCode, null); }
-
-		/// <summary>Context.StartActivity from a non-activity context (application, service): a new task entry.</summary>
-		internal static void StartFromContext(Context context, Intent intent)
-		{
-			if (context is Activity a) a.StartActivity(intent); else ActivityTask.Start(null, intent, -1);
-		}
 
 		public void SetResult(Result resultCode) { SetResult(resultCode, null); }
 		public void SetResult(Result resultCode, Intent data) { this.resultCode = resultCode; resultData = data; }
@@ -236,8 +220,6 @@ namespace Android.App
 			if (fragment != null) fragment.OnActivityResult(code, result, data);
 			else OnActivityResult(code, result, data);
 		}
-
-		internal void PerformNewIntent(Intent intent) { OnNewIntent(intent); }
 
 		public Result ResultCode { get { return resultCode; } }
 		public Intent ResultData { get { return resultData; } }

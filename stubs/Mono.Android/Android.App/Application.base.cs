@@ -66,9 +66,5 @@ namespace Android.App
 		public virtual void OnLowMemory()
 		{
 		}
-
-		public virtual void OnTerminate()
-		{
-		}
 	}
 }

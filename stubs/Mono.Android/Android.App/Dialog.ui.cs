@@ -111,18 +111,15 @@ namespace Android.App
 		internal readonly Dictionary<DialogButtonType, KeyValuePair<string, EventHandler<DialogClickEventArgs>>> buttons = new Dictionary<DialogButtonType, KeyValuePair<string, EventHandler<DialogClickEventArgs>>>();
 		internal IListAdapter adapter;
 		internal EventHandler<DialogClickEventArgs> itemClick;
-		internal string[] items;
 		ListView list;
 
 		protected AlertDialog(Context context) : base(context) { }
 
 		public void SetMessage(string message) { this.message = message; }
-		public void SetButton(int whichButton, string text, EventHandler<DialogClickEventArgs> handler) { buttons[(DialogButtonType)whichButton] = new KeyValuePair<string, EventHandler<DialogClickEventArgs>>(text, handler); }
 		public ListView ListView { get { return list; } }
 
 		protected override void OnCreate(Android.OS.Bundle savedInstanceState)
 		{
-			if (adapter == null && items != null) adapter = new ArrayAdapter<string>(Context, 0, items) ;
 			if (adapter != null && Window.ContentParent.ChildCount == 0)
 			{
 				list = new ListView(Context) { Adapter = adapter };
@@ -136,7 +133,6 @@ namespace Android.App
 		{
 			foreach (var l in base.ScreenLines()) yield return l;
 			if (message != null) yield return "message: " + message;
-			if (items != null && adapter is ArrayAdapter<string>) for (int i = 0; i < items.Length; i++) yield return "item " + i + ": " + items[i];
 			foreach (var t in new[] { DialogButtonType.Positive, DialogButtonType.Negative, DialogButtonType.Neutral })
 				if (buttons.TryGetValue(t, out var b)) yield return "button " + t.ToString().ToLowerInvariant() + ": " + b.Key;
 		}
@@ -165,12 +161,9 @@ namespace Android.App
 			readonly Context context;
 			string title, message;
 			bool cancelable = true;
-			View view;
 			IListAdapter adapter;
-			string[] items;
 			EventHandler<DialogClickEventArgs> itemClick;
 			readonly Dictionary<DialogButtonType, KeyValuePair<string, EventHandler<DialogClickEventArgs>>> buttons = new Dictionary<DialogButtonType, KeyValuePair<string, EventHandler<DialogClickEventArgs>>>();
-			EventHandler dismiss;
 
 			public Builder(Context context) { this.context = context; }
 			public Builder(Context context, int themeResId) : this(context) { }
@@ -181,8 +174,6 @@ namespace Android.App
 			public Builder SetMessage(string message) { this.message = message; return this; }
 			public Builder SetMessage(int messageId) { message = context.Resources.GetString(messageId); return this; }
 			public Builder SetCancelable(bool cancelable) { this.cancelable = cancelable; return this; }
-			public Builder SetView(View view) { this.view = view; return this; }
-			public Builder SetIcon(int iconId) { return this; }
 			Builder Button(DialogButtonType t, string text, EventHandler<DialogClickEventArgs> handler)
 			{
 				buttons[t] = new KeyValuePair<string, EventHandler<DialogClickEventArgs>>(text, handler);
@@ -201,8 +192,6 @@ namespace Android.App
 			public Builder SetPositiveButton(int textId, EventHandler<DialogClickEventArgs> handler) { return SetPositiveButton(context.Resources.GetString(textId), handler); }
 			public Builder SetNegativeButton(int textId, EventHandler<DialogClickEventArgs> handler) { return SetNegativeButton(context.Resources.GetString(textId), handler); }
 			public Builder SetAdapter(IListAdapter adapter, EventHandler<DialogClickEventArgs> handler) { this.adapter = adapter; itemClick = handler; return this; }
-			public Builder SetItems(string[] items, EventHandler<DialogClickEventArgs> handler) { this.items = items; itemClick = handler; return this; }
-			public Builder SetOnDismissListener(IDialogInterfaceOnDismissListener l) { dismiss = (s, e) => l?.OnDismiss((IDialogInterface)s); return this; }
 
 			public AlertDialog Create()
 			{
@@ -212,10 +201,7 @@ namespace Android.App
 				d.SetCancelable(cancelable);
 				foreach (var kv in buttons) d.buttons[kv.Key] = kv.Value;
 				d.adapter = adapter;
-				d.items = items;
 				d.itemClick = itemClick;
-				if (view != null) d.SetContentView(view);
-				if (dismiss != null) d.DismissEvent += dismiss;
 				return d;
 			}
 

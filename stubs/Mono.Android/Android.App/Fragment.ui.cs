@@ -31,12 +31,6 @@ namespace Android.App
 		public string Tag { get; internal set; }
 		public int Id { get { return ContainerId; } }
 		public View View { get; internal set; }
-		public bool IsAdded { get { return Activity != null && state != State.None; } }
-		public bool IsResumed { get { return state == State.Resumed; } }
-		public bool IsVisible { get { return IsAdded && View != null && View.IsShown; } }
-		public bool RetainInstance { get; set; }
-		public bool HasOptionsMenu { get; private set; }
-		public void SetHasOptionsMenu(bool hasMenu) { HasOptionsMenu = hasMenu; }
 		public string GetString(int resId) { return Resources.GetString(resId); }
 
 		public virtual void OnAttach(Activity activity) { }
@@ -120,7 +114,6 @@ namespace Android.App
 		}
 
 		public virtual void OnListItemClick(ListView l, View v, int position, long id) { }
-		public void SetListShown(bool shown) { }
 		public void SetSelection(int position) { ListView.SetSelection(position); }
 	}
 
@@ -160,8 +153,6 @@ namespace Android.App
 			if (Dialog != null && Dialog.IsShowing) Dialog.Dismiss();
 			FragmentManager?.BeginTransaction().Remove(this).Commit();
 		}
-
-		public void DismissAllowingStateLoss() { Dismiss(); }
 
 		internal override void InstallView(LayoutInflater inflater, ViewGroup container)
 		{
@@ -225,7 +216,6 @@ namespace Android.App
 		public IList<Fragment> Fragments { get { return Added.ToList(); } }
 
 		public Fragment FindFragmentByTag(string tag) { return Added.LastOrDefault(f => f.Tag == tag); }
-		public Fragment FindFragmentById(int id) { return Added.LastOrDefault(f => f.ContainerId == id); }
 
 		internal int Enqueue(FragmentTransaction t)
 		{
@@ -426,8 +416,6 @@ namespace Android.App
 		public FragmentTransaction Replace(int containerViewId, Fragment fragment, string tag) { Ops.Add(new Op { Cmd = Cmd.Replace, Fragment = fragment, ContainerId = containerViewId, Tag = tag }); return this; }
 		public FragmentTransaction Remove(Fragment fragment) { Ops.Add(new Op { Cmd = Cmd.Remove, Fragment = fragment, Tag = fragment.Tag }); return this; }
 		public FragmentTransaction AddToBackStack(string name) { AddToBackStackName = name; AddedToBackStack = true; return this; }
-		public FragmentTransaction SetTransition(int transit) { return this; }
-		public FragmentTransaction SetCustomAnimations(int enter, int exit) { return this; }
 
 		public int Commit()
 		{

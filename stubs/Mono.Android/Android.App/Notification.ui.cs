@@ -17,7 +17,6 @@ namespace Android.App
 		public Bitmap LargeIcon { get; internal set; }
 		public Android.Net.Uri Sound { get; internal set; }
 		public PendingIntent ContentIntent { get; set; }
-		public bool AutoCancel { get; internal set; }
 
 		public abstract partial class Style : Java.Lang.Object { }
 
@@ -38,7 +37,6 @@ namespace Android.App
 			public Builder SetStyle(Style style) { if (style is BigTextStyle b) n.BigText = b.text; return this; }
 			public Builder SetSound(Android.Net.Uri sound) { n.Sound = sound; return this; }
 			public Builder SetContentIntent(PendingIntent intent) { n.ContentIntent = intent; return this; }
-			public Builder SetAutoCancel(bool autoCancel) { n.AutoCancel = autoCancel; return this; }
 			public Notification Build() { return n; }
 		}
 	}
@@ -53,11 +51,6 @@ namespace Android.App
 		public void Cancel(int id)
 		{
 			lock (DeviceState.Lock) DeviceState.Notifications.Remove(id);
-		}
-
-		public void CancelAll()
-		{
-			lock (DeviceState.Lock) DeviceState.Notifications.Clear();
 		}
 	}
 

@@ -21,11 +21,7 @@ namespace Android.Content.Res
 		static readonly Dictionary<int, KeyValuePair<string, string>> byId = new Dictionary<int, KeyValuePair<string, string>>();
 		static readonly Dictionary<string, int> byName = new Dictionary<string, int>(StringComparer.OrdinalIgnoreCase);
 		static readonly Dictionary<string, string> values = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
-		static readonly Dictionary<string, int[]> styleables = new Dictionary<string, int[]>(StringComparer.OrdinalIgnoreCase);
 		static string resDir;
-
-		/// <summary>The folder holding layout/, values/, drawable/ of the app.</summary>
-		public static string ResDirectory { get { EnsureLoaded(); return resDir; } }
 
 		static string Key(string type, string name) { return type + "/" + name; }
 
@@ -68,7 +64,6 @@ namespace Android.Content.Res
 						foreach (var f in nested.GetFields(BindingFlags.Public | BindingFlags.Static))
 						{
 							if (f.FieldType == typeof(int)) { if (type != "styleable") Add(type, f.Name, (int)f.GetValue(null)); }
-							else if (f.FieldType == typeof(int[])) styleables[f.Name] = (int[])f.GetValue(null);
 						}
 					}
 				}
@@ -88,8 +83,7 @@ namespace Android.Content.Res
 
 		static readonly Dictionary<int, string> files = new Dictionary<int, string>();
 
-		/// <summary>The build's id map (Resources/resource-ids.json): {resources: [{id, type, name, resName, file, value}],
-		/// styleables: {name: {attrs, ids}}}.</summary>
+		/// <summary>The build's id map (Resources/resource-ids.json): {resources: [{id, type, name, resName, file, value}]}.</summary>
 		static void LoadJsonMap(string path)
 		{
 			if (!File.Exists(path)) return;
@@ -110,12 +104,6 @@ namespace Android.Content.Res
 						if (e.TryGetProperty("value", out var v) && v.ValueKind == JsonValueKind.String)
 							values[Key(type, name)] = v.GetString();
 					}
-				}
-				if (doc.RootElement.TryGetProperty("styleables", out var st))
-				{
-					foreach (var p in st.EnumerateObject())
-						if (p.Value.TryGetProperty("ids", out var ids))
-							styleables[p.Name] = ids.EnumerateArray().Select(x => unchecked((int)x.GetInt64())).ToArray();
 				}
 			}
 		}
@@ -226,12 +214,6 @@ namespace Android.Content.Res
 		{
 			EnsureLoaded();
 			return byId.TryGetValue(id, out var kv) ? kv.Key : null;
-		}
-
-		public static int[] GetStyleable(string name)
-		{
-			EnsureLoaded();
-			return styleables.TryGetValue(name, out var a) ? a : null;
 		}
 
 		static string FrameworkName(int id)

@@ -15,11 +15,6 @@ namespace Android.Content.Res
 			return ResourceTable.ParseDimension(v, 0);
 		}
 
-		public virtual int GetDimensionPixelSize(int id)
-		{
-			return (int)Math.Round(GetDimension(id));
-		}
-
 		public virtual Color GetColor(int id)
 		{
 			var c = ResourceTable.ParseColor(ResourceTable.GetValue(id));

@@ -30,7 +30,6 @@ namespace Android.Content.Res
 			return new Color(c ?? defValue);
 		}
 		public float GetDimension(int index, float defValue) { return HasValue(index) ? ResourceTable.ParseDimension(raw[index], defValue) : defValue; }
-		public int GetDimensionPixelSize(int index, int defValue) { return HasValue(index) ? (int)ResourceTable.ParseDimension(raw[index], defValue) : defValue; }
 		public bool GetBoolean(int index, bool defValue) { return HasValue(index) ? ResourceTable.Resolve(raw[index]) == "true" : defValue; }
 		public int GetInt(int index, int defValue) { return HasValue(index) && int.TryParse(ResourceTable.Resolve(raw[index]), out var v) ? v : defValue; }
 		public void Recycle() { }

@@ -20,10 +20,6 @@ namespace Android.Content
 		public const string WindowService = "window";
 		public const string LayoutInflaterService = "layout_inflater";
 		public const string NotificationService = "notification";
-		public const string ConnectivityService = "connectivity";
-		public const string AudioService = "audio";
-		public const string InputMethodService = "input_method";
-		public const string TelephonyService = "phone";
 
 		public Context()
 		{
@@ -77,17 +73,6 @@ namespace Android.Content
 		public virtual Java.IO.File ExternalCacheDir
 		{
 			get { return Folder("sdcard", "Android", "data", PackageName, "cache"); }
-		}
-
-		public virtual Java.IO.File GetExternalFilesDir(string type)
-		{
-			return type == null ? Folder("sdcard", "Android", "data", PackageName, "files")
-				: Folder("sdcard", "Android", "data", PackageName, "files", type);
-		}
-
-		public virtual Java.IO.File GetDir(string name, FileCreationMode mode)
-		{
-			return Folder("app_" + name);
 		}
 
 		public virtual Android.Content.Res.Resources Resources

@@ -30,12 +30,10 @@ namespace Android.Content
 		public const string ActionChooser = "android.intent.action.CHOOSER";
 		public const string CategoryDefault = "android.intent.category.DEFAULT";
 		public const string CategoryBrowsable = "android.intent.category.BROWSABLE";
-		public const string CategoryLauncher = "android.intent.category.LAUNCHER";
 		public const string ExtraStream = "android.intent.extra.STREAM";
 		public const string ExtraText = "android.intent.extra.TEXT";
 		public const string ExtraTitle = "android.intent.extra.TITLE";
 		public const string ExtraSubject = "android.intent.extra.SUBJECT";
-		public const string ExtraEmail = "android.intent.extra.EMAIL";
 		public const string ExtraIntent = "android.intent.extra.INTENT";
 
 		Android.OS.Bundle _Extras;
@@ -108,21 +106,9 @@ namespace Android.Content
 			return this;
 		}
 
-		public Intent SetFlags(ActivityFlags flags)
-		{
-			Flags = flags;
-			return this;
-		}
-
 		public Intent SetAction(string action)
 		{
 			Action = action;
-			return this;
-		}
-
-		public Intent SetData(Android.Net.Uri data)
-		{
-			Data = data;
 			return this;
 		}
 
@@ -144,7 +130,6 @@ namespace Android.Content
 		public Intent PutExtra(string name, long value) { EnsureExtras().PutLong(name, value); return this; }
 		public Intent PutExtra(string name, string[] value) { EnsureExtras().PutStringArray(name, value); return this; }
 		public Intent PutExtra(string name, Android.OS.IParcelable value) { EnsureExtras().PutParcelable(name, value); return this; }
-		public Intent PutExtras(Android.OS.Bundle extras) { EnsureExtras().PutAll(extras); return this; }
 
 		public bool HasExtra(string name)
 		{
@@ -153,9 +138,6 @@ namespace Android.Content
 
 		public string GetStringExtra(string name) { return _Extras == null ? null : _Extras.GetString(name); }
 		public bool GetBooleanExtra(string name, bool defaultValue) { return _Extras == null ? defaultValue : _Extras.GetBoolean(name, defaultValue); }
-		public int GetIntExtra(string name, int defaultValue) { return _Extras == null ? defaultValue : _Extras.GetInt(name, defaultValue); }
-		public long GetLongExtra(string name, long defaultValue) { return _Extras == null ? defaultValue : _Extras.GetLong(name, defaultValue); }
-		public string[] GetStringArrayExtra(string name) { return _Extras == null ? null : _Extras.GetStringArray(name); }
 		public Android.OS.IParcelable GetParcelableExtra(string name) { return _Extras == null ? null : _Extras.GetParcelable(name); }
 
 		/// <summary>An ACTION_CHOOSER intent wrapping target, as Intent.createChooser builds it.</summary>

@@ -12,14 +12,10 @@ namespace Android.Graphics.Drawables
 		public partial interface ICallback : Android.Runtime.IJavaObject { }
 		public virtual ICallback Callback { get; set; }
 		public virtual int Alpha { get; set; } = 255;
-		public virtual int IntrinsicWidth { get { return -1; } }
-		public virtual int IntrinsicHeight { get { return -1; } }
 		/// <summary>The resource name this drawable was loaded from (shown by the device), if any.</summary>
 		public string ResourceName { get; internal set; }
 		public Color? ColorFilter { get; private set; }
 		public void SetColorFilter(Color color, PorterDuff.Mode mode) { ColorFilter = color; }
-		public void ClearColorFilter() { ColorFilter = null; }
-		public Drawable Mutate() { return this; }
 
 		/// <summary>The drawable behind a drawable or colour resource id, or null.</summary>
 		public static Drawable FromResource(Resources res, int id)
@@ -79,10 +75,7 @@ namespace Android.Graphics.Drawables
 		/// <summary>0 while the first layer shows, 1 once the transition to the second ran.</summary>
 		public int Shown { get; private set; }
 		public Drawable GetDrawable(int index) { return layers[index]; }
-		public int NumberOfLayers { get { return layers.Length; } }
 		public void StartTransition(int durationMillis) { Shown = 1; }
-		public void ReverseTransition(int durationMillis) { Shown = 0; }
-		public void ResetTransition() { Shown = 0; }
 	}
 
 	public partial class StateListDrawable : Drawable

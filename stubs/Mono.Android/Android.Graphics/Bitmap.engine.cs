@@ -47,12 +47,6 @@ namespace Android.Graphics
 		public int Width => _Pixels?.Width ?? 0;
 		public int Height => _Pixels?.Height ?? 0;
 		public bool HasAlpha { get; set; } = true;
-		public bool IsRecycled => _Pixels == null;
-
-		public Config GetConfig()
-		{
-			return _Config;
-		}
 
 		public static Bitmap CreateBitmap(int width, int height, Config config)
 		{

@@ -22,11 +22,8 @@ namespace Android.Graphics
 		public static Color Transparent { get { return new Color(0); } }
 		public static Color Gray { get { return new Color(unchecked((int)0xFF888888)); } }
 		public static Color LightGray { get { return new Color(unchecked((int)0xFFCCCCCC)); } }
-		public static Color DarkGray { get { return new Color(unchecked((int)0xFF444444)); } }
 		public static Color Blue { get { return new Color(unchecked((int)0xFF0000FF)); } }
 		public static Color Red { get { return new Color(unchecked((int)0xFFFF0000)); } }
-		public static Color Green { get { return new Color(unchecked((int)0xFF00FF00)); } }
-		public static Color Yellow { get { return new Color(unchecked((int)0xFFFFFF00)); } }
 		public static explicit operator int(Color c) { return c.argb; }
 		public static bool operator ==(Color a, Color b) { return a.argb == b.argb; }
 		public static bool operator !=(Color a, Color b) { return a.argb != b.argb; }
@@ -59,7 +56,6 @@ namespace Android.Graphics
 		/// <summary>The font file (asset path) this typeface came from, or null for the default.</summary>
 		public string Source { get; private set; }
 		public static readonly Typeface Default = new Typeface();
-		public static readonly Typeface DefaultBold = new Typeface();
 
 		/// <summary>A font from the app's assets; as on Android, a missing font file throws.</summary>
 		public static Typeface CreateFromAsset(Android.Content.Res.AssetManager mgr, string path)

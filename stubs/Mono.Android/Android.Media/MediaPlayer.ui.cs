@@ -24,10 +24,8 @@ namespace Android.Media
 		internal IOnVideoSizeChangedListener sizeChanged;
 		public int VideoWidth { get; internal set; }
 		public int VideoHeight { get; internal set; }
-		public bool Looping { get; set; }
 		public void SetOnInfoListener(IOnInfoListener listener) { info = listener; }
 		public void SetOnVideoSizeChangedListener(IOnVideoSizeChangedListener listener) { sizeChanged = listener; }
-		public void SetVolume(float left, float right) { }
 	}
 }
 
@@ -59,8 +57,6 @@ namespace Android.Widget
 		public void SetOnInfoListener(MediaPlayer.IOnInfoListener l) { if (player != null) player.info = l; pendingInfo = l; }
 		MediaPlayer.IOnInfoListener pendingInfo;
 
-		public void SetVideoPath(string path) { SetVideoURI(path == null ? null : Android.Net.Uri.Parse(path)); }
-
 		public void SetVideoURI(Android.Net.Uri uri)
 		{
 			StopPlayback();
@@ -88,7 +84,6 @@ namespace Android.Widget
 		public int CurrentPosition { get { return IsPlaying ? Math.Min(PlayMillis, position + (int)(DateTime.UtcNow - startedAt).TotalMilliseconds) : position; } }
 		public bool CanPause() { return true; }
 		public bool CanSeekBackward() { return true; }
-		public bool CanSeekForward() { return true; }
 		public void SeekTo(int msec) { position = Math.Max(0, Math.Min(PlayMillis, msec)); startedAt = DateTime.UtcNow; }
 
 		public void Start()

@@ -22,7 +22,6 @@ namespace Android.OS
 	public static partial class Build
 	{
 		public static readonly string Manufacturer = "Google";
-		public static readonly string Brand = "google";
 		public static readonly string Model = "Pixel 3";
 		public static readonly string Device = "blueline";
 		public static readonly string Product = "blueline";
@@ -33,7 +32,6 @@ namespace Android.OS
 		{
 			public static readonly string Release = "9";
 			public static readonly BuildVersionCodes SdkInt = BuildVersionCodes.P;
-			public static readonly int Sdk = 28;
 		}
 	}
 
@@ -53,11 +51,6 @@ namespace Android.OS
 			get { return _Drive.AvailableFreeSpace; }
 		}
 
-		public long FreeBytes
-		{
-			get { return _Drive.TotalFreeSpace; }
-		}
-
 		public long TotalBytes
 		{
 			get { return _Drive.TotalSize; }
@@ -67,8 +60,6 @@ namespace Android.OS
 	/// <summary>Stand-in for android.os.Environment: the shared ("external") storage, a folder under the device's data folder.</summary>
 	public static partial class Environment
 	{
-		public static readonly string MediaMounted = "mounted";
-
 		public static Java.IO.File ExternalStorageDirectory
 		{
 			get {
@@ -76,11 +67,6 @@ namespace Android.OS
 				System.IO.Directory.CreateDirectory(dir);
 				return new Java.IO.File(dir);
 			}
-		}
-
-		public static string ExternalStorageState
-		{
-			get { return MediaMounted; }
 		}
 	}
 }

@@ -31,11 +31,6 @@ namespace Android.OS
 			get { return _Values.Count == 0; }
 		}
 
-		public ICollection<string> KeySet()
-		{
-			return new List<string>(_Values.Keys);
-		}
-
 		public bool ContainsKey(string key)
 		{
 			return _Values.ContainsKey(key);
@@ -49,12 +44,6 @@ namespace Android.OS
 		public void Clear()
 		{
 			_Values.Clear();
-		}
-
-		public void PutAll(Bundle other)
-		{
-			foreach (var pair in other._Values)
-				_Values[pair.Key] = pair.Value;
 		}
 
 		/// <summary>The value under key as a Java object (strings and ints boxed), or null.</summary>
@@ -94,14 +83,9 @@ namespace Android.OS
 		public bool GetBoolean(string key, bool defaultValue) { return GetValue(key, defaultValue); }
 		public void PutFloat(string key, float value) { _Values[key] = value; }
 		public float GetFloat(string key) { return GetValue(key, 0f); }
-		public void PutDouble(string key, double value) { _Values[key] = value; }
-		public double GetDouble(string key) { return GetValue(key, 0d); }
 		public void PutStringArrayList(string key, IList<string> value) { _Values[key] = value == null ? null : new List<string>(value); }
 		public IList<string> GetStringArrayList(string key) { return GetValue<IList<string>>(key, null); }
 		public void PutStringArray(string key, string[] value) { _Values[key] = value; }
-		public string[] GetStringArray(string key) { return GetValue<string[]>(key, null); }
-		public void PutBundle(string key, Bundle value) { _Values[key] = value; }
-		public Bundle GetBundle(string key) { return GetValue<Bundle>(key, null); }
 		public void PutParcelable(string key, IParcelable value) { _Values[key] = value; }
 		public IParcelable GetParcelable(string key) { return GetValue<IParcelable>(key, null); }
 

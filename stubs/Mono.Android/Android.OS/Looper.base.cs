@@ -109,17 +109,6 @@ namespace Android.OS
 				return true;
 			}
 		}
-
-		/// <summary>Blocks until everything queued before this call has run (for the device and tests).</summary>
-		public void WaitForIdle()
-		{
-			if (IsCurrentThread)
-				return;
-			using (var done = new ManualResetEventSlim(false)) {
-				if (Enqueue(() => done.Set()))
-					done.Wait();
-			}
-		}
 	}
 
 	/// <summary>Posts async continuations back to a looper, as the main thread's context does on Android.</summary>

@@ -51,9 +51,5 @@ namespace Android.Util
 		public int WidthPixels = 1080;
 		public int HeightPixels = 2160;
 		public float Density = 2.75f;
-		public float ScaledDensity = 2.75f;
-		public int DensityDpi = 440;
-		public float Xdpi = 440f;
-		public float Ydpi = 440f;
 	}
 }

@@ -31,7 +31,6 @@ namespace Android.Views.Animations
 		public long Duration { get; set; }
 		public long StartOffset { get; set; }
 		public bool FillAfter { get; set; }
-		public int RepeatCount { get; set; }
 		public bool HasEnded { get; private set; }
 
 		public event EventHandler<AnimationEndEventArgs> AnimationEnd;

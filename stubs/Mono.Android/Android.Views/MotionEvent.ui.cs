@@ -29,20 +29,12 @@ namespace Android.Views
 			Action = action; this.x = x; this.y = y; EventTime = eventTime; DownTime = downTime;
 		}
 
-		public static MotionEvent Obtain(long downTime, long eventTime, MotionEventActions action, float x, float y, int metaState)
-		{
-			return new MotionEvent(action, x, y, eventTime, downTime);
-		}
-
 		public MotionEventActions Action { get; private set; }
 		public MotionEventActions ActionMasked { get { return Action & MotionEventActions.Mask; } }
 		public long EventTime { get; private set; }
 		public long DownTime { get; private set; }
 		public float GetX() { return x; }
 		public float GetY() { return y; }
-		public float RawX { get { return x; } }
-		public float RawY { get { return y; } }
-		public int PointerCount { get { return 1; } }
 		public void Recycle() { }
 	}
 
@@ -115,6 +107,4 @@ namespace Android.Views
 	{
 		int ItemId { get; }
 	}
-
-	public partial interface IMenu { }
 }

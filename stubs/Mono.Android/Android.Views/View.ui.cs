@@ -38,9 +38,6 @@ namespace Android.Views
 		public Resources Resources { get { return Context?.Resources ?? Resources.System; } }
 		public virtual int Id { get; set; } = -1;
 		public virtual Java.Lang.Object Tag { get; set; }
-		readonly Dictionary<int, Java.Lang.Object> keyedTags = new Dictionary<int, Java.Lang.Object>();
-		public Java.Lang.Object GetTag(int key) { return keyedTags.TryGetValue(key, out var v) ? v : null; }
-		public void SetTag(int key, Java.Lang.Object tag) { keyedTags[key] = tag; }
 
 		ViewStates visibility = ViewStates.Visible;
 		public virtual ViewStates Visibility
@@ -59,13 +56,9 @@ namespace Android.Views
 		public virtual bool LongClickable { get; set; }
 		public virtual bool Pressed { get; set; }
 		public virtual bool Selected { get; set; }
-		public virtual bool Activated { get; set; }
 		public virtual bool Focusable { get; set; }
 		public virtual bool KeepScreenOn { get; set; }
 		public virtual bool VerticalScrollBarEnabled { get; set; } = true;
-		public virtual bool HorizontalScrollBarEnabled { get; set; } = true;
-		public virtual bool SoundEffectsEnabled { get; set; } = true;
-		public virtual string ContentDescription { get; set; }
 
 		public IViewParent Parent { get; internal set; }
 		public View RootView { get { View v = this; while (v.Parent is View p) v = p; return v; } }
@@ -85,7 +78,6 @@ namespace Android.Views
 			get { return background; }
 			set { background = value; }
 		}
-		public void SetBackgroundDrawable(Drawable d) { Background = d; }
 		public virtual void SetBackgroundColor(Color color) { Background = new ColorDrawable(color); }
 		public virtual void SetBackgroundResource(int resid) { Background = resid == 0 ? null : Drawable.FromResource(Resources, resid); }
 
@@ -156,38 +148,14 @@ namespace Android.Views
 			return Id == id ? this : null;
 		}
 
-		public View FindViewWithTag(Java.Lang.Object tag)
-		{
-			foreach (var v in SelfAndDescendants()) if (v.Tag != null && Equals(v.Tag.ToString(), tag?.ToString())) return v;
-			return null;
-		}
-
 		/// <summary>This view and all views below it, depth first.</summary>
 		public virtual IEnumerable<View> SelfAndDescendants()
 		{
 			yield return this;
 		}
 
-		/// <summary>Shown: this view and each parent are Visible.</summary>
-		public bool IsShown
-		{
-			get
-			{
-				View v = this;
-				while (v != null)
-				{
-					if (v.Visibility != ViewStates.Visible) return false;
-					var p = v.Parent;
-					if (p == null) return v is DecorView;
-					v = p as View;
-				}
-				return true;
-			}
-		}
-
 		// ---- listeners ----
 
-		public partial interface IOnClickListener { void OnClick(View v); }
 		public partial interface IOnLongClickListener { bool OnLongClick(View v); }
 		public partial interface IOnTouchListener { bool OnTouch(View v, MotionEvent e); }
 
@@ -198,17 +166,9 @@ namespace Android.Views
 			public MotionEvent Event { get; private set; }
 		}
 
-		public partial class LongClickEventArgs : EventArgs
-		{
-			public LongClickEventArgs(bool handled) { Handled = handled; }
-			public bool Handled { get; set; }
-		}
-
-		IOnClickListener clickListener;
 		IOnLongClickListener longClickListener;
 		IOnTouchListener touchListener;
 		EventHandler click;
-		EventHandler<LongClickEventArgs> longClick;
 		EventHandler<TouchEventArgs> touch;
 
 		public event EventHandler Click
@@ -216,25 +176,18 @@ namespace Android.Views
 			add { click += value; Clickable = true; }
 			remove { click -= value; }
 		}
-		public event EventHandler<LongClickEventArgs> LongClick
-		{
-			add { longClick += value; LongClickable = true; }
-			remove { longClick -= value; }
-		}
 		public event EventHandler<TouchEventArgs> Touch
 		{
 			add { touch += value; }
 			remove { touch -= value; }
 		}
 
-		public virtual void SetOnClickListener(IOnClickListener l) { clickListener = l; if (l != null) Clickable = true; }
 		public virtual void SetOnLongClickListener(IOnLongClickListener l) { longClickListener = l; if (l != null) LongClickable = true; }
 		public virtual void SetOnTouchListener(IOnTouchListener l) { touchListener = l; }
-		public bool HasOnClickListeners { get { return clickListener != null || click != null; } }
+		public bool HasOnClickListeners { get { return click != null; } }
 
 		public virtual bool PerformClick()
 		{
-			if (clickListener != null) { clickListener.OnClick(this); return true; }
 			if (click != null) { click(this, EventArgs.Empty); return true; }
 			if (OnClickMethodName != null) { InvokeOnClickMethod(); return true; }
 			return false;
@@ -272,7 +225,6 @@ namespace Android.Views
 		public virtual bool PerformLongClick()
 		{
 			if (longClickListener != null) return longClickListener.OnLongClick(this);
-			if (longClick != null) { var args = new LongClickEventArgs(true); longClick(this, args); return args.Handled; }
 			return false;
 		}
 
@@ -346,7 +298,6 @@ namespace Android.Views
 		public virtual int MinimumWidth { get; set; }
 		public virtual int MinimumHeight { get; set; }
 		bool layoutRequested = true;
-		public bool IsLayoutRequested { get { return layoutRequested; } }
 
 		public void Measure(int widthMeasureSpec, int heightMeasureSpec)
 		{
@@ -397,9 +348,7 @@ namespace Android.Views
 			Parent?.RequestLayout();
 		}
 
-		public virtual void ForceLayout() { layoutRequested = true; }
 		public virtual void Invalidate() { }
-		public void PostInvalidate() { }
 
 		protected internal virtual void OnFinishInflate() { }
 		protected virtual void OnDraw(Canvas canvas) { }
@@ -410,13 +359,6 @@ namespace Android.Views
 		{
 			outRect.Left = 0; outRect.Top = 0;
 			outRect.Right = DeviceState.ScreenWidth; outRect.Bottom = DeviceState.ScreenHeight;
-		}
-
-		public void GetLocationOnScreen(int[] location)
-		{
-			int x = 0, y = 0;
-			for (View v = this; v != null; v = v.Parent as View) { x += v.Left; y += v.Top; }
-			location[0] = x; location[1] = y;
 		}
 
 		// ---- posting and animation ----

@@ -64,7 +64,6 @@ namespace Android.Views
 		{
 			if (children.Remove(view)) { view.Parent = null; OnViewRemoved(view); RequestLayout(); }
 		}
-		public virtual void RemoveViewAt(int index) { RemoveView(children[index]); }
 		public virtual void RemoveAllViews()
 		{
 			foreach (var c in children.ToList()) { c.Parent = null; OnViewRemoved(c); }
@@ -134,7 +133,6 @@ namespace Android.Views
 		public partial class LayoutParams : Java.Lang.Object
 		{
 			public const int MatchParent = -1;
-			public const int FillParent = -1;
 			public const int WrapContent = -2;
 			public LayoutParams(int width, int height) { Width = width; Height = height; }
 			public LayoutParams(LayoutParams source) { Width = source.Width; Height = source.Height; }
@@ -181,7 +179,6 @@ namespace Android.Views
 			public int TopMargin { get; set; }
 			public int RightMargin { get; set; }
 			public int BottomMargin { get; set; }
-			public void SetMargins(int left, int top, int right, int bottom) { LeftMargin = left; TopMargin = top; RightMargin = right; BottomMargin = bottom; }
 		}
 	}
 }

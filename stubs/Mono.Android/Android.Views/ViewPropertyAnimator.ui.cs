@@ -10,7 +10,7 @@ namespace Android.Views
 	{
 		readonly View view;
 		readonly List<Action> pending = new List<Action>();
-		Java.Lang.IRunnable endAction, startAction;
+		Java.Lang.IRunnable endAction;
 		long startDelay, duration = 300;
 		bool scheduled;
 
@@ -19,7 +19,6 @@ namespace Android.Views
 		ViewPropertyAnimator Set(Action a) { pending.Add(a); Schedule(); return this; }
 
 		public ViewPropertyAnimator Alpha(float value) { return Set(() => view.Alpha = value); }
-		public ViewPropertyAnimator AlphaBy(float value) { return Set(() => view.Alpha += value); }
 		public ViewPropertyAnimator TranslationX(float value) { return Set(() => view.TranslationX = value); }
 		public ViewPropertyAnimator TranslationY(float value) { return Set(() => view.TranslationY = value); }
 		public ViewPropertyAnimator ScaleX(float value) { return Set(() => view.ScaleX = value); }
@@ -29,8 +28,6 @@ namespace Android.Views
 		public ViewPropertyAnimator SetStartDelay(long d) { startDelay = d; return this; }
 		public ViewPropertyAnimator WithLayer() { return this; }
 		public ViewPropertyAnimator WithEndAction(Java.Lang.IRunnable runnable) { endAction = runnable; Schedule(); return this; }
-		public ViewPropertyAnimator WithStartAction(Java.Lang.IRunnable runnable) { startAction = runnable; Schedule(); return this; }
-		public ViewPropertyAnimator SetInterpolator(Java.Lang.Object interpolator) { return this; }
 		public long Duration { get { return duration; } }
 
 		public void Start() { Run(); }
@@ -38,7 +35,7 @@ namespace Android.Views
 		public void Cancel()
 		{
 			pending.Clear();
-			endAction = startAction = null;
+			endAction = null;
 		}
 
 		void Schedule()
@@ -53,12 +50,11 @@ namespace Android.Views
 			scheduled = false;
 			var sets = pending.ToArray();
 			pending.Clear();
-			var start = startAction; var end = endAction;
-			startAction = endAction = null;
-			if (sets.Length == 0 && start == null && end == null) return;
+			var end = endAction;
+			endAction = null;
+			if (sets.Length == 0 && end == null) return;
 			Action finish = () =>
 			{
-				start?.Run();
 				foreach (var s in sets) s();
 				end?.Run();
 			};

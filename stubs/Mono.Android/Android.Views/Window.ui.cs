@@ -53,9 +53,6 @@ namespace Android.Views
 		public WindowManagerFlags Flags { get; private set; }
 		public void AddFlags(WindowManagerFlags flags) { Flags |= flags; }
 		public void ClearFlags(WindowManagerFlags flags) { Flags &= ~flags; }
-		public void SetFlags(WindowManagerFlags flags, WindowManagerFlags mask) { Flags = (Flags & ~mask) | (flags & mask); }
-		public bool RequestFeature(WindowFeatures feature) { return true; }
-		public View CurrentFocus { get { return null; } }
 
 		public void SetContentView(int layoutResID)
 		{
@@ -93,6 +90,4 @@ namespace Android.Views
 			decor.Layout(0, 0, w, h);
 		}
 	}
-
-	public enum WindowFeatures { NoTitle = 1 }
 }

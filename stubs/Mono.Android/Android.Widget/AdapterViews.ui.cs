@@ -31,25 +31,13 @@ namespace Android.Widget
 			public long Id { get; }
 		}
 
-		public partial class ItemLongClickEventArgs : EventArgs
-		{
-			public ItemLongClickEventArgs(bool handled, AdapterView parent, View view, int position, long id) { Handled = handled; Parent = parent; View = view; Position = position; Id = id; }
-			public bool Handled { get; set; }
-			public AdapterView Parent { get; }
-			public View View { get; }
-			public int Position { get; }
-			public long Id { get; }
-		}
-
 		public event EventHandler<ItemClickEventArgs> ItemClick;
-		public event EventHandler<ItemLongClickEventArgs> ItemLongClick;
 
 		sealed class Observer : DataSetObserver
 		{
 			readonly AdapterView owner;
 			public Observer(AdapterView owner) { this.owner = owner; }
 			public override void OnChanged() { owner.DataChanged(); }
-			public override void OnInvalidated() { owner.DataChanged(); }
 		}
 
 		IListAdapter adapter;
@@ -100,8 +88,6 @@ namespace Android.Widget
 		public int Count { get { return adapter?.Count ?? 0; } }
 		public int FirstVisiblePosition { get { return firstPosition; } }
 		public int LastVisiblePosition { get { return firstPosition + ChildCount - 1; } }
-		public Java.Lang.Object GetItemAtPosition(int position) { return adapter == null || position < 0 ? null : adapter.GetItem(position); }
-		public long GetItemIdAtPosition(int position) { return adapter == null || position < 0 ? long.MinValue : adapter.GetItemId(position); }
 		public int SelectedItemPosition { get; private set; } = InvalidPosition;
 
 		public virtual void SetSelection(int position)
@@ -140,14 +126,6 @@ namespace Android.Widget
 			return true;
 		}
 
-		public virtual bool PerformItemLongClick(View view, int position, long id)
-		{
-			if (ItemLongClick == null) return false;
-			var args = new ItemLongClickEventArgs(true, this, view, position, id);
-			ItemLongClick(this, args);
-			return args.Handled;
-		}
-
 		public override void AddView(View child, int index, LayoutParams @params) { throw new Java.Lang.UnsupportedOperationException("addView(View, int, LayoutParams) is not supported in AdapterView"); }
 		public override void RemoveView(View view) { throw new Java.Lang.UnsupportedOperationException("removeView(View) is not supported in AdapterView"); }
 		public override void RemoveAllViews() { throw new Java.Lang.UnsupportedOperationException("removeAllViews() is not supported in AdapterView"); }
@@ -157,8 +135,6 @@ namespace Android.Widget
 		protected virtual int RowSpacing { get { return 0; } }
 		protected virtual void OnRowRecycled(View row) { }
 		protected virtual void OnRowsLaidOut(bool changed) { }
-		/// <summary>How many positions one page of rows shows.</summary>
-		public int VisibleCount { get { return ChildCount; } }
 
 		protected override void OnMeasure(int widthMeasureSpec, int heightMeasureSpec)
 		{
@@ -257,11 +233,8 @@ namespace Android.Widget
 		public event EventHandler<RecyclerEventArgs> Recycler;
 
 		public bool FastScrollEnabled { get; set; }
-		public bool SmoothScrollbarEnabled { get; set; } = true;
 		public ChoiceMode ChoiceMode { get; set; }
 		readonly HashSet<int> checkedItems = new HashSet<int>();
-		public int CheckedItemPosition { get { return checkedItems.Count == 1 ? checkedItems.First() : InvalidPosition; } }
-		public bool IsItemChecked(int position) { return checkedItems.Contains(position); }
 		public void SetItemChecked(int position, bool value)
 		{
 			if (value) { if (ChoiceMode != ChoiceMode.Multiple) checkedItems.Clear(); checkedItems.Add(position); }
@@ -276,8 +249,6 @@ namespace Android.Widget
 		{
 			if (position < FirstVisiblePosition || (ChildCount > 0 && position > LastVisiblePosition)) ScrollBy(position < FirstVisiblePosition ? position : position - Math.Max(1, ChildCount) + 1);
 		}
-
-		public void SmoothScrollBy(int distance, int duration) { ScrollBy(FirstVisiblePosition + (distance > 0 ? Math.Max(1, ChildCount - 1) : -Math.Max(1, ChildCount - 1))); }
 
 		/// <summary>Scrolls so that the given position is the first visible one, as a finger drag would.</summary>
 		public void ScrollBy(int newFirst)
@@ -323,8 +294,6 @@ namespace Android.Widget
 		public ListView(Context context) : base(context) { }
 		public ListView(Context context, IAttributeSet attrs) : base(context, attrs) { }
 		public ListView(Context context, IAttributeSet attrs, int defStyle) : base(context, attrs, defStyle) { }
-		public int DividerHeight { get; set; }
-		public Android.Graphics.Drawables.Drawable Divider { get; set; }
 	}
 
 	public partial class GridView : AbsListView
@@ -352,7 +321,6 @@ namespace Android.Widget
 		}
 		public int HorizontalSpacing { get; set; }
 		public int VerticalSpacing { get; set; }
-		public int RequestedColumnWidth { get { return requestedColumnWidth; } }
 
 		/// <summary>The width of one column as laid out (the screen width before the first layout).</summary>
 		public int ColumnWidth
@@ -363,8 +331,6 @@ namespace Android.Widget
 				return Math.Max(1, (w - HorizontalSpacing * (Columns - 1)) / Columns);
 			}
 		}
-
-		public void SetColumnWidth(int columnWidth) { requestedColumnWidth = columnWidth; RequestLayout(); }
 
 		protected override int Columns
 		{

@@ -14,7 +14,6 @@ namespace Android.Database
 	public abstract partial class DataSetObserver : Java.Lang.Object
 	{
 		public virtual void OnChanged() { }
-		public virtual void OnInvalidated() { }
 	}
 }
 
@@ -51,16 +50,11 @@ namespace Android.Widget
 		public abstract long GetItemId(int position);
 		public abstract View GetView(int position, View convertView, ViewGroup parent);
 		public virtual bool IsEnabled(int position) { return true; }
-		public virtual bool AreAllItemsEnabled() { return true; }
-		public virtual bool HasStableIds { get { return false; } }
 		public virtual bool IsEmpty { get { return Count == 0; } }
-		public virtual int ViewTypeCount { get { return 1; } }
-		public virtual int GetItemViewType(int position) { return 0; }
 
 		public void RegisterDataSetObserver(DataSetObserver observer) { if (!observers.Contains(observer)) observers.Add(observer); }
 		public void UnregisterDataSetObserver(DataSetObserver observer) { observers.Remove(observer); }
 		public virtual void NotifyDataSetChanged() { foreach (var o in observers.ToList()) o.OnChanged(); }
-		public virtual void NotifyDataSetInvalidated() { foreach (var o in observers.ToList()) o.OnInvalidated(); }
 	}
 
 	public abstract partial class BaseAdapter<T> : BaseAdapter
@@ -123,7 +117,6 @@ namespace Android.Widget
 		public override long GetItemId(int position) { return position; }
 		public virtual void Add(T item) { items.Add(item); NotifyDataSetChanged(); }
 		public virtual void Clear() { items.Clear(); NotifyDataSetChanged(); }
-		public virtual int GetPosition(T item) { return items.IndexOf(item); }
 
 		public override View GetView(int position, View convertView, ViewGroup parent)
 		{

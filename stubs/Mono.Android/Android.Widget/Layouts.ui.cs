@@ -76,7 +76,6 @@ namespace Android.Widget
 			}
 			public void AddRule(LayoutRules verb) { rules[(int)verb] = -1; }
 			public void AddRule(LayoutRules verb, int anchor) { rules[(int)verb] = anchor; }
-			public void RemoveRule(LayoutRules verb) { rules[(int)verb] = 0; }
 			public int[] GetRules() { return rules; }
 		}
 	}
@@ -94,7 +93,6 @@ namespace Android.Widget
 
 		public Orientation Orientation { get; set; } = Orientation.Horizontal;
 		public GravityFlags Gravity { get; set; }
-		public float WeightSum { get; set; } = -1;
 
 		public override ViewGroup.LayoutParams GenerateLayoutParams(IAttributeSet attrs) { return new LayoutParams(Context, attrs); }
 		protected override ViewGroup.LayoutParams GenerateDefaultLayoutParams()
@@ -126,11 +124,5 @@ namespace Android.Widget
 		public ScrollView(Context context) : base(context) { }
 		public ScrollView(Context context, IAttributeSet attrs) : base(context, attrs) { }
 		public ScrollView(Context context, IAttributeSet attrs, int defStyle) : base(context, attrs, defStyle) { }
-		public int ScrollY { get; private set; }
-		public void ScrollTo(int x, int y) { ScrollY = y; }
-		public void SmoothScrollTo(int x, int y) { ScrollY = y; }
-		public bool FullScroll(FocusSearchDirection direction) { return true; }
 	}
-
-	public enum FocusSearchDirection { Up = 33, Down = 130 }
 }

@@ -45,9 +45,6 @@ namespace Android.Widget
 			}
 		}
 
-		public void SetText(string value, BufferType type) { Text = value; }
-		public enum BufferType { Normal = 0, Spannable = 1, Editable = 2 }
-
 		protected virtual void OnTextChanged(string old) { }
 
 		public string Hint { get; set; }
@@ -76,8 +73,6 @@ namespace Android.Widget
 		public virtual void SetTypeface(Typeface tf, TypefaceStyle style) { Typeface = tf; }
 		public virtual void SetTypeface(Typeface tf) { Typeface = tf; }
 		public virtual void SetSingleLine(bool singleLine) { }
-		public virtual void SetLines(int lines) { }
-		public virtual void SetMaxLines(int lines) { }
 		public virtual GravityFlags Gravity { get; set; } = GravityFlags.Top | GravityFlags.Left;
 		public virtual void SetCompoundDrawablesWithIntrinsicBounds(int left, int top, int right, int bottom) { }
 

@@ -47,20 +47,14 @@ namespace Android.Widget
 			readonly string name;
 			ScaleType(string name) { this.name = name; }
 			public static readonly ScaleType Matrix = new ScaleType("MATRIX");
-			public static readonly ScaleType FitXy = new ScaleType("FIT_XY");
-			public static readonly ScaleType FitStart = new ScaleType("FIT_START");
 			public static readonly ScaleType FitCenter = new ScaleType("FIT_CENTER");
-			public static readonly ScaleType FitEnd = new ScaleType("FIT_END");
 			public static readonly ScaleType Center = new ScaleType("CENTER");
 			public static readonly ScaleType CenterCrop = new ScaleType("CENTER_CROP");
-			public static readonly ScaleType CenterInside = new ScaleType("CENTER_INSIDE");
 			public override string ToString() { return name; }
 		}
 
 		public ScaleType ImageScaleType { get; private set; } = ScaleType.FitCenter;
 		public virtual void SetScaleType(ScaleType type) { ImageScaleType = type; }
-		public ScaleType GetScaleType() { return ImageScaleType; }
-		public virtual void SetAdjustViewBounds(bool adjust) { }
 		public virtual void SetColorFilter(Color color) { }
 	}
 
@@ -89,8 +83,6 @@ namespace Android.Widget
 		public virtual int Max { get; set; } = 100;
 		public virtual int Progress { get { return progress; } set { progress = Math.Max(0, Math.Min(Max, value)); } }
 		public virtual bool Indeterminate { get; set; }
-		public Drawable ProgressDrawable { get; set; }
-		public Drawable IndeterminateDrawable { get; set; }
 	}
 
 	public partial class CompoundButton : Button
@@ -150,7 +142,6 @@ namespace Android.Widget
 		public Switch(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr) { }
 		/// <summary>The track; the theme gives a switch a plain one.</summary>
 		public Drawable TrackDrawable { get; set; } = new ColorDrawable(Color.Gray);
-		public Drawable ThumbDrawable { get; set; }
 	}
 
 	public partial class CheckBox : CompoundButton
@@ -198,8 +189,6 @@ namespace Android.Widget
 			SetChecked(id);
 		}
 
-		public void ClearCheck() { Check(-1); }
-
 		internal void ChildChecked(RadioButton button)
 		{
 			for (int i = 0; i < ChildCount; i++)
@@ -240,7 +229,6 @@ namespace Android.Widget
 		}
 
 		public ToastLength Duration { get { return duration; } set { duration = value; } }
-		public void SetText(string s) { text = s; }
 
 		public void Show()
 		{

@@ -40,19 +40,6 @@ namespace Java.IO
 			return System.IO.File.Exists(_Path) || System.IO.Directory.Exists(_Path);
 		}
 
-		public bool IsDirectory
-		{
-			get { return System.IO.Directory.Exists(_Path); }
-		}
-
-		public bool Mkdirs()
-		{
-			if (System.IO.Directory.Exists(_Path))
-				return false;
-			System.IO.Directory.CreateDirectory(_Path);
-			return true;
-		}
-
 		public bool Delete()
 		{
 			if (System.IO.File.Exists(_Path)) {

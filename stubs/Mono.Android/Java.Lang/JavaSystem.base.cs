@@ -1,27 +1,14 @@
-// Stand-in for Android's Java.Lang.JavaSystem (java.lang.System): loading native libraries, time, GC.
+// Stand-in for Android's Java.Lang.JavaSystem (java.lang.System): time, GC.
 using System;
 using System.Diagnostics;
-using System.Runtime.InteropServices;
 
 namespace Java.Lang
 {
 	public static partial class JavaSystem
 	{
-		/// <summary>Loads lib&lt;name&gt;.so from the app's native library folder.</summary>
-		public static void LoadLibrary(string libName)
-		{
-			var dir = Android.App.Application.Context.ApplicationInfo.NativeLibraryDir;
-			NativeLibrary.Load(System.IO.Path.Combine(dir, "lib" + libName + ".so"));
-		}
-
 		public static long NanoTime()
 		{
 			return (long)(Stopwatch.GetTimestamp() * (1000000000.0 / Stopwatch.Frequency));
-		}
-
-		public static long CurrentTimeMillis()
-		{
-			return DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
 		}
 
 		public static void Gc()

@@ -13,7 +13,6 @@ namespace Android.Support.V4.View
 	public static partial class GravityCompat
 	{
 		public const int Start = 0x00800003;
-		public const int End = 0x00800005;
 	}
 }
 

@@ -44,15 +44,6 @@ namespace Android.Animation
 			AnimationEnd?.Invoke(this, EventArgs.Empty);
 		}
 
-		public virtual void End()
-		{
-			if (!IsRunning) return;
-			runId++;
-			ApplyEnd();
-			IsRunning = false;
-			AnimationEnd?.Invoke(this, EventArgs.Empty);
-		}
-
 		internal protected virtual void ApplyEnd() { }
 	}
 

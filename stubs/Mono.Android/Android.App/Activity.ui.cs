@@ -77,7 +77,6 @@ namespace Android.App
 		public bool IsFinishing { get; protected set; }
 		public bool IsDestroyed { get { return destroyed; } }
 		public virtual string Title { get { return title; } set { title = value; } }
-		public ComponentNameStandIn ComponentName { get { return new ComponentNameStandIn(GetType()); } }
 
 		// ---- content ----
 
@@ -226,14 +225,6 @@ namespace Android.App
 		internal bool Started { get { return started; } }
 		internal bool Resumed { get { return resumed; } }
 		internal bool Created { get { return created; } }
-	}
-
-	/// <summary>The activity class an activity was made from (stand-in for ComponentName).</summary>
-	public partial class ComponentNameStandIn : Java.Lang.Object
-	{
-		public ComponentNameStandIn(Type type) { ClassName = type.FullName; ShortClassName = type.Name; }
-		public string ClassName { get; }
-		public string ShortClassName { get; }
 	}
 
 	/// <summary>The app's task: the back stack and its transitions (stand-in for the activity manager).</summary>

@@ -55,7 +55,6 @@ namespace Android.Views
 		public virtual bool Clickable { get; set; }
 		public virtual bool LongClickable { get; set; }
 		public virtual bool Pressed { get; set; }
-		public virtual bool Selected { get; set; }
 		public virtual bool Focusable { get; set; }
 		public virtual bool KeepScreenOn { get; set; }
 		public virtual bool VerticalScrollBarEnabled { get; set; } = true;

@@ -746,7 +746,7 @@ namespace Device
 			if (v is CompoundButton cb) sb.Append(cb.Checked ? " checked" : " unchecked");
 			if (!v.Enabled) sb.Append(" disabled");
 			if (v.Alpha < 0.01f) sb.Append(" alpha=0");
-			if (v is ProgressBar pb && !pb.Indeterminate) sb.Append(" progress=" + pb.Progress + "/" + pb.Max);
+			if (v is ProgressBar pb) sb.Append(" progress=" + pb.Progress + "/" + pb.Max);
 			if (v is ImageView iv && iv.Drawable != null)
 			{
 				var d = iv.Drawable;

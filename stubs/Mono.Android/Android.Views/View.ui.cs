@@ -1,6 +1,6 @@
 // Stand-in for Android's Android.Views.View (Mono.Android): a node of the view tree with id, visibility, text of
 // its own kind, click/touch/long-click listeners, a plain measure/layout pass and the XML attributes it was
-// inflated with (android:id, visibility, alpha, enabled, clickable, onClick, background, padding).
+// inflated with (android:id, visibility, clickable, onClick, padding).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -97,37 +97,17 @@ namespace Android.Views
 		{
 			var id = a.Android("id");
 			if (id != null) Id = ResourceTable.ParseReference(id);
-			var tag = a.Android("tag");
-			if (tag != null) Tag = ResourceTable.Resolve(tag);
 			switch (a.Android("visibility"))
 			{
 				case "gone": visibility = ViewStates.Gone; break;
 				case "invisible": visibility = ViewStates.Invisible; break;
 			}
-			var alpha = a.Android("alpha");
-			if (alpha != null && float.TryParse(ResourceTable.Resolve(alpha), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out var al)) Alpha = al;
-			if (a.Android("enabled") == "false") Enabled = false;
 			if (a.Android("clickable") == "true") Clickable = true;
-			if (a.Android("longClickable") == "true") LongClickable = true;
-			if (a.Android("keepScreenOn") == "true") KeepScreenOn = true;
 			var onClick = a.Android("onClick");
 			if (onClick != null) { OnClickMethodName = onClick; Clickable = true; }
-			var bg = a.Android("background");
-			if (bg != null)
-			{
-				var c = ResourceTable.ParseColor(bg);
-				if (c != null) background = new ColorDrawable(new Color(c.Value));
-				else { var rid = ResourceTable.ParseReference(bg); if (rid != 0) background = Drawable.FromResource(Resources, rid); }
-			}
 			var pad = a.Android("padding");
 			if (pad != null) { var p = (int)ResourceTable.ParseDimension(pad, 0); PaddingLeft = PaddingTop = PaddingRight = PaddingBottom = p; }
-			PaddingLeft = Dim(a.Android("paddingLeft") ?? a.Android("paddingStart"), PaddingLeft);
-			PaddingTop = Dim(a.Android("paddingTop"), PaddingTop);
-			PaddingRight = Dim(a.Android("paddingRight") ?? a.Android("paddingEnd"), PaddingRight);
-			PaddingBottom = Dim(a.Android("paddingBottom"), PaddingBottom);
 		}
-
-		static int Dim(string raw, int def) { return raw == null ? def : (int)ResourceTable.ParseDimension(raw, def); }
 
 		// ---- finding views ----
 

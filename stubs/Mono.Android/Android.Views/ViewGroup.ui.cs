@@ -167,14 +167,9 @@ namespace Android.Views
 			{
 				var a = attrs as XmlAttributeSet;
 				if (a == null) return;
-				var all = a.Android("layout_margin");
-				if (all != null) LeftMargin = TopMargin = RightMargin = BottomMargin = (int)ResourceTable.ParseDimension(all, 0);
-				LeftMargin = M(a.Android("layout_marginLeft") ?? a.Android("layout_marginStart"), LeftMargin);
-				TopMargin = M(a.Android("layout_marginTop"), TopMargin);
-				RightMargin = M(a.Android("layout_marginRight") ?? a.Android("layout_marginEnd"), RightMargin);
-				BottomMargin = M(a.Android("layout_marginBottom"), BottomMargin);
+				var bottom = a.Android("layout_marginBottom");
+				if (bottom != null) BottomMargin = (int)ResourceTable.ParseDimension(bottom, 0);
 			}
-			static int M(string raw, int def) { return raw == null ? def : (int)ResourceTable.ParseDimension(raw, def); }
 			public int LeftMargin { get; set; }
 			public int TopMargin { get; set; }
 			public int RightMargin { get; set; }

@@ -131,8 +131,6 @@ namespace Android.Widget
 		public override void RemoveAllViews() { throw new Java.Lang.UnsupportedOperationException("removeAllViews() is not supported in AdapterView"); }
 
 		protected virtual int Columns { get { return 1; } }
-		protected virtual int ColumnSpacing { get { return 0; } }
-		protected virtual int RowSpacing { get { return 0; } }
 		protected virtual void OnRowRecycled(View row) { }
 		protected virtual void OnRowsLaidOut(bool changed) { }
 
@@ -158,7 +156,7 @@ namespace Android.Widget
 			rows.Clear();
 			RemoveAllViewsInLayout();
 			var cols = Math.Max(1, Columns);
-			var colWidth = Math.Max(1, (width - ColumnSpacing * (cols - 1)) / cols);
+			var colWidth = Math.Max(1, width / cols);
 			int y = 0, pos = firstPosition;
 			var screenHeight = height > 0 ? height : DeviceState.ScreenHeight;
 			while (adapter != null && pos < count && (y < screenHeight || pos == firstPosition))
@@ -177,12 +175,12 @@ namespace Android.Widget
 					var hSpec = lp.Height >= 0 ? MeasureSpec.MakeMeasureSpec(lp.Height, MeasureSpecMode.Exactly) : MeasureSpec.MakeMeasureSpec(0, MeasureSpecMode.Unspecified);
 					view.Measure(MeasureSpec.MakeMeasureSpec(colWidth, MeasureSpecMode.Exactly), hSpec);
 					var h = view.MeasuredHeight > 0 ? view.MeasuredHeight : (cols > 1 ? colWidth : DefaultRowHeight);
-					var x = c * (colWidth + ColumnSpacing);
+					var x = c * colWidth;
 					view.Layout(x, y, x + colWidth, y + h);
 					rows[pos] = view;
 					rowHeight = Math.Max(rowHeight, h);
 				}
-				y += rowHeight + RowSpacing;
+				y += rowHeight;
 			}
 			foreach (var r2 in old.Values) OnRowRecycled(r2);
 			OnRowsLaidOut(true);
@@ -306,21 +304,15 @@ namespace Android.Widget
 		{
 			if (!(attrs is XmlAttributeSet a)) return;
 			var nc = ResourceTable.Resolve(a.Android("numColumns") ?? "");
-			if (nc == "auto_fit") numColumns = -1; else if (int.TryParse(nc, out var n)) numColumns = n;
-			HorizontalSpacing = (int)ResourceTable.ParseDimension(a.Android("horizontalSpacing"), 0);
-			VerticalSpacing = (int)ResourceTable.ParseDimension(a.Android("verticalSpacing"), 0);
-			requestedColumnWidth = (int)ResourceTable.ParseDimension(a.Android("columnWidth"), 0);
+			if (int.TryParse(nc, out var n)) numColumns = n;
 		}
 
 		int numColumns = 1;
-		int requestedColumnWidth;
 		public int NumColumns
 		{
 			get { return numColumns; }
 			set { numColumns = value; RequestLayout(); }
 		}
-		public int HorizontalSpacing { get; set; }
-		public int VerticalSpacing { get; set; }
 
 		/// <summary>The width of one column as laid out (the screen width before the first layout).</summary>
 		public int ColumnWidth
@@ -328,7 +320,7 @@ namespace Android.Widget
 			get
 			{
 				var w = Width > 0 ? Width : DeviceState.ScreenWidth;
-				return Math.Max(1, (w - HorizontalSpacing * (Columns - 1)) / Columns);
+				return Math.Max(1, w / Columns);
 			}
 		}
 
@@ -336,12 +328,8 @@ namespace Android.Widget
 		{
 			get
 			{
-				if (numColumns > 0) return numColumns;
-				var w = Width > 0 ? Width : DeviceState.ScreenWidth;
-				return requestedColumnWidth > 0 ? Math.Max(1, w / requestedColumnWidth) : 2;
+				return numColumns > 0 ? numColumns : 2;
 			}
 		}
-		protected override int ColumnSpacing { get { return HorizontalSpacing; } }
-		protected override int RowSpacing { get { return VerticalSpacing; } }
 	}
 }

@@ -26,12 +26,6 @@ namespace Android.Widget
 			if (!(attrs is XmlAttributeSet a)) return;
 			var t = a.Android("text");
 			if (t != null) text = ResourceTable.Resolve(t);
-			var h = a.Android("hint");
-			if (h != null) Hint = ResourceTable.Resolve(h);
-			var s = a.Android("textSize");
-			if (s != null) textSize = ResourceTable.ParseDimension(s, textSize);
-			var c = ResourceTable.ParseColor(a.Android("textColor"));
-			if (c != null) TextColor = new Color(c.Value);
 		}
 
 		public virtual string Text
@@ -47,7 +41,6 @@ namespace Android.Widget
 
 		protected virtual void OnTextChanged(string old) { }
 
-		public string Hint { get; set; }
 		public Color TextColor { get; private set; } = Color.Black;
 		public virtual void SetTextColor(Color color) { TextColor = color; }
 

@@ -75,26 +75,18 @@ namespace Android.Widget
 		{
 			if (!(attrs is XmlAttributeSet a)) return;
 			if (int.TryParse(ResourceTable.Resolve(a.Android("max") ?? ""), out var m)) Max = m;
-			if (int.TryParse(ResourceTable.Resolve(a.Android("progress") ?? ""), out var p)) Progress = p;
-			if (a.Android("indeterminate") == "true") Indeterminate = true;
 		}
 
 		int progress;
 		public virtual int Max { get; set; } = 100;
 		public virtual int Progress { get { return progress; } set { progress = Math.Max(0, Math.Min(Max, value)); } }
-		public virtual bool Indeterminate { get; set; }
 	}
 
 	public partial class CompoundButton : Button
 	{
 		public CompoundButton(Context context) : base(context) { }
-		public CompoundButton(Context context, IAttributeSet attrs) : base(context, attrs) { Init(attrs); }
-		public CompoundButton(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr) { Init(attrs); }
-
-		void Init(IAttributeSet attrs)
-		{
-			if (attrs is XmlAttributeSet a && a.Android("checked") == "true") isChecked = true;
-		}
+		public CompoundButton(Context context, IAttributeSet attrs) : base(context, attrs) { }
+		public CompoundButton(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr) { }
 
 		public partial class CheckedChangeEventArgs : EventArgs
 		{

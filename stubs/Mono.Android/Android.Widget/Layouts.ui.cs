@@ -12,10 +12,8 @@ namespace Android.Widget
 
 	public enum LayoutRules
 	{
-		LeftOf = 0, RightOf = 1, Above = 2, Below = 3, AlignBaseline = 4, AlignLeft = 5, AlignTop = 6, AlignRight = 7,
-		AlignBottom = 8, AlignParentLeft = 9, AlignParentTop = 10, AlignParentRight = 11, AlignParentBottom = 12,
-		CenterInParent = 13, CenterHorizontal = 14, CenterVertical = 15, StartOf = 16, EndOf = 17, AlignStart = 18,
-		AlignEnd = 19, AlignParentStart = 20, AlignParentEnd = 21,
+		RightOf = 1, Above = 2, Below = 3, AlignParentLeft = 9, AlignParentTop = 10, AlignParentRight = 11,
+		AlignParentBottom = 12, CenterInParent = 13, CenterHorizontal = 14, CenterVertical = 15,
 	}
 
 	public partial class FrameLayout : ViewGroup
@@ -65,10 +63,7 @@ namespace Android.Widget
 				foreach (LayoutRules rule in Enum.GetValues(typeof(LayoutRules)))
 				{
 					var name = "layout_" + char.ToLowerInvariant(rule.ToString()[0]) + rule.ToString().Substring(1);
-					if (rule == LayoutRules.LeftOf) name = "layout_toLeftOf";
 					if (rule == LayoutRules.RightOf) name = "layout_toRightOf";
-					if (rule == LayoutRules.StartOf) name = "layout_toStartOf";
-					if (rule == LayoutRules.EndOf) name = "layout_toEndOf";
 					var v = a.Android(name);
 					if (v == null) continue;
 					rules[(int)rule] = v == "true" ? -1 : v == "false" ? 0 : ResourceTable.ParseReference(v);

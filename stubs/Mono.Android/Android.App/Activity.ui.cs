@@ -126,7 +126,6 @@ namespace Android.App
 		{
 			ActivityTask.Start(this, intent, requestCode, fragment);
 		}
-		public virtual void StartActivityFromFragment(Fragment fragment, Intent intent, int requestCode) { StartActivityFromFragment(fragment, intent, requestCode, null); }
 
 		public void SetResult(Result resultCode) { SetResult(resultCode, null); }
 		public void SetResult(Result resultCode, Intent data) { this.resultCode = resultCode; resultData = data; }

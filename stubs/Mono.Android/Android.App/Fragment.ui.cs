@@ -331,18 +331,6 @@ namespace Android.App
 			DeviceState.Post(() => PopBackStackImmediate());
 		}
 
-		public void PopBackStack(string name, PopBackStackFlags flags)
-		{
-			DeviceState.Post(() =>
-			{
-				if (name == null) { PopBackStackImmediate(); return; }
-				var i = backStack.FindLastIndex(r => r.Name == name);
-				if (i < 0) return;
-				var stopAt = flags.HasFlag(PopBackStackFlags.Inclusive) ? i : i + 1;
-				while (backStack.Count > stopAt) PopBackStackImmediate();
-			});
-		}
-
 		public bool PopBackStackImmediate()
 		{
 			ExecutePendingTransactions();
@@ -385,9 +373,6 @@ namespace Android.App
 			foreach (var f in Added.ToList()) RemoveFragment(f);
 		}
 	}
-
-	[Flags]
-	public enum PopBackStackFlags { None = 0, Inclusive = 1 }
 
 	public partial class FragmentTransaction : Java.Lang.Object
 	{

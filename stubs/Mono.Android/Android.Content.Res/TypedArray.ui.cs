@@ -31,7 +31,6 @@ namespace Android.Content.Res
 		}
 		public float GetDimension(int index, float defValue) { return HasValue(index) ? ResourceTable.ParseDimension(raw[index], defValue) : defValue; }
 		public bool GetBoolean(int index, bool defValue) { return HasValue(index) ? ResourceTable.Resolve(raw[index]) == "true" : defValue; }
-		public int GetInt(int index, int defValue) { return HasValue(index) && int.TryParse(ResourceTable.Resolve(raw[index]), out var v) ? v : defValue; }
 		public void Recycle() { }
 	}
 }

@@ -15,7 +15,6 @@ namespace Android.Content
 		string GetString(string key, string defValue);
 		int GetInt(string key, int defValue);
 		long GetLong(string key, long defValue);
-		float GetFloat(string key, float defValue);
 		bool GetBoolean(string key, bool defValue);
 		ISharedPreferencesEditor Edit();
 	}
@@ -25,7 +24,6 @@ namespace Android.Content
 		ISharedPreferencesEditor PutString(string key, string value);
 		ISharedPreferencesEditor PutInt(string key, int value);
 		ISharedPreferencesEditor PutLong(string key, long value);
-		ISharedPreferencesEditor PutFloat(string key, float value);
 		ISharedPreferencesEditor PutBoolean(string key, bool value);
 		ISharedPreferencesEditor Remove(string key);
 		ISharedPreferencesEditor Clear();
@@ -127,7 +125,6 @@ namespace Android.Content
 		public string GetString(string key, string defValue) { return Get(key, defValue); }
 		public int GetInt(string key, int defValue) { return Get(key, defValue); }
 		public long GetLong(string key, long defValue) { return Get(key, defValue); }
-		public float GetFloat(string key, float defValue) { return Get(key, defValue); }
 		public bool GetBoolean(string key, bool defValue) { return Get(key, defValue); }
 
 		public ISharedPreferencesEditor Edit()
@@ -156,7 +153,6 @@ namespace Android.Content
 			public ISharedPreferencesEditor PutString(string key, string value) { return Put(key, value); }
 			public ISharedPreferencesEditor PutInt(string key, int value) { return Put(key, value); }
 			public ISharedPreferencesEditor PutLong(string key, long value) { return Put(key, value); }
-			public ISharedPreferencesEditor PutFloat(string key, float value) { return Put(key, value); }
 			public ISharedPreferencesEditor PutBoolean(string key, bool value) { return Put(key, value); }
 			public ISharedPreferencesEditor Remove(string key) { return Put(key, null); }
 

@@ -73,16 +73,11 @@ namespace Android.OS
 		public string GetString(string key) { return GetValue<string>(key, null); }
 		public string GetString(string key, string defaultValue) { return GetValue(key, defaultValue); }
 		public void PutInt(string key, int value) { _Values[key] = value; }
-		public int GetInt(string key) { return GetValue(key, 0); }
 		public int GetInt(string key, int defaultValue) { return GetValue(key, defaultValue); }
 		public void PutLong(string key, long value) { _Values[key] = value; }
-		public long GetLong(string key) { return GetValue(key, 0L); }
-		public long GetLong(string key, long defaultValue) { return GetValue(key, defaultValue); }
 		public void PutBoolean(string key, bool value) { _Values[key] = value; }
 		public bool GetBoolean(string key) { return GetValue(key, false); }
 		public bool GetBoolean(string key, bool defaultValue) { return GetValue(key, defaultValue); }
-		public void PutFloat(string key, float value) { _Values[key] = value; }
-		public float GetFloat(string key) { return GetValue(key, 0f); }
 		public void PutStringArrayList(string key, IList<string> value) { _Values[key] = value == null ? null : new List<string>(value); }
 		public IList<string> GetStringArrayList(string key) { return GetValue<IList<string>>(key, null); }
 		public void PutStringArray(string key, string[] value) { _Values[key] = value; }

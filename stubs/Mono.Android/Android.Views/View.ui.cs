@@ -327,8 +327,6 @@ namespace Android.Views
 			Parent?.RequestLayout();
 		}
 
-		public virtual void Invalidate() { }
-
 		protected internal virtual void OnFinishInflate() { }
 		protected virtual void OnDraw(Canvas canvas) { }
 		protected virtual void OnAttachedToWindow() { }

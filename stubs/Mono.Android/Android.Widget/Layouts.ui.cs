@@ -70,7 +70,6 @@ namespace Android.Widget
 				}
 			}
 			public void AddRule(LayoutRules verb) { rules[(int)verb] = -1; }
-			public void AddRule(LayoutRules verb, int anchor) { rules[(int)verb] = anchor; }
 			public int[] GetRules() { return rules; }
 		}
 	}

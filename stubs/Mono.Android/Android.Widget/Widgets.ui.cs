@@ -55,7 +55,6 @@ namespace Android.Widget
 
 		public ScaleType ImageScaleType { get; private set; } = ScaleType.FitCenter;
 		public virtual void SetScaleType(ScaleType type) { ImageScaleType = type; }
-		public virtual void SetColorFilter(Color color) { }
 	}
 
 	public partial class ImageButton : ImageView

@@ -8,7 +8,6 @@ namespace SelreBex.DrabetixNCAAFShared
 		Production,
 		Staging,
 		Development,
-		Live,
 		FreeplayKiosk
 	}
 }

@@ -16,6 +16,7 @@ using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Hosting.Server.Features;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Http.Features;
+using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Hosting;
 using Microsoft.Extensions.Logging;
 using Microsoft.Net.Http.Headers;
@@ -35,6 +36,9 @@ namespace Backend
                 builder.WebHost.UseUrls("http://127.0.0.1:" + (string.IsNullOrEmpty(port) ? "5080" : port));
             }
             builder.Logging.SetMinimumLevel(LogLevel.Warning);
+            // A gallery upload is as large as the app sends: a 15 s video of raw frames is some 200 MB.
+            builder.WebHost.ConfigureKestrel(o => o.Limits.MaxRequestBodySize = null);
+            builder.Services.Configure<FormOptions>(o => o.MultipartBodyLengthLimit = long.MaxValue);
 
             string dataDir = Environment.GetEnvironmentVariable("BACKEND_DATA_DIR");
             if (string.IsNullOrEmpty(dataDir))

@@ -282,8 +282,8 @@ namespace Backend
             return Mark(ctx, id, "likers", like, "likes");
         }
 
-        // PUT {api}/gallery/flag/{id} {userId}: adds the user among the flaggers; at the limit the item
-        // leaves the list.
+        // PUT {api}/gallery/flag/{id} {userId}: adds the user (or, with none, a new id) among the
+        // flaggers; at the limit the item leaves the list.
         public static Task<IResult> Flag(HttpContext ctx, string id)
         {
             return Mark(ctx, id, "flaggers", true, "flags");
@@ -298,6 +298,11 @@ namespace Backend
                 return Results.Unauthorized();
             }
             string userId = request.Field("userId");
+            if (string.IsNullOrEmpty(userId) && key == "flaggers")
+            {
+                // The app flags without a sign-in: such a flag counts once, under an id of its own.
+                userId = "anonymous-" + Guid.NewGuid().ToString("N");
+            }
             if (string.IsNullOrEmpty(userId))
             {
                 return Results.BadRequest();

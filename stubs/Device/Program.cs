@@ -49,6 +49,8 @@
 //                                (an auto-cancel notification goes away)
 //   push <json | key=value ...>  delivers a push message to the app's GcmListenerService (OnMessageReceived with
 //                                from "device" and the pairs as string extras), on a background thread
+//   trigger <name>               the user makes the gesture the face-paint engine watches for: the engine stand-in
+//                                fires its trigger <name> (e.g. mouthopen_start) to the app's trigger callbacks
 //   wait <ms>                    lets the phone run for <ms> milliseconds
 //   waitfor <text>               waits until the screen (as "screen" prints it) contains <text>; error on timeout
 //   waitgone <text>              waits until the screen no longer contains <text>; error on timeout
@@ -462,6 +464,10 @@ namespace Device
 					Push(rest);
 					Settle();
 					return;
+				case "trigger":
+					if (FacePaintStandIn_FireTrigger(rest) == 0) throw new DeviceError("no face-paint engine is running");
+					Settle();
+					return;
 				case "wait":
 					Thread.Sleep(int.Parse(rest));
 					Settle();
@@ -586,6 +592,11 @@ namespace Device
 			var task = Task.Run(() => method.Invoke(service, new object[] { "device", bundle }));
 			task.GetAwaiter().GetResult();
 		}
+
+		/// <summary>The engine stand-in the app loaded (stubs/FacePaintSDK, found in the app's folder): it fires the
+		/// trigger to the app's callbacks; answers how many running engines did.</summary>
+		[DllImport("FacePaintSDK")]
+		static extern int FacePaintStandIn_FireTrigger(string name);
 
 		static IEnumerable<string> SplitPairs(string s)
 		{

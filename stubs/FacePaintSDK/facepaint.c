@@ -3,7 +3,8 @@
  * src/swig/FacePaintSDK. It keeps the engine's state, takes the app's callbacks, turns each input
  * frame into a BGRX output image of the same size, and reports through the logging callbacks what
  * it is asked to load (tracking model, masks, effects, assets). It tracks no face and paints nothing.
- * The licence string is kept as given.
+ * The licence string is kept as given; no licence is checked, so none is claimed. The gesture a trigger
+ * stands for comes from the phone (FacePaintStandIn_FireTrigger).
  */
 #include <pthread.h>
 #include <stdio.h>
@@ -115,7 +116,8 @@ typedef struct {
 
 #define FP_SLOTS 8
 
-typedef struct {
+typedef struct fp_engine {
+	struct fp_engine *next;
 	pthread_mutex_t lock;
 	char *licence;
 	char *tracking_model;
@@ -305,6 +307,10 @@ static void fp_json_strings(fp_engine *e, const char *json)
 
 /* ---- module ---------------------------------------------------------------------------------- */
 
+/* The engines alive, newest first, for the phone to reach (FacePaintStandIn_FireTrigger). */
+static pthread_mutex_t fp_engines_lock = PTHREAD_MUTEX_INITIALIZER;
+static fp_engine *fp_engines;
+
 static fp_engine *fp_create(const char *licence)
 {
 	fp_engine *e = calloc(1, sizeof *e);
@@ -319,6 +325,10 @@ static fp_engine *fp_create(const char *licence)
 		e->tracking_quality[i] = 1;
 		e->num_starts[i] = 1;
 	}
+	pthread_mutex_lock(&fp_engines_lock);
+	e->next = fp_engines;
+	fp_engines = e;
+	pthread_mutex_unlock(&fp_engines_lock);
 	return e;
 }
 
@@ -326,6 +336,13 @@ static void fp_destroy(fp_engine *e)
 {
 	if (e == NULL)
 		return;
+	pthread_mutex_lock(&fp_engines_lock);
+	for (fp_engine **p = &fp_engines; *p != NULL; p = &(*p)->next)
+		if (*p == e) {
+			*p = e->next;
+			break;
+		}
+	pthread_mutex_unlock(&fp_engines_lock);
 	fp_clear_masks(e);
 	free(e->licence); free(e->tracking_model); free(e->output_path); free(e->effect);
 	free(e->record_input_dir); free(e->record_output_dir);
@@ -447,6 +464,24 @@ API void CSharp_ICalibrationCallback_OnCalibrationFinished(fp_director *d) { (vo
 API void CSharp_IPreprocessingCallback_OnPreprocessingStarted(fp_director *d) { (void)d; }
 API void CSharp_IPreprocessingCallback_OnPreprocessingFinished(fp_director *d) { (void)d; }
 API void CSharp_ITriggerFireCallback_OnTriggerFired(fp_director *d, const char *n) { (void)d; (void)n; }
+
+/*
+ * Not an engine API: the phone (stubs/Device, action "trigger") makes the gesture this engine cannot see.
+ * Each started engine fires the trigger of that name to its trigger callbacks, as the engine does when it
+ * sees the gesture. Returns how many engines fired it.
+ */
+API int FacePaintStandIn_FireTrigger(const char *name)
+{
+	int fired = 0;
+	pthread_mutex_lock(&fp_engines_lock);
+	for (fp_engine *e = fp_engines; e != NULL; e = e->next)
+		if (e->started) {
+			fp_fire(e, FP_TRIGGER, 0, name);
+			fired++;
+		}
+	pthread_mutex_unlock(&fp_engines_lock);
+	return fired;
+}
 
 /* Calibration callbacks are stored as started, finished, reset. */
 #define CAL_STARTED 0
@@ -836,7 +871,7 @@ API void CSharp_IFacePaint_AddEffectWithFile(fp_engine *e, const char *path)
 
 /* ---- IFacePaintInternal --------------------------------------------------------------------- */
 
-API fp_bool CSharp_IFacePaintInternal_IsLicensed(fp_engine *e) { return e->licence != NULL && e->licence[0] != 0; }
+API fp_bool CSharp_IFacePaintInternal_IsLicensed(fp_engine *e) { (void)e; return 0; }
 API void CSharp_IFacePaintInternal_CalibrateObjectTrack(fp_engine *e) { fp_log(e, LOG_INFO, "Object tracking calibration requested", NULL, NULL); }
 API void CSharp_IFacePaintInternal_CalibrateObjectCalibrate(fp_engine *e) { fp_log(e, LOG_INFO, "Object calibration requested", NULL, NULL); }
 API int CSharp_IFacePaintInternal_GetProcessingMode(fp_engine *e) { return e->processing_mode; }

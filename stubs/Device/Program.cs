@@ -49,6 +49,12 @@
 //                                (an auto-cancel notification goes away)
 //   push <json | key=value ...>  delivers a push message to the app's GcmListenerService (OnMessageReceived with
 //                                from "device" and the pairs as string extras), on a background thread
+//   intent <action> [<data>|-] [key=value ...]
+//                                another app (or the launcher) starts the MainLauncher activity with an intent of that
+//                                action, data URI (- for none) and string extras (no spaces): a new activity on the
+//                                app's stack, or the first one when none is left (e.g. intent android.intent.action.VIEW
+//                                garrerio://x)
+//   lowmemory                    the system runs low on memory: the app's Application gets OnLowMemory
 //   trigger <name>               the user makes the gesture the face-paint engine watches for: the engine stand-in
 //                                fires its trigger <name> (e.g. mouthopen_start) to the app's trigger callbacks
 //   wait <ms>                    lets the phone run for <ms> milliseconds
@@ -464,6 +470,15 @@ namespace Device
 					Push(rest);
 					Settle();
 					return;
+				case "intent":
+					{
+						var intent = AppIntent(rest);
+						Act(() => ActivityTask.Deliver(intent));
+						return;
+					}
+				case "lowmemory":
+					Act(() => ((Application)Application.Context).OnLowMemory());
+					return;
 				case "trigger":
 					if (FacePaintStandIn_FireTrigger(rest) == 0) throw new DeviceError("no face-paint engine is running");
 					Settle();
@@ -591,6 +606,23 @@ namespace Device
 			foreach (var kv in extras) bundle.PutString(kv.Key, kv.Value);
 			var task = Task.Run(() => method.Invoke(service, new object[] { "device", bundle }));
 			task.GetAwaiter().GetResult();
+		}
+
+		/// <summary>An intent for the MainLauncher activity as another app sends it: action, data URI (- for none), string extras.</summary>
+		static Intent AppIntent(string rest)
+		{
+			var words = rest.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+			if (words.Length == 0) throw new DeviceError("intent needs an action");
+			var intent = new Intent(Application.Context, mainLauncher);
+			intent.SetAction(words[0]);
+			if (words.Length > 1 && words[1] != "-") intent.Data = Android.Net.Uri.Parse(words[1]);
+			foreach (var pair in words.Skip(2))
+			{
+				var eq = pair.IndexOf('=');
+				if (eq <= 0) throw new DeviceError("intent extras are key=value pairs");
+				intent.PutExtra(pair.Substring(0, eq), pair.Substring(eq + 1));
+			}
+			return intent;
 		}
 
 		/// <summary>The engine stand-in the app loaded (stubs/FacePaintSDK, found in the app's folder): it fires the

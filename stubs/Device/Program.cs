@@ -10,11 +10,12 @@
 // Boot:    the app is found by what it declares: the class marked [Application] (an Android.App.Application) is
 //          made with its (IntPtr, JniHandleOwnership) constructor and gets OnCreate; then the activity marked
 //          [Activity(MainLauncher = true)] is started on the UI thread (the main looper), as the launcher does.
-//          The device prints "ready" once that settled (or "error: ..." and exits with 1).
+//          The device prints "ready" once that settled (or "error: ..." or a crash, and exits with 1).
 //
 // Protocol: one action per line on standard input; each action runs on the UI thread and its output ends with
-// exactly one status line: "ok" or "error: <message>". Exceptions the app threw on the UI thread since the last
-// action are printed before the status line as "crash: <Type>: <message>". Everything the app itself writes to
+// exactly one status line: "ok" or "error: <message>". An exception the app leaves unhandled (on the UI thread or any
+// other) ends the app, as on Android: the device prints "crash: <Type>: <message>" in place of the status line, the
+// app's crash reporter writes its report, and the device exits with status 1. Everything the app itself writes to
 // the console goes to standard error, so standard output carries only the device's lines. Empty lines and lines
 // starting with '#' are ignored (no output).
 //
@@ -105,7 +106,6 @@ namespace Device
 		static TextWriter output;
 		static int timeoutMs = 20000;
 		static Type mainLauncher;
-		static int crashesSeen;
 		static Looper ui;
 
 		public static int Main(string[] args)
@@ -120,6 +120,7 @@ namespace Device
 				else if (!args[i].StartsWith("--") && app == null) app = args[i];
 			}
 			if (int.TryParse(Environment.GetEnvironmentVariable("DEVICE_TIMEOUT_MS"), out var t)) timeoutMs = t;
+			AppDomain.CurrentDomain.UnhandledException += (s, e) => PrintCrash((Exception)e.ExceptionObject);
 			try
 			{
 				Boot(app, data);
@@ -131,7 +132,6 @@ namespace Device
 				Console.Error.WriteLine(inner);
 				return 1;
 			}
-			PrintCrashes();
 			output.WriteLine("ready");
 			string line;
 			while ((line = Console.In.ReadLine()) != null)
@@ -151,7 +151,6 @@ namespace Device
 					status = "error: " + (inner is DeviceError ? inner.Message : inner.GetType().Name + ": " + inner.Message);
 					if (!(inner is DeviceError)) Console.Error.WriteLine(inner);
 				}
-				PrintCrashes();
 				output.WriteLine(status);
 			}
 			output.Flush();
@@ -292,8 +291,10 @@ namespace Device
 			{
 				new Handler(ui).Post(() =>
 				{
+					// The app's exception ends the app (DeviceState.ReportCrash); the device's own fails the action.
 					try { result = f(); }
-					catch (Exception e) { error = e; }
+					catch (DeviceError e) { error = e; }
+					catch (Exception e) { DeviceState.ReportCrash(e); }
 					finally { done.Set(); }
 				});
 				if (!done.Wait(UiTimeoutMs)) throw new DeviceError("the UI thread did not answer within " + UiTimeoutMs + " ms (the app blocks it)");
@@ -334,16 +335,10 @@ namespace Device
 			foreach (var d in dialogs) d.Window.PerformLayout();
 		}
 
-		static void PrintCrashes()
+		static void PrintCrash(Exception e)
 		{
-			List<Exception> list;
-			lock (DeviceState.Lock) list = DeviceState.Crashes.Skip(crashesSeen).ToList();
-			crashesSeen += list.Count;
-			foreach (var e in list)
-			{
-				var inner = e is TargetInvocationException && e.InnerException != null ? e.InnerException : e;
-				output.WriteLine("crash: " + inner.GetType().Name + ": " + OneLine(inner.Message));
-			}
+			var inner = e is TargetInvocationException && e.InnerException != null ? e.InnerException : e;
+			output.WriteLine("crash: " + inner.GetType().Name + ": " + OneLine(inner.Message));
 		}
 
 		static string OneLine(string s) { return (s ?? "").Replace("\r", "").Replace("\n", "\\n"); }

@@ -81,7 +81,7 @@ namespace Android.OS
 				try {
 					next();
 				} catch (Exception e) {
-					Console.Error.WriteLine("Looper " + System.Threading.Thread.CurrentThread.Name + ": uncaught exception: " + e);
+					Android.StandIn.DeviceState.ReportCrash(e);
 				}
 			}
 		}

@@ -43,8 +43,6 @@ namespace Android.StandIn
 		public static readonly SortedDictionary<int, Notification> Notifications = new SortedDictionary<int, Notification>();
 		public static readonly List<ExternalActivity> External = new List<ExternalActivity>();
 		public static HudRecord Hud;
-		/// <summary>Errors thrown by app code on the UI thread, printed by the device.</summary>
-		public static readonly List<Exception> Crashes = new List<Exception>();
 		public static System.Reflection.Assembly AppAssembly;
 		public static string AppDirectory;
 
@@ -71,10 +69,14 @@ namespace Android.StandIn
 			get { lock (Lock) return Stack.Count == 0 ? null : Stack[Stack.Count - 1]; }
 		}
 
+		/// <summary>An exception the app left unhandled on a looper thread ends the app, as on Android: it goes to standard
+		/// error, the AppDomain.UnhandledException handlers hear it (a crash reporter writes its report, the device prints
+		/// it), and the process exits with status 1.</summary>
 		public static void ReportCrash(Exception e)
 		{
-			lock (Lock) Crashes.Add(e);
-			Console.Error.WriteLine("[device] app exception on UI thread: " + e);
+			Console.Error.WriteLine("[device] app exception on thread " + System.Threading.Thread.CurrentThread.Name + ": " + e);
+			System.Runtime.ExceptionServices.ExceptionHandling.RaiseAppDomainUnhandledExceptionEvent(e);
+			Environment.Exit(1);
 		}
 
 		/// <summary>Queues work on the UI thread (the main looper).</summary>

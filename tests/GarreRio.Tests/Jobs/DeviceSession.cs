@@ -162,7 +162,7 @@ namespace GarreRio.Tests.Jobs
 			return Run("screen");
 		}
 
-		/// <summary>The lines up to the status line ("ready", "ok" or "error: ..."), that one included.</summary>
+		/// <summary>The lines up to the status line ("ready", "ok" or "error: ...") or the crash that ended the app, that one included.</summary>
 		string ReadAnswer(int timeoutMs)
 		{
 			var output = new StringBuilder();
@@ -170,7 +170,7 @@ namespace GarreRio.Tests.Jobs
 			do {
 				line = _Process.ReadLine(timeoutMs, output.ToString());
 				output.Append(line).Append('\n');
-			} while (line != "ready" && line != "ok" && !line.StartsWith("error: "));
+			} while (line != "ready" && line != "ok" && !line.StartsWith("error: ") && !line.StartsWith("crash: "));
 			return output.ToString();
 		}
 

@@ -10,11 +10,12 @@
 // Boot:    the app is found by what it declares: the class marked [Application] (an Android.App.Application) is
 //          made with its (IntPtr, JniHandleOwnership) constructor and gets OnCreate; then the activity marked
 //          [Activity(MainLauncher = true)] is started on the UI thread (the main looper), as the launcher does.
-//          The device prints "ready" once that settled (or "error: ..." and exits with 1).
+//          The device prints "ready" once that settled (or "error: ..." or a crash, and exits with 1).
 //
 // Protocol: one action per line on standard input; each action runs on the UI thread and its output ends with
-// exactly one status line: "ok" or "error: <message>". Exceptions the app threw on the UI thread since the last
-// action are printed before the status line as "crash: <Type>: <message>". Everything the app itself writes to
+// exactly one status line: "ok" or "error: <message>". An exception the app leaves unhandled (on the UI thread or any
+// other) ends the app, as on Android: the device prints "crash: <Type>: <message>" in place of the status line, the
+// app's crash reporter writes its report, and the device exits with status 1. Everything the app itself writes to
 // the console goes to standard error, so standard output carries only the device's lines. Empty lines and lines
 // starting with '#' are ignored (no output).
 //
@@ -49,6 +50,14 @@
 //                                (an auto-cancel notification goes away)
 //   push <json | key=value ...>  delivers a push message to the app's GcmListenerService (OnMessageReceived with
 //                                from "device" and the pairs as string extras), on a background thread
+//   intent <action> [<data>|-] [key=value ...]
+//                                another app (or the launcher) starts the MainLauncher activity with an intent of that
+//                                action, data URI (- for none) and string extras (no spaces): a new activity on the
+//                                app's stack, or the first one when none is left (e.g. intent android.intent.action.VIEW
+//                                garrerio://x)
+//   lowmemory                    the system runs low on memory: the app's Application gets OnLowMemory
+//   trigger <name>               the user makes the gesture the face-paint engine watches for: the engine stand-in
+//                                fires its trigger <name> (e.g. mouthopen_start) to the app's trigger callbacks
 //   wait <ms>                    lets the phone run for <ms> milliseconds
 //   waitfor <text>               waits until the screen (as "screen" prints it) contains <text>; error on timeout
 //   waitgone <text>              waits until the screen no longer contains <text>; error on timeout
@@ -97,7 +106,6 @@ namespace Device
 		static TextWriter output;
 		static int timeoutMs = 20000;
 		static Type mainLauncher;
-		static int crashesSeen;
 		static Looper ui;
 
 		public static int Main(string[] args)
@@ -112,6 +120,7 @@ namespace Device
 				else if (!args[i].StartsWith("--") && app == null) app = args[i];
 			}
 			if (int.TryParse(Environment.GetEnvironmentVariable("DEVICE_TIMEOUT_MS"), out var t)) timeoutMs = t;
+			AppDomain.CurrentDomain.UnhandledException += (s, e) => PrintCrash((Exception)e.ExceptionObject);
 			try
 			{
 				Boot(app, data);
@@ -123,7 +132,6 @@ namespace Device
 				Console.Error.WriteLine(inner);
 				return 1;
 			}
-			PrintCrashes();
 			output.WriteLine("ready");
 			string line;
 			while ((line = Console.In.ReadLine()) != null)
@@ -143,7 +151,6 @@ namespace Device
 					status = "error: " + (inner is DeviceError ? inner.Message : inner.GetType().Name + ": " + inner.Message);
 					if (!(inner is DeviceError)) Console.Error.WriteLine(inner);
 				}
-				PrintCrashes();
 				output.WriteLine(status);
 			}
 			output.Flush();
@@ -284,8 +291,10 @@ namespace Device
 			{
 				new Handler(ui).Post(() =>
 				{
+					// The app's exception ends the app (DeviceState.ReportCrash); the device's own fails the action.
 					try { result = f(); }
-					catch (Exception e) { error = e; }
+					catch (DeviceError e) { error = e; }
+					catch (Exception e) { DeviceState.ReportCrash(e); }
 					finally { done.Set(); }
 				});
 				if (!done.Wait(UiTimeoutMs)) throw new DeviceError("the UI thread did not answer within " + UiTimeoutMs + " ms (the app blocks it)");
@@ -326,16 +335,10 @@ namespace Device
 			foreach (var d in dialogs) d.Window.PerformLayout();
 		}
 
-		static void PrintCrashes()
+		static void PrintCrash(Exception e)
 		{
-			List<Exception> list;
-			lock (DeviceState.Lock) list = DeviceState.Crashes.Skip(crashesSeen).ToList();
-			crashesSeen += list.Count;
-			foreach (var e in list)
-			{
-				var inner = e is TargetInvocationException && e.InnerException != null ? e.InnerException : e;
-				output.WriteLine("crash: " + inner.GetType().Name + ": " + OneLine(inner.Message));
-			}
+			var inner = e is TargetInvocationException && e.InnerException != null ? e.InnerException : e;
+			output.WriteLine("crash: " + inner.GetType().Name + ": " + OneLine(inner.Message));
 		}
 
 		static string OneLine(string s) { return (s ?? "").Replace("\r", "").Replace("\n", "\\n"); }
@@ -462,6 +465,19 @@ namespace Device
 					Push(rest);
 					Settle();
 					return;
+				case "intent":
+					{
+						var intent = AppIntent(rest);
+						Act(() => ActivityTask.Deliver(intent));
+						return;
+					}
+				case "lowmemory":
+					Act(() => ((Application)Application.Context).OnLowMemory());
+					return;
+				case "trigger":
+					if (FacePaintStandIn_FireTrigger(rest) == 0) throw new DeviceError("no face-paint engine is running");
+					Settle();
+					return;
 				case "wait":
 					Thread.Sleep(int.Parse(rest));
 					Settle();
@@ -586,6 +602,28 @@ namespace Device
 			var task = Task.Run(() => method.Invoke(service, new object[] { "device", bundle }));
 			task.GetAwaiter().GetResult();
 		}
+
+		/// <summary>An intent for the MainLauncher activity as another app sends it: action, data URI (- for none), string extras.</summary>
+		static Intent AppIntent(string rest)
+		{
+			var words = rest.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+			if (words.Length == 0) throw new DeviceError("intent needs an action");
+			var intent = new Intent(Application.Context, mainLauncher);
+			intent.SetAction(words[0]);
+			if (words.Length > 1 && words[1] != "-") intent.Data = Android.Net.Uri.Parse(words[1]);
+			foreach (var pair in words.Skip(2))
+			{
+				var eq = pair.IndexOf('=');
+				if (eq <= 0) throw new DeviceError("intent extras are key=value pairs");
+				intent.PutExtra(pair.Substring(0, eq), pair.Substring(eq + 1));
+			}
+			return intent;
+		}
+
+		/// <summary>The engine stand-in the app loaded (stubs/FacePaintSDK, found in the app's folder): it fires the
+		/// trigger to the app's callbacks; answers how many running engines did.</summary>
+		[DllImport("FacePaintSDK")]
+		static extern int FacePaintStandIn_FireTrigger(string name);
 
 		static IEnumerable<string> SplitPairs(string s)
 		{

@@ -5,8 +5,9 @@
 //           there holding an [Application] class (e.g. GarreRio.dll); else src/GarreRio/bin/<cfg>/net10.0/GarreRio.dll
 //           of the repository this program was built in.
 //   --data  the phone's data folder (files, cache, shared prefs, sdcard); else env ANDROID_DATA_DIR; else a temp
-//           folder. It is handed to the app as ANDROID_DATA_DIR. The app's Resources/ and Assets/ folders next to
-//           the app assembly are handed on as ANDROID_RES_DIR / ANDROID_ASSETS_DIR unless those are set.
+//           folder. It is handed to the app as ANDROID_DATA_DIR; its cache/ folder is the app's temp folder (TMPDIR),
+//           as on Android. The app's Resources/ and Assets/ folders next to the app assembly are handed on as
+//           ANDROID_RES_DIR / ANDROID_ASSETS_DIR unless those are set.
 // Boot:    the app is found by what it declares: the class marked [Application] (an Android.App.Application) is
 //          made with its (IntPtr, JniHandleOwnership) constructor and gets OnCreate; then the activity marked
 //          [Activity(MainLauncher = true)] is started on the UI thread (the main looper), as the launcher does.
@@ -163,6 +164,7 @@ namespace Device
 			data = Path.GetFullPath(data);
 			Directory.CreateDirectory(data);
 			Environment.SetEnvironmentVariable("ANDROID_DATA_DIR", data);
+			Environment.SetEnvironmentVariable("TMPDIR", Directory.CreateDirectory(Path.Combine(data, "cache")).FullName);
 
 			var appPath = FindApp(app) ?? throw new DeviceError("no app found: give --app PATH (or env DEVICE_APP)");
 			var appDir = Path.GetDirectoryName(appPath);

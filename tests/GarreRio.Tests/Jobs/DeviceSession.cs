@@ -138,11 +138,9 @@ namespace GarreRio.Tests.Jobs
 		public DeviceSession(BackendServer backend, string dataDir = null)
 		{
 			DataDir = dataDir ?? Temp.Folder("device");
-			var tmp = Path.Combine(DataDir, "tmp");
-			Directory.CreateDirectory(tmp);
 			_Process = new ChildProcess(Built.Program("stubs", "Device"),
 				"--app \"" + Built.Program("src", "GarreRio") + "\" --data \"" + DataDir + "\"",
-				("IM_SERVER_URL", backend.Url), ("TMPDIR", tmp));
+				("IM_SERVER_URL", backend.Url));
 			Check("boot", ReadAnswer(60000), "ready");
 		}
 

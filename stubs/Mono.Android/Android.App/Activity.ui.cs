@@ -240,9 +240,6 @@ namespace Android.App
 			DeviceState.Post(() => StartNow(from, intent, requestCode, fragment));
 		}
 
-		/// <summary>Whether the intent names one of the app's activities (else it is for another app).</summary>
-		public static bool NamesAppActivity(Intent intent) { return ActivityType(intent) != null; }
-
 		static Type ActivityType(Intent intent)
 		{
 			var t = intent.Component;

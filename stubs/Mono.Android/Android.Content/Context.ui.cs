@@ -22,11 +22,10 @@ namespace Android.Content
 			RegisterSystemService(NotificationService, context => notificationManager ?? (notificationManager = new NotificationManager()));
 		}
 
-		/// <summary>From a non-activity context (application, service): an activity of the app starts on the task;
-		/// any other intent goes to the other apps the device shows (and into SentIntents).</summary>
+		/// <summary>From a non-activity context (application, service), as from an activity: an activity of the app
+		/// starts on the task; any other intent goes to the other apps the device shows (and into SentIntents).</summary>
 		partial void StartActivityCore(Intent intent, ref bool handled)
 		{
-			if (!ActivityTask.NamesAppActivity(intent)) return;
 			handled = true;
 			ActivityTask.Start(this as Activity, intent, -1);
 		}

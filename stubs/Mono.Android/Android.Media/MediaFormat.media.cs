@@ -183,6 +183,12 @@ namespace Android.Media
 			return value as string;
 		}
 
+		internal long GetLong(string name)
+		{
+			lock (_Values)
+				return _Values.TryGetValue(name, out var value) ? (long)value : 0;
+		}
+
 		internal int GetInteger(string name, int defaultValue)
 		{
 			return ContainsKey(name) ? GetInteger(name) : defaultValue;

@@ -1,6 +1,7 @@
 // Stand-in for Android's Android.Media.MediaPlayer listener side and Android.Widget.VideoView (Mono.Android): a
-// video view "plays" the file it was given — prepared after SetVideoURI, rendering on Start, completed after a
-// short play time — and calls the app's listeners on the UI thread. No frames are decoded.
+// video view "plays" the file it was given — opened and prepared once the view is shown (its surface exists) and
+// released when it is hidden, rendering on Start, completed after the file's own length — and calls the app's
+// listeners on the UI thread. The player reads the length and picture size from the file; no frames are decoded.
 using System;
 using Android.Content;
 using Android.StandIn;
@@ -26,6 +27,32 @@ namespace Android.Media
 		public int VideoHeight { get; internal set; }
 		public void SetOnInfoListener(IOnInfoListener listener) { info = listener; }
 		public void SetOnVideoSizeChangedListener(IOnVideoSizeChangedListener listener) { sizeChanged = listener; }
+
+		internal int duration;
+		static readonly System.Net.Http.HttpClient http = new System.Net.Http.HttpClient();
+
+		/// <summary>Prepare: reads the length (ms) and picture size of the video file (fetched first when it is a
+		/// URL); false when it can't be read.</summary>
+		internal bool Read(string path)
+		{
+			var extractor = new MediaExtractor();
+			var fetched = path.StartsWith("http") ? System.IO.Path.GetTempFileName() : null;
+			try {
+				if (fetched != null) System.IO.File.WriteAllBytes(fetched, http.GetByteArrayAsync(path).Result);
+				extractor.SetDataSource(fetched ?? path);
+				for (int i = 0; i < extractor.TrackCount; i++) {
+					var format = extractor.GetTrackFormat(i);
+					duration = Math.Max(duration, (int)(format.GetLong(MediaFormat.KeyDuration) / 1000));
+					if (format.ContainsKey(MediaFormat.KeyWidth)) { VideoWidth = format.GetInteger(MediaFormat.KeyWidth); VideoHeight = format.GetInteger(MediaFormat.KeyHeight); }
+				}
+				return true;
+			} catch (Exception e) when (e is Java.IO.IOException || e is AggregateException) {
+				return false;
+			} finally {
+				extractor.Release();
+				if (fetched != null) System.IO.File.Delete(fetched);
+			}
+		}
 	}
 }
 
@@ -39,9 +66,6 @@ namespace Android.Widget
 		public VideoView(Context context, IAttributeSet attrs) : base(context, attrs) { }
 		public VideoView(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr) { }
 
-		/// <summary>How long a video plays on this phone before completing, in milliseconds.</summary>
-		public const int PlayMillis = 1000;
-
 		MediaPlayer player;
 		MediaPlayer.IOnPreparedListener prepared;
 		MediaPlayer.IOnCompletionListener completion;
@@ -49,6 +73,7 @@ namespace Android.Widget
 		int playId;
 		DateTime startedAt;
 		int position;
+		bool ready, playWhenReady;
 
 		public Android.Net.Uri VideoUri { get; private set; }
 		public void SetOnPreparedListener(MediaPlayer.IOnPreparedListener l) { prepared = l; }
@@ -61,34 +86,53 @@ namespace Android.Widget
 		{
 			StopPlayback();
 			VideoUri = uri;
-			if (uri == null) return;
-			var p = new MediaPlayer { info = pendingInfo };
-			player = p;
-			var path = uri.ToString();
-			if (path.StartsWith("file://")) path = new System.Uri(path).LocalPath;
-			var exists = System.IO.File.Exists(path) || path.StartsWith("http");
+			Open();
+		}
+
+		/// <summary>Shown, the view gets its surface and opens its video; hidden, it loses both (as StopPlayback).</summary>
+		public override ViewStates Visibility
+		{
+			get { return base.Visibility; }
+			set { base.Visibility = value; if (value == ViewStates.Visible) Open(); else StopPlayback(); }
+		}
+
+		/// <summary>Once the view is shown on a window, the player is made and prepared from the file (in the background,
+		/// as prepareAsync).</summary>
+		void Open()
+		{
 			DeviceState.Post(() =>
 			{
-				if (player != p) return;
-				if (!exists)
+				if (player != null || VideoUri == null || !(RootView is DecorView)) return;
+				for (View v = this; v != null; v = v.Parent as View) if (v.Visibility != ViewStates.Visible) return;
+				var p = player = new MediaPlayer { info = pendingInfo };
+				var path = VideoUri.ToString();
+				if (path.StartsWith("file://")) path = new System.Uri(path).LocalPath;
+				System.Threading.Tasks.Task.Run(() => p.Read(path)).ContinueWith(read => DeviceState.Post(() =>
 				{
-					if (error == null || !error.OnError(p, MediaError.Unknown, 0)) completion?.OnCompletion(p);
-					return;
-				}
-				prepared?.OnPrepared(p);
+					if (player != p) return;
+					if (!read.Result)
+					{
+						if (error == null || !error.OnError(p, MediaError.Unknown, 0)) completion?.OnCompletion(p);
+						return;
+					}
+					ready = true;
+					prepared?.OnPrepared(p);
+					if (playWhenReady) Start();
+				}));
 			});
 		}
 
 		public bool IsPlaying { get; private set; }
-		public int Duration { get { return player == null ? -1 : PlayMillis; } }
-		public int CurrentPosition { get { return IsPlaying ? Math.Min(PlayMillis, position + (int)(DateTime.UtcNow - startedAt).TotalMilliseconds) : position; } }
+		public int Duration { get { return ready ? player.duration : -1; } }
+		public int CurrentPosition { get { return IsPlaying ? Math.Min(Duration, position + (int)(DateTime.UtcNow - startedAt).TotalMilliseconds) : position; } }
 		public bool CanPause() { return true; }
 		public bool CanSeekBackward() { return true; }
-		public void SeekTo(int msec) { position = Math.Max(0, Math.Min(PlayMillis, msec)); startedAt = DateTime.UtcNow; }
+		public void SeekTo(int msec) { position = Math.Max(0, ready ? Math.Min(Duration, msec) : msec); startedAt = DateTime.UtcNow; }
 
 		public void Start()
 		{
-			if (player == null || IsPlaying) return;
+			playWhenReady = true;
+			if (!ready || IsPlaying) return;
 			IsPlaying = true;
 			startedAt = DateTime.UtcNow;
 			var id = ++playId;
@@ -97,14 +141,15 @@ namespace Android.Widget
 			DeviceState.PostDelayed(() =>
 			{
 				if (id != playId || !IsPlaying) return;
-				IsPlaying = false;
-				position = PlayMillis;
+				IsPlaying = playWhenReady = false;
+				position = Duration;
 				completion?.OnCompletion(p);
-			}, Math.Max(1, PlayMillis - position));
+			}, Math.Max(1, Duration - position));
 		}
 
 		public void Pause()
 		{
+			playWhenReady = false;
 			if (!IsPlaying) return;
 			position = CurrentPosition;
 			IsPlaying = false;
@@ -115,7 +160,7 @@ namespace Android.Widget
 
 		public void StopPlayback()
 		{
-			IsPlaying = false;
+			IsPlaying = ready = playWhenReady = false;
 			playId++;
 			player = null;
 			position = 0;

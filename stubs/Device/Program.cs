@@ -27,7 +27,8 @@
 // Actions:
 //   tap <target>                 a finger tap: touch down and up on the view (touch listeners, then click/onClick)
 //   type <target> <text>         the text field's text becomes <text> (rest of the line)
-//   pick <target> <row>          a tap on row <row> (adapter position, 0-based) of a list/grid (ItemClick)
+//   pick <target> <row>          a tap on row <row> (adapter position, 0-based) of a list/grid: touch down and up on
+//                                the row (the list's touch listeners), then the item click (ItemClick)
 //   longpress <target>           touch down and hold until it is a long press (long-click listeners)
 //   release <target>             lift the finger held by longpress (touch up)
 //   swipe <target> <dir>         dir = left|right|up|down. A pager pages (left = next), a drawer layout opens/closes
@@ -511,11 +512,13 @@ namespace Device
 			return new MotionEvent(action, v.Width / 2f + dx, v.Height / 2f + dy, now, downTime ?? now);
 		}
 
-		static void Tap(View v)
+		static void Tap(View v) { Tap(v, v.Width / 2f, v.Height / 2f); }
+
+		static void Tap(View v, float x, float y)
 		{
 			var t0 = Environment.TickCount64;
-			v.DispatchTouchEvent(new MotionEvent(MotionEventActions.Down, v.Width / 2f, v.Height / 2f, t0, t0));
-			v.DispatchTouchEvent(new MotionEvent(MotionEventActions.Up, v.Width / 2f, v.Height / 2f, t0 + 80, t0));
+			v.DispatchTouchEvent(new MotionEvent(MotionEventActions.Down, x, y, t0, t0));
+			v.DispatchTouchEvent(new MotionEvent(MotionEventActions.Up, x, y, t0 + 80, t0));
 		}
 
 		static void Pick(View v, int row)
@@ -530,6 +533,7 @@ namespace Device
 			}
 			var rowView = list.GetRowView(row);
 			if (list.Adapter != null && !list.Adapter.IsEnabled(row)) throw new DeviceError("row " + row + " is disabled");
+			if (rowView != null) Tap(list, (rowView.Left + rowView.Right) / 2f, (rowView.Top + rowView.Bottom) / 2f);
 			if (!list.PerformItemClick(rowView, row, list.Adapter.GetItemId(row)) && rowView != null) rowView.PerformClick();
 		}
 

@@ -1,6 +1,7 @@
 // Stand-in for Android's adapter views (Mono.Android): AdapterView, AbsListView, ListView and GridView take their
-// rows from their adapter during layout — as many rows as fit on the screen from the first visible position —
-// reusing a position's previous row as convertView, and report item clicks, scrolls and recycled rows.
+// rows from their adapter during layout — as many rows as fit on the screen from the first visible position, the
+// last row on the bottom edge once scrolled to the end — reusing a position's previous row as convertView, and
+// report item clicks, scrolls and recycled rows.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -182,6 +183,9 @@ namespace Android.Widget
 				}
 				y += rowHeight;
 			}
+			// As on Android, a list scrolled to its end stands with its last row on its bottom edge.
+			if (firstPosition > 0 && pos >= count && y > screenHeight)
+				foreach (var v in rows.Values) v.Layout(v.Left, v.Top - (y - screenHeight), v.Right, v.Bottom - (y - screenHeight));
 			foreach (var r2 in old.Values) OnRowRecycled(r2);
 			OnRowsLaidOut(true);
 		}

@@ -22,6 +22,7 @@
 // A <target> names a view on screen (the top dialog first, then the current activity):
 //   idName        the first shown view with that id (android:id="@+id/idName"), e.g. captureButton
 //   idName[n]     the n-th (0-based) shown view with that id, e.g. sidebarButton[2] (rows of a list share ids)
+//   android:NAME  a framework id (android:id="@android:id/NAME"), e.g. android:list (a ListFragment's list)
 //   =Some text    (only as the last argument) the first shown view whose text is exactly "Some text"
 //
 // Actions:
@@ -657,7 +658,7 @@ namespace Device
 				name = target.Substring(0, br);
 				index = int.Parse(target.Substring(br + 1, target.Length - br - 2));
 			}
-			var id = ResourceTable.GetId("id", name);
+			var id = name.StartsWith("android:") ? ResourceTable.ParseReference("@android:id/" + name.Substring(8)) : ResourceTable.GetId("id", name);
 			if (id == 0) throw new DeviceError("unknown id " + name);
 			var matches = views.Where(v => v.Id == id).ToList();
 			if (index < matches.Count) return matches[index];

@@ -5,8 +5,9 @@
 //           there holding an [Application] class (e.g. GarreRio.dll); else src/GarreRio/bin/<cfg>/net10.0/GarreRio.dll
 //           of the repository this program was built in.
 //   --data  the phone's data folder (files, cache, shared prefs, sdcard); else env ANDROID_DATA_DIR; else a temp
-//           folder. It is handed to the app as ANDROID_DATA_DIR. The app's Resources/ and Assets/ folders next to
-//           the app assembly are handed on as ANDROID_RES_DIR / ANDROID_ASSETS_DIR unless those are set.
+//           folder. It is handed to the app as ANDROID_DATA_DIR; its cache/ folder is the app's temp folder (TMPDIR),
+//           as on Android. The app's Resources/ and Assets/ folders next to the app assembly are handed on as
+//           ANDROID_RES_DIR / ANDROID_ASSETS_DIR unless those are set.
 // Boot:    the app is found by what it declares: the class marked [Application] (an Android.App.Application) is
 //          made with its (IntPtr, JniHandleOwnership) constructor and gets OnCreate; then the activity marked
 //          [Activity(MainLauncher = true)] is started on the UI thread (the main looper), as the launcher does.
@@ -22,12 +23,14 @@
 // A <target> names a view on screen (the top dialog first, then the current activity):
 //   idName        the first shown view with that id (android:id="@+id/idName"), e.g. captureButton
 //   idName[n]     the n-th (0-based) shown view with that id, e.g. sidebarButton[2] (rows of a list share ids)
+//   android:NAME  a framework id (android:id="@android:id/NAME"), e.g. android:list (a ListFragment's list)
 //   =Some text    (only as the last argument) the first shown view whose text is exactly "Some text"
 //
 // Actions:
 //   tap <target>                 a finger tap: touch down and up on the view (touch listeners, then click/onClick)
 //   type <target> <text>         the text field's text becomes <text> (rest of the line)
-//   pick <target> <row>          a tap on row <row> (adapter position, 0-based) of a list/grid (ItemClick)
+//   pick <target> <row>          a tap on row <row> (adapter position, 0-based) of a list/grid: touch down and up on
+//                                the row (the list's touch listeners), then the item click (ItemClick)
 //   longpress <target>           touch down and hold until it is a long press (long-click listeners)
 //   release <target>             lift the finger held by longpress (touch up)
 //   swipe <target> <dir>         dir = left|right|up|down. A pager pages (left = next), a drawer layout opens/closes
@@ -170,6 +173,7 @@ namespace Device
 			data = Path.GetFullPath(data);
 			Directory.CreateDirectory(data);
 			Environment.SetEnvironmentVariable("ANDROID_DATA_DIR", data);
+			Environment.SetEnvironmentVariable("TMPDIR", Directory.CreateDirectory(Path.Combine(data, "cache")).FullName);
 
 			var appPath = FindApp(app) ?? throw new DeviceError("no app found: give --app PATH (or env DEVICE_APP)");
 			var appDir = Path.GetDirectoryName(appPath);
@@ -525,11 +529,13 @@ namespace Device
 			return new MotionEvent(action, v.Width / 2f + dx, v.Height / 2f + dy, now, downTime ?? now);
 		}
 
-		static void Tap(View v)
+		static void Tap(View v) { Tap(v, v.Width / 2f, v.Height / 2f); }
+
+		static void Tap(View v, float x, float y)
 		{
 			var t0 = Environment.TickCount64;
-			v.DispatchTouchEvent(new MotionEvent(MotionEventActions.Down, v.Width / 2f, v.Height / 2f, t0, t0));
-			v.DispatchTouchEvent(new MotionEvent(MotionEventActions.Up, v.Width / 2f, v.Height / 2f, t0 + 80, t0));
+			v.DispatchTouchEvent(new MotionEvent(MotionEventActions.Down, x, y, t0, t0));
+			v.DispatchTouchEvent(new MotionEvent(MotionEventActions.Up, x, y, t0 + 80, t0));
 		}
 
 		static void Pick(View v, int row)
@@ -544,6 +550,7 @@ namespace Device
 			}
 			var rowView = list.GetRowView(row);
 			if (list.Adapter != null && !list.Adapter.IsEnabled(row)) throw new DeviceError("row " + row + " is disabled");
+			if (rowView != null) Tap(list, (rowView.Left + rowView.Right) / 2f, (rowView.Top + rowView.Bottom) / 2f);
 			if (!list.PerformItemClick(rowView, row, list.Adapter.GetItemId(row)) && rowView != null) rowView.PerformClick();
 		}
 
@@ -689,7 +696,7 @@ namespace Device
 				name = target.Substring(0, br);
 				index = int.Parse(target.Substring(br + 1, target.Length - br - 2));
 			}
-			var id = ResourceTable.GetId("id", name);
+			var id = name.StartsWith("android:") ? ResourceTable.ParseReference("@android:id/" + name.Substring(8)) : ResourceTable.GetId("id", name);
 			if (id == 0) throw new DeviceError("unknown id " + name);
 			var matches = views.Where(v => v.Id == id).ToList();
 			if (index < matches.Count) return matches[index];

@@ -458,7 +458,8 @@ namespace Device
 						lock (DeviceState.Lock)
 						{
 							if (DeviceState.Notifications.Count == 0) throw new DeviceError("no notification");
-							id = rest.Length > 0 ? int.Parse(rest) : DeviceState.Notifications.Keys.Last();
+							if (rest.Length == 0) id = DeviceState.Notifications.Keys.Last();
+							else if (!int.TryParse(rest, out id)) throw new DeviceError("notification needs an id number");
 							if (!DeviceState.Notifications.TryGetValue(id, out n)) throw new DeviceError("no notification " + id);
 						}
 						if (n.ContentIntent == null) throw new DeviceError("the notification has no intent");
@@ -694,7 +695,7 @@ namespace Device
 			if (br > 0 && target.EndsWith("]"))
 			{
 				name = target.Substring(0, br);
-				index = int.Parse(target.Substring(br + 1, target.Length - br - 2));
+				if (!int.TryParse(target.Substring(br + 1, target.Length - br - 2), out index)) throw new DeviceError("bad index in " + target);
 			}
 			var id = name.StartsWith("android:") ? ResourceTable.ParseReference("@android:id/" + name.Substring(8)) : ResourceTable.GetId("id", name);
 			if (id == 0) throw new DeviceError("unknown id " + name);

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Concurrent;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Text;
 using System.Threading;
 
@@ -158,6 +159,19 @@ namespace GarreRio.Tests.Jobs
 		{
 			Run("waitfor " + text);
 			return Run("screen");
+		}
+
+		/// <summary>The app's log so far (its log files in the phone's cache folder).</summary>
+		public string Log => string.Join("\n", Directory.GetFiles(Path.Combine(DataDir, "cache", "Logs")).Select(File.ReadAllText));
+
+		/// <summary>A first start as the user makes it: the first team picked, calibration closed; returns the camera screen with its frames.</summary>
+		public string StartOnCameraScreen()
+		{
+			WaitFor("activity: SelreBex.GarreRio.TeamsActivity");
+			Run("pick ACTIVITY_TEAMS_LIST 0");
+			WaitFor("activity: SelreBex.GarreRio.CalibrationActivity");
+			Run("tap closeButton");
+			return WaitFor("#LiveImageView image=bitmap");
 		}
 
 		/// <summary>The lines up to the status line ("ready", "ok" or "error: ...") or the crash that ended the app, that one included.</summary>

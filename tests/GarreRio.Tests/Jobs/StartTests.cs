@@ -36,8 +36,7 @@ namespace GarreRio.Tests.Jobs
 					Assert.Contains(Main, device.WaitFor("#LiveImageView image=bitmap"));
 
 					// The engine got the team's first mask.
-					var log = string.Join("\n", Directory.GetFiles(Path.Combine(data, "cache", "Logs")).Select(File.ReadAllText));
-					Assert.Contains("Loading mask: " + Path.Combine(data, "files", "packs", "Harbor State", "Stripes", "hrb_stripes.imbin"), log);
+					Assert.Contains("Loading mask: " + Path.Combine(data, "files", "packs", "Harbor State", "Stripes", "hrb_stripes.imbin"), device.Log);
 				}
 
 				using (var device = new DeviceSession(backend, data)) {

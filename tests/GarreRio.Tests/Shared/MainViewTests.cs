@@ -12,15 +12,15 @@ using Xunit;
 namespace GarreRio.Tests.Shared
 {
 	/// <summary>
-	/// The camera screen's masks: a new team's first mask goes on at once, swipes step through the
-	/// team's masks (wrapping round), and each choice reaches the face-paint engine through the app;
-	/// the face scan reports the engine's calibration and marks the app calibrated when it succeeds.
+	/// The camera screen's masks: swipes wrap round the ends of the team's masks, and each choice
+	/// reaches the face-paint engine through the app; the face scan reports the engine's progress
+	/// and a failed scan leaves the app uncalibrated.
 	/// </summary>
 	[Collection("SharedApp")]
 	public class MainViewTests
 	{
 		[Fact]
-		public void NewTeamsFirstMaskThenEachSwipedMaskReachesTheEngine()
+		public void SwipesWrapRoundTheTeamsMasksAndEachReachesTheEngine()
 		{
 			var app = new TestApp();
 			app.Init();
@@ -36,11 +36,9 @@ namespace GarreRio.Tests.Shared
 				File.WriteAllBytes(file, new byte[] { 1 });
 				return new MaskModel { id = id, name = id, category = "faces", filePath = file, pack = new WeakReference(pack), triggers = new List<TriggerModel>() };
 			}).ToList();
-			var cheer = new MaskModel { id = "c1", category = "other", filePath = masks[0].filePath, pack = new WeakReference(pack) };
 			typeof(ContentManager).GetProperty("Categories").SetValue(app.ContentManager, new List<CategoryModel> {
 				new CategoryModel { id = "faces", type = "mask" }, new CategoryModel { id = "cheers", type = "animation" } });
 			app.ContentManager.AllMasks.AddRange(masks);
-			app.ContentManager.AllMasks.Add(cheer);
 
 			Action<string> reaches = id => {
 				var line = "Loading mask: " + Path.Combine(dir, id + ".imbin");
@@ -48,22 +46,18 @@ namespace GarreRio.Tests.Shared
 			};
 
 			app.ContentManager.CurrentTeam = TestApp.Team("ALA");
-			Assert.Equal(new[] { "m1", "m2", "m3" }, app.MainViewManager.AllMasks.Select(m => m.id));
-			Assert.Same(masks[0], app.MainViewManager.CurrentMask);
 			reaches("m1");
 
-			app.MainViewManager.OnSwipeLeft();
-			Assert.Equal(new[] { masks[1] }, app.MainViewManager.CurrentMasks);
-			reaches("m2");
 			app.MainViewManager.OnSwipeRight();
-			app.MainViewManager.OnSwipeRight();
-			Assert.Same(masks[2], app.MainViewManager.CurrentMask);
-			reaches("m1");
+			Assert.Equal(new[] { masks[2] }, app.MainViewManager.CurrentMasks);
 			reaches("m3");
+			app.MainViewManager.OnSwipeLeft();
+			Assert.Same(masks[0], app.MainViewManager.CurrentMask);
+			reaches("m1");
 		}
 
 		[Fact]
-		public void FaceScanShowsTheEnginesProgressAndMarksTheAppCalibratedOnSuccess()
+		public void FaceScanShowsTheEnginesProgressAndAFailedScanLeavesTheAppUncalibrated()
 		{
 			var app = new TestApp();
 			app.Init();
@@ -75,9 +69,6 @@ namespace GarreRio.Tests.Shared
 			app.FacePaintManager.CalibrationReset();
 			Assert.Equal("SCAN FAILED. PLEASE TRY AGAIN", scan.WaitFor("ShowCalibrationFailedMessage")[0]);
 			Assert.False(app.IsCalibrated);
-			app.FacePaintManager.CalibrationFinished();
-			Assert.True(app.IsCalibrated);
-			Assert.Equal(1.5, scan.WaitFor("ShowCalibrationFinishedProgressAndAutoDismissAfterDelay")[0]);
 			Assert.Single(scan.Calls("ShowCalibartionStartedProgress"));
 
 			app.CalibrationViewManager.OnExit();

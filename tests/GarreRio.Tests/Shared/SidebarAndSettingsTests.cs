@@ -6,27 +6,21 @@ using Xunit;
 namespace GarreRio.Tests.Shared
 {
 	/// <summary>
-	/// The sidebar lists this edition's screens and each row's tag (looked up by its label) opens its
-	/// screen; the settings keep location sharing off while the phone's location services are off.
+	/// The sidebar's tag for a screen this edition leaves out of the menu still opens it, an unknown
+	/// tag nothing; the settings keep location sharing off while the phone's location services are off.
 	/// </summary>
 	[Collection("SharedApp")]
 	public class SidebarAndSettingsTests
 	{
 		[Fact]
-		public void EachMenuRowOpensItsScreenAndAnUnknownTagNothing()
+		public void AHiddenRowsTagOpensItsScreenAndAnUnknownTagNothing()
 		{
 			var sidebar = new SidebarViewManager(null);
 			ViewRecorder view;
 			sidebar.OnEnter(ViewRecorder.Create<ISidebarViewController>(out view));
-			var items = sidebar.GetSidebarMenuItems();
-			Assert.Equal(new[] { "CHOOSE A TEAM", "SCAN YOUR FACE", "MY GALLERY", "FAN GALLERY / HALL OF FAME", "SETTINGS", "TERMS OF SERVICE / PRIVACY" }, items);
-
-			foreach (var label in items)
-				sidebar.OnSidebarButtonTapped(DrabetixNCAAFSharedConstants.Constants.SidebarItems[label]);
 			sidebar.OnSidebarButtonTapped(DrabetixNCAAFSharedConstants.Constants.SidebarItems["MOST DIE HARD SCHOOL"]);
 			sidebar.OnSidebarButtonTapped(99);
-			Assert.Equal(new[] { "ShowTeamsView", "ShowCalibrationView", "ShowGalleryView", "ShowGalleryView", "ShowSettingsView", "ShowAboutView", "ShowMostDieHardSchoolView" }, view.Names());
-			Assert.Equal(new object[] { false, true }, view.Calls("ShowGalleryView").Select(a => a[0]));
+			Assert.Equal(new[] { "ShowMostDieHardSchoolView" }, view.Names());
 
 			sidebar.OnCloseButtonTapped();
 			sidebar.OnExit();

@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using SelreBex.AuthenticationManagerXamarin;
 using SelreBex.DrabetixNCAAFShared;
@@ -10,9 +9,9 @@ using Xunit;
 namespace GarreRio.Tests.Shared
 {
 	/// <summary>
-	/// Sharing: a capture goes into the local gallery once per share screen; a public share asks first
-	/// (or not, once the user chose "always" on that screen) and signs in before uploading; the gallery
-	/// offers its three galleries.
+	/// Sharing: a capture goes into the local gallery once per share screen; a public share needs a screen
+	/// and does not ask once the user chose "always" on that screen (asking, No and Yes: Jobs/CaptureTests);
+	/// the gallery offers its three galleries.
 	/// </summary>
 	[Collection("SharedApp")]
 	public class GalleryShareTests
@@ -53,7 +52,7 @@ namespace GarreRio.Tests.Shared
 		}
 
 		[Fact]
-		public void PublicUploadAsksFirstUnlessAlwaysWasChosenAndThenSignsIn()
+		public void PublicUploadNeedsAScreenAndAfterAlwaysDoesNotAsk()
 		{
 			var app = StartedApp();
 			var item = new LocalGalleryItem { MediaType = GalleryMediaType.Image, Team = "ALA-id" };
@@ -63,31 +62,17 @@ namespace GarreRio.Tests.Shared
 			app.GalleryViewManager.VerifyAndUpload(SharedFrom.GalleryPublicShare, item, results.Add);
 			Assert.Equal(new[] { false }, results);
 
+			// "Always" chosen earlier on this screen: no question, and (no age prompt in this edition) on to the sign-in.
 			ViewRecorder gallery, age;
 			var view = ViewRecorder.Create<IGalleryViewController>(out gallery);
 			var alwaysKey = view.GetType().Name + "AlwaysShareRemotely";
-			PreferencesUtils.SetBoolPreference(alwaysKey, false);
+			PreferencesUtils.SetBoolPreference(alwaysKey, true);
 			app.GalleryViewManager.OnEnter(view, ViewRecorder.Create<IAgeVerificationView>(out age));
-
 			app.GalleryViewManager.VerifyAndUpload(SharedFrom.GalleryPublicShare, item, results.Add);
-			var prompt = gallery.Calls("ShowShareRemotelyPrompt")[0];
-			Assert.Equal("Join the Fan Gallery!", prompt[0]);
-			((Action<ShareRemotelyResult>)prompt[2])(ShareRemotelyResult.No);
-			Assert.Equal(new[] { false, true }, results);
-			Assert.Empty(gallery.Calls("ShowProgressOverlay"));
-
-			// Yes: this edition skips the age prompt and goes on to the sign-in.
-			app.GalleryViewManager.VerifyAndUpload(SharedFrom.GalleryPublicShare, item, results.Add);
-			((Action<ShareRemotelyResult>)gallery.Calls("ShowShareRemotelyPrompt")[1][2])(ShareRemotelyResult.Yes);
+			Assert.Empty(gallery.Calls("ShowShareRemotelyPrompt"));
 			Assert.Equal("Authenticating", gallery.Calls("ShowProgressOverlay")[0][0]);
 			gallery.WaitFor("ShowAuthUI");
 			Assert.Empty(age.Calls("PromptUserForAge"));
-
-			// "Always" chosen earlier on this screen: no question.
-			PreferencesUtils.SetBoolPreference(alwaysKey, true);
-			app.GalleryViewManager.VerifyAndUpload(SharedFrom.GalleryPublicShare, item, results.Add);
-			Assert.Equal(2, gallery.Calls("ShowShareRemotelyPrompt").Count);
-			Assert.Equal(2, gallery.Calls("ShowProgressOverlay").Count);
 			PreferencesUtils.SetBoolPreference(alwaysKey, false);
 			app.GalleryViewManager.OnExit();
 		}

@@ -110,6 +110,7 @@ namespace Device
 		static int timeoutMs = 20000;
 		static Type mainLauncher;
 		static Looper ui;
+		static int crashed;
 
 		public static int Main(string[] args)
 		{
@@ -123,7 +124,12 @@ namespace Device
 				else if (!args[i].StartsWith("--") && app == null) app = args[i];
 			}
 			if (int.TryParse(Environment.GetEnvironmentVariable("DEVICE_TIMEOUT_MS"), out var t)) timeoutMs = t;
-			AppDomain.CurrentDomain.UnhandledException += (s, e) => PrintCrash((Exception)e.ExceptionObject);
+			AppDomain.CurrentDomain.UnhandledException += (s, e) =>
+			{
+				// The first crash ends the app: another thread's, meanwhile, is never reported.
+				if (Interlocked.Exchange(ref crashed, 1) == 1) Thread.Sleep(Timeout.Infinite);
+				PrintCrash((Exception)e.ExceptionObject);
+			};
 			try
 			{
 				Boot(app, data);

@@ -112,10 +112,7 @@ namespace Android.Content
 		{
 			if (intent == null)
 				throw new ArgumentNullException("intent");
-			bool handled = false;
-			StartActivityCore(intent, ref handled);
-			if (!handled)
-				SentIntents.Add(intent);
+			StartActivityCore(intent);
 		}
 
 		public virtual void StartActivity(Type type)
@@ -123,8 +120,9 @@ namespace Android.Content
 			StartActivity(new Intent(this, type));
 		}
 
-		/// <summary>Filled in by the activity stack (another part of this class): starts an activity of the app.</summary>
-		partial void StartActivityCore(Intent intent, ref bool handled);
+		/// <summary>Filled in by the activity stack (another part of this class): starts an activity of the app, or hands
+		/// the intent to another app.</summary>
+		partial void StartActivityCore(Intent intent);
 
 		/// <summary>Intents that named no activity of the app (a URL to open, a share): what the device shows to the user.</summary>
 		public static readonly SentIntentList SentIntents = new SentIntentList();

@@ -24,9 +24,8 @@ namespace Android.Content
 
 		/// <summary>From a non-activity context (application, service), as from an activity: an activity of the app
 		/// starts on the task; any other intent goes to the other apps the device shows (and into SentIntents).</summary>
-		partial void StartActivityCore(Intent intent, ref bool handled)
+		partial void StartActivityCore(Intent intent)
 		{
-			handled = true;
 			ActivityTask.Start(this as Activity, intent, -1);
 		}
 	}

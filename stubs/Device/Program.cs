@@ -600,9 +600,8 @@ namespace Device
 			{
 				foreach (var pair in SplitPairs(rest))
 				{
-					var eq = pair.IndexOf('=');
-					if (eq <= 0) throw new DeviceError("push needs key=value pairs or a JSON object");
-					extras[pair.Substring(0, eq)] = pair.Substring(eq + 1);
+					var (key, value) = KeyValue(pair, "push needs key=value pairs or a JSON object");
+					extras[key] = value;
 				}
 			}
 			var type = LoadableTypes(DeviceState.AppAssembly).FirstOrDefault(t => !t.IsAbstract && Derives(t, "GcmListenerService"))
@@ -627,11 +626,17 @@ namespace Device
 			if (words.Length > 1 && words[1] != "-") intent.Data = Android.Net.Uri.Parse(words[1]);
 			foreach (var pair in words.Skip(2))
 			{
-				var eq = pair.IndexOf('=');
-				if (eq <= 0) throw new DeviceError("intent extras are key=value pairs");
-				intent.PutExtra(pair.Substring(0, eq), pair.Substring(eq + 1));
+				var (key, value) = KeyValue(pair, "intent extras are key=value pairs");
+				intent.PutExtra(key, value);
 			}
 			return intent;
+		}
+
+		static (string, string) KeyValue(string pair, string usage)
+		{
+			var eq = pair.IndexOf('=');
+			if (eq <= 0) throw new DeviceError(usage);
+			return (pair.Substring(0, eq), pair.Substring(eq + 1));
 		}
 
 		/// <summary>The engine stand-in the app loaded (stubs/FacePaintSDK, found in the app's folder): it fires the

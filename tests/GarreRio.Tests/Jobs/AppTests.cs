@@ -15,15 +15,6 @@ namespace GarreRio.Tests.Jobs
 		const string Main = MainActivity + "\nstack: MainActivity\n";
 		const string Purged = "FacePaintSDK: [Information] Texture cache purged";
 
-		/// <summary>The first camera screen's swipe tutorial holds back its buttons until the masks button puts it away: the masks screen, and back.</summary>
-		static void PutTutorialAway(DeviceSession device)
-		{
-			device.Run("tap masksButton");
-			device.WaitFor("activity: SelreBex.GarreRio.MasksActivity");
-			device.Run("back");
-			device.WaitFor(MainActivity);
-		}
-
 		static string OpenSidebarRow(DeviceSession device, string row, string activity)
 		{
 			device.Run("tap toggleSideBarButton");
@@ -45,7 +36,7 @@ namespace GarreRio.Tests.Jobs
 			using (var backend = new BackendServer())
 			using (var device = new DeviceSession(backend)) {
 				device.StartOnCameraScreen();
-				PutTutorialAway(device);
+				device.PutSwipeTutorialAway();
 				Assert.Contains("#about_text_version \"VERSION 2.0.19\"", OpenSidebarRow(device, "TERMS OF SERVICE / PRIVACY", "AboutActivity"));
 
 				// Tell a friend: an e-mail with the team's share subject and message.
@@ -74,7 +65,7 @@ namespace GarreRio.Tests.Jobs
 				using (var device = new DeviceSession(backend)) {
 					data = device.DataDir;
 					device.StartOnCameraScreen();
-					PutTutorialAway(device);
+					device.PutSwipeTutorialAway();
 					var settings = OpenSidebarRow(device, "SETTINGS", "SettingsActivity");
 					Assert.Contains(Cheers + " checked", settings);
 					Assert.Contains(Location + " checked", settings);
@@ -99,7 +90,7 @@ namespace GarreRio.Tests.Jobs
 			using (var backend = new BackendServer())
 			using (var device = new DeviceSession(backend)) {
 				device.StartOnCameraScreen();
-				PutTutorialAway(device);
+				device.PutSwipeTutorialAway();
 				// The hint that may greet the camera screen goes with the trigger too.
 				device.Run("trigger mouthopen_start");
 				Assert.DoesNotContain("#animated_cheer_title_label", device.Run("screen"));

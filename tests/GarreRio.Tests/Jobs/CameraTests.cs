@@ -1,4 +1,3 @@
-using System;
 using System.IO;
 using System.Linq;
 using SkiaSharp;
@@ -14,28 +13,13 @@ namespace GarreRio.Tests.Jobs
 		const string Masks = "activity: SelreBex.GarreRio.MasksActivity";
 		const string Main = "activity: SelreBex.GarreRio.MainActivity";
 
-		/// <summary>Waits until the app's log, from the given length on, holds the text.</summary>
-		internal static void WaitForLog(DeviceSession device, int from, string text)
-		{
-			Wait.Until(() => device.Log.IndexOf(text, from, StringComparison.Ordinal) >= 0, 20, () => "the app's log lacks " + text);
-		}
-
-		internal static string LoadingMask(DeviceSession device, string team, string mask, string file)
-		{
-			return "Loading mask: " + Path.Combine(device.DataDir, "files", "packs", team, mask, file + ".imbin");
-		}
-
 		[Fact]
 		public void FramesComeFromTheOtherCameraAfterTheToggle()
 		{
 			using (var backend = new BackendServer())
 			using (var device = new DeviceSession(backend)) {
 				Assert.Contains("#LiveImageView image=bitmap", device.StartOnCameraScreen());
-				// The swipe tutorial holds off the buttons; the masks screen dismisses it.
-				device.Run("tap masksButton");
-				device.WaitFor(Masks);
-				device.Run("tap masksActivity_xButton");
-				device.WaitFor(Main);
+				device.PutSwipeTutorialAway();
 
 				// The switched camera asks for a new face scan, over the new camera's frames.
 				device.Run("tap toggleCameraButton");
@@ -62,7 +46,7 @@ namespace GarreRio.Tests.Jobs
 				device.StartOnCameraScreen();
 				var from = device.Log.Length;
 				device.Run("swipe LiveImageView left");
-				WaitForLog(device, from, LoadingMask(device, "Harbor State", "Cheek Logos", "hrb_cheeks"));
+				device.WaitForLog(from, device.LoadingMask("Harbor State", "Cheek Logos", "hrb_cheeks"));
 
 				// The team's face masks: two free, two for sale.
 				device.Run("tap masksButton");
@@ -70,7 +54,7 @@ namespace GarreRio.Tests.Jobs
 				from = device.Log.Length;
 				device.Run("pick masksActivity_gridView 0");
 				device.WaitFor(Main);
-				WaitForLog(device, from, LoadingMask(device, "Harbor State", "Stripes", "hrb_stripes"));
+				device.WaitForLog(from, device.LoadingMask("Harbor State", "Stripes", "hrb_stripes"));
 
 				// A mask for sale is neither applied nor downloaded; the camera keeps the mask it had.
 				device.Run("tap masksButton");
@@ -78,7 +62,7 @@ namespace GarreRio.Tests.Jobs
 				from = device.Log.Length;
 				device.Run("pick masksActivity_gridView 2");
 				device.WaitFor(Main);
-				WaitForLog(device, from, LoadingMask(device, "Harbor State", "Stripes", "hrb_stripes"));
+				device.WaitForLog(from, device.LoadingMask("Harbor State", "Stripes", "hrb_stripes"));
 				Assert.DoesNotContain("hrb_warpaint.imbin", device.Log.Substring(from));
 				var packs = Directory.GetFiles(Path.Combine(device.DataDir, "files", "packs"), "*", SearchOption.AllDirectories).Select(Path.GetFileName);
 				Assert.Equal(new[] { "hrb_cheeks.imbin", "hrb_roar.imbin", "hrb_stripes.imbin", "hrb_tint.imbin" }, packs.OrderBy(x => x));
@@ -103,7 +87,7 @@ namespace GarreRio.Tests.Jobs
 				device.WaitFor(Teams);
 				device.Run("pick ACTIVITY_TEAMS_LIST 1");
 				Assert.Contains("stack: MainActivity\n", device.WaitFor(Main));
-				WaitForLog(device, from, LoadingMask(device, "Bayview", "Stripes", "bay_stripes"));
+				device.WaitForLog(from, device.LoadingMask("Bayview", "Stripes", "bay_stripes"));
 			}
 		}
 	}
@@ -159,7 +143,7 @@ namespace GarreRio.Tests.Jobs
 
 				var packs = Directory.GetFiles(Path.Combine(device.DataDir, "files", "packs", "Bayview"), "*", SearchOption.AllDirectories).Select(Path.GetFileName);
 				Assert.Equal(new[] { "bay_cheeks.imbin", "bay_roar.imbin", "bay_stripes.imbin", "bay_tint.imbin" }, packs.OrderBy(x => x));
-				CameraTests.WaitForLog(device, from, CameraTests.LoadingMask(device, "Bayview", "Stripes", "bay_stripes"));
+				device.WaitForLog(from, device.LoadingMask("Bayview", "Stripes", "bay_stripes"));
 			}
 		}
 	}

@@ -11,14 +11,11 @@ namespace GarreRio.Tests.Jobs
 		const string Share = "activity: SelreBex.GarreRio.ShareActivity";
 		const string Failed = "message: Recording has failed.";
 
-		/// <summary>A first start to the camera screen, with the swipe tutorial (which ignores capture taps) gone through the masks screen.</summary>
+		/// <summary>A first start to the camera screen, with the swipe tutorial (which ignores capture taps) put away.</summary>
 		static void StartReadyToCapture(DeviceSession device)
 		{
 			device.StartOnCameraScreen();
-			device.Run("tap masksButton");
-			device.WaitFor("activity: SelreBex.GarreRio.MasksActivity");
-			device.Run("back");
-			Assert.DoesNotContain("#swipeOverlay", device.WaitFor("activity: SelreBex.GarreRio.MainActivity"));
+			device.PutSwipeTutorialAway();
 		}
 
 		[Fact]

@@ -174,6 +174,29 @@ namespace GarreRio.Tests.Jobs
 			return WaitFor("#LiveImageView image=bitmap");
 		}
 
+		/// <summary>The first camera screen's swipe tutorial holds back its buttons (capture, camera, sidebar) until the masks
+		/// button puts it away: the masks screen, and back.</summary>
+		public void PutSwipeTutorialAway()
+		{
+			Run("tap masksButton");
+			WaitFor("activity: SelreBex.GarreRio.MasksActivity");
+			Run("back");
+			if (WaitFor("activity: SelreBex.GarreRio.MainActivity").Contains("#swipeOverlay"))
+				throw new InvalidOperationException("the swipe tutorial is still shown");
+		}
+
+		/// <summary>The engine's log line for loading a team's downloaded mask.</summary>
+		public string LoadingMask(string team, string mask, string file)
+		{
+			return "Loading mask: " + Path.Combine(DataDir, "files", "packs", team, mask, file + ".imbin");
+		}
+
+		/// <summary>Waits until the app's log, from the given length on, holds the text.</summary>
+		public void WaitForLog(int from, string text)
+		{
+			Wait.Until(() => Log.IndexOf(text, from, StringComparison.Ordinal) >= 0, 20, () => "the app's log lacks " + text);
+		}
+
 		/// <summary>The lines up to the status line ("ready", "ok" or "error: ...") or the crash that ended the app, that one included.</summary>
 		string ReadAnswer(int timeoutMs)
 		{

@@ -21,11 +21,7 @@ namespace GarreRio.Tests.Jobs
 			using (var backend = new BackendServer())
 			using (var device = new DeviceSession(backend)) {
 				device.StartOnCameraScreen();
-				// The masks screen and back put the swipe tutorial away, so the capture button takes the tap.
-				device.Run("tap masksButton");
-				device.WaitFor("activity: SelreBex.GarreRio.MasksActivity");
-				device.Run("back");
-				device.WaitFor(Main);
+				device.PutSwipeTutorialAway();
 				device.Run("tap captureButton");
 				device.WaitFor("#share_snapshot_view image=bitmap");
 				device.Run("tap share_button");
@@ -124,7 +120,7 @@ namespace GarreRio.Tests.Jobs
 					device.Run("tap view_gallery_item_action_button");
 					device.Run("tap GalleryActions_RemoteTryOn");
 					device.WaitFor("activity: SelreBex.GarreRio.CalibrationActivity");
-					Assert.Contains("Loading mask: " + Path.Combine(device.DataDir, "files", "packs", "Harbor State", "Cheek Logos", "hrb_cheeks.imbin"), device.Log);
+					Assert.Contains(device.LoadingMask("Harbor State", "Cheek Logos", "hrb_cheeks"), device.Log);
 				}
 			}
 		}

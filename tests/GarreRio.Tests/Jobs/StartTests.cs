@@ -36,7 +36,7 @@ namespace GarreRio.Tests.Jobs
 					Assert.Contains(Main, device.WaitFor("#LiveImageView image=bitmap"));
 
 					// The engine got the team's first mask.
-					Assert.Contains("Loading mask: " + Path.Combine(data, "files", "packs", "Harbor State", "Stripes", "hrb_stripes.imbin"), device.Log);
+					Assert.Contains(device.LoadingMask("Harbor State", "Stripes", "hrb_stripes"), device.Log);
 				}
 
 				using (var device = new DeviceSession(backend, data)) {

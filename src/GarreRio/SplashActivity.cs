@@ -137,7 +137,14 @@ namespace SelreBex.GarreRio
                 });
             }
 
-            alert.Show();
+            // Back or a tap outside, allowed with cancel, goes on as the Cancel button does.
+            alert.Show().CancelEvent += (s, e) =>
+            {
+                if (cancelAction != null)
+                {
+                    cancelAction();
+                }
+            };
         }
 
         void ISplashViewController.ShowFatalErrorMessage(String title, String message)
@@ -162,8 +169,9 @@ namespace SelreBex.GarreRio
 
         void ISplashViewController.CycleImage(int imageIndex, int transitionTime)
         {
-            // Don't retransition to the same view
-            if (_SplashImageView.Drawable == _CycleImageDrawables[imageIndex])
+            // Don't retransition to the same view; after a transition the view shows its second layer
+            var shown = _SplashImageView.Drawable is TransitionDrawable ? ((TransitionDrawable)_SplashImageView.Drawable).GetDrawable(1) : _SplashImageView.Drawable;
+            if (shown == _CycleImageDrawables[imageIndex])
             {
                 return;
             }

@@ -10,6 +10,9 @@ namespace GarreRio.Tests.Jobs
 		const string Teams = "activity: SelreBex.GarreRio.TeamsActivity";
 		const string Calibration = "activity: SelreBex.GarreRio.CalibrationActivity";
 		const string Main = "activity: SelreBex.GarreRio.MainActivity";
+		const string Kickoff = "[{\"_id\": \"welcome\", \"brand\": \"sports\", "
+			+ "\"location\": \"startup\", \"platform\": \"android\", \"verb\": \"Message\", \"text\": {\"en\": \"Kickoff at noon\"}, "
+			+ "\"allowCancel\": true, \"okAction\": \"\", \"maxDisplay\": 0}]";
 
 		[Fact]
 		public void FirstStartAsksForATeamAndTheSecondDoesNot()
@@ -53,13 +56,24 @@ namespace GarreRio.Tests.Jobs
 				using (var device = new DeviceSession(backend)) {
 					Assert.Contains("message: You must be connected to the internet", device.WaitFor("You must be connected"));
 					// The server comes back with a message for this start.
-					File.WriteAllText(Path.Combine(backend.DataDir, "appactions.json"), "[{\"_id\": \"welcome\", \"brand\": \"sports\", "
-						+ "\"location\": \"startup\", \"platform\": \"android\", \"verb\": \"Message\", \"text\": {\"en\": \"Kickoff at noon\"}, "
-						+ "\"allowCancel\": true, \"okAction\": \"\", \"maxDisplay\": 0}]");
+					File.WriteAllText(Path.Combine(backend.DataDir, "appactions.json"), Kickoff);
 					backend.Start();
 					device.Run("dialog OK");
 					Assert.Contains("message: Kickoff at noon", device.WaitFor("Kickoff at noon"));
 					device.Run("dialog Cancel");
+					device.WaitFor(Teams);
+				}
+			}
+		}
+
+		[Fact]
+		public void BackAtAMessageThatAllowsCancelGoesOnAsCancel()
+		{
+			using (var backend = new BackendServer()) {
+				File.WriteAllText(Path.Combine(backend.DataDir, "appactions.json"), Kickoff);
+				using (var device = new DeviceSession(backend)) {
+					device.WaitFor("Kickoff at noon");
+					device.Run("back");
 					device.WaitFor(Teams);
 				}
 			}

@@ -231,7 +231,8 @@ namespace SelreBex.GarreRio
 		{
 			Log.ForContext("TAG", TAG).Debug("Refresh data from server");
 
-			bool success = false;
+			// Pages other than the fan gallery fetch nothing, so nothing can fail there.
+			bool success = true;
 
 			// Only the fan gallery refreshes from the server; other pages just end the refresh
 			// spinner.
@@ -275,9 +276,9 @@ namespace SelreBex.GarreRio
 			public bool Reload()
 			{
 				List<object> remoteItems = new List<object>(ApplicationManager.Instance.GalleryManager.RemoteGalleryItems);
-				// Changes are detected by item count only; if items are replaced but the count
-				// stays the same, the list is not refreshed.
-				if (remoteItems.Count != _GalleryItems.Count)
+				// Changes are detected item by item, so items replaced at the same count are shown
+				// too.
+				if (!remoteItems.SequenceEqual(_GalleryItems))
 				{
 					_GalleryItems = remoteItems;
 					NotifyDataSetChanged ();

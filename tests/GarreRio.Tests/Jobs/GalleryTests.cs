@@ -124,5 +124,25 @@ namespace GarreRio.Tests.Jobs
 				}
 			}
 		}
+
+		[Fact]
+		public void FanListPulledDownShowsAnItemChangedOnTheServerAtTheSameCount()
+		{
+			using (var backend = new BackendServer()) {
+				SeedFanGallery(backend);
+				using (var device = new DeviceSession(backend)) {
+					device.StartOnCameraScreen();
+					device.Run("swipe drawerLayout right");
+					device.Run("tap =FAN GALLERY / HALL OF FAME");
+					device.WaitFor("#GalleryGridView rows=0..7/12");
+					device.Run("pick GalleryGridView 0");
+					device.WaitFor("\"Harbor 1\"");
+					var items = Path.Combine(backend.DataDir, "gallery", "items.json");
+					File.WriteAllText(items, File.ReadAllText(items).Replace("\"Harbor 1\"", "\"Harbor One\""));
+					device.Run("swipe fragment_gallery_list_view down");
+					device.WaitFor("\"Harbor One\"");
+				}
+			}
+		}
 	}
 }

@@ -298,7 +298,7 @@ namespace SelreBex.GarreRio
                 var item = galleryItem as LocalGalleryItem;
                 medaType = item.MediaType;
                 // Local items are shared by file path, remote ones by the server share URL.
-                shareUrl = item.Url.AbsolutePath;
+                shareUrl = item.Url.LocalPath;
             }
             else
             {
@@ -538,8 +538,8 @@ namespace SelreBex.GarreRio
 		NetworkImageView PhotoImageView { get; set; }
 
 		/// <summary>
-		/// async void: the thumbnail is set once decoding finishes, and if the item changes first,
-		/// the late bitmap may overwrite the newer image.
+		/// async void: the thumbnail is set once decoding finishes, unless the cell was given
+		/// another item meanwhile.
 		/// </summary>
 		async void UpdateViewForLocal(LocalGalleryItem localItem)
 		{
@@ -549,8 +549,9 @@ namespace SelreBex.GarreRio
 			}
 			else
 			{
-                var bitmap = await GalleryGridItemView.GetVideoThumbnail(localItem.Url.AbsolutePath);
-                PhotoImageView.Image.SetImageBitmap(bitmap);
+                var bitmap = await GalleryGridItemView.GetVideoThumbnail(localItem.Url.LocalPath);
+                if (_Item == localItem)
+                    PhotoImageView.Image.SetImageBitmap(bitmap);
 			}
 		}
 

@@ -190,8 +190,8 @@ namespace SelreBex.GarreRio
 
 
 		/// <summary>
-		/// Async void: the thumbnail is applied after an await, so a recycled cell may get the
-		/// bitmap of an item it no longer shows.
+		/// Async void: the thumbnail is applied after an await, only if the cell still shows the
+		/// item.
 		/// </summary>
 		async void UpdateViewForLocal(LocalGalleryItem localItem)
 		{
@@ -210,8 +210,11 @@ namespace SelreBex.GarreRio
 
 				// Local videos have no stored thumbnail, so one is generated from the file path
 				// off the UI thread.
-				var bitmap = await GetVideoThumbnail(localItem.Url.AbsolutePath);
-				PhotoImageView.Image.SetImageBitmap(bitmap);
+				var bitmap = await GetVideoThumbnail(localItem.Url.LocalPath);
+				if (_Item == localItem)
+				{
+					PhotoImageView.Image.SetImageBitmap(bitmap);
+				}
 			}
 			GalleryItemLocationTextView.Visibility = ViewStates.Gone;
 		}
@@ -312,7 +315,12 @@ namespace SelreBex.GarreRio
 			PhotoImageView.Visibility = ViewStates.Visible;
 			VideoView.Visibility = ViewStates.Invisible;
 
-			VideoThatIsPlaying = null;
+			// Only this cell's own video is forgotten, so another cell's playing video stays
+			// findable.
+			if (VideoThatIsPlaying == VideoView)
+			{
+				VideoThatIsPlaying = null;
+			}
 		}
 
 		int VideoPosition { get; set; }

@@ -116,14 +116,14 @@ namespace SelreBex.GarreRio
         #region Native Sharing API
 
         /// <summary>
-        /// For images the decoded bitmap is written out by CreateWatermarkedImage; in the Fan
+        /// For local images the decoded bitmap is written out by CreateWatermarkedImage; in the Fan
         /// flavor the target becomes a temporary "watermarked.jpg", so the shared file is the
-        /// watermarked copy rather than the source.
+        /// watermarked copy rather than the source. A remote item is shared by its address.
         /// </summary>
         public void ShowNativeShareView(bool isLocalItem, GalleryMediaType mediaType, string filename)
         {
             var bitmap = BitmapFactory.DecodeFile(filename);
-            if (mediaType == GalleryMediaType.Image)
+            if (isLocalItem && mediaType == GalleryMediaType.Image)
             {
                 if (DrabetixNCAAFSharedConstants.Constants.AppFlavor == AppFlavor.DieHardFan)
                 {

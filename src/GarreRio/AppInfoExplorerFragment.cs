@@ -87,12 +87,11 @@ namespace SelreBex.GarreRio
             {
                 base.OnDestroyView ();
 
-                // The cast assumes a BitmapDrawable was set; after a failed decode the drawable is
-                // null and this line throws.
-                var drawable = (Android.Graphics.Drawables.BitmapDrawable)_RootView.Drawable;
+                // After a failed decode there is no drawable or no bitmap, and nothing to recycle.
+                var drawable = _RootView.Drawable as Android.Graphics.Drawables.BitmapDrawable;
                 // The bitmap is detached before Recycle so the view never draws a recycled bitmap.
                 _RootView.SetImageBitmap (null);
-                drawable.Bitmap.Recycle ();
+                drawable?.Bitmap?.Recycle ();
 
                 // Both the managed and the Java collector are asked to run so the large image
                 // memory is released right away.

@@ -305,7 +305,9 @@ namespace SelreBex.GarreRio {
 						permissionGranted = await IsLocationPermissionEnabled ();
 					}
 
-					var location = LocationServices.FusedLocationApi.GetLastLocation (_Parent._GoogleClient);
+					// The last location is read only with permission granted; without it the read
+					// throws.
+					var location = permissionGranted ? LocationServices.FusedLocationApi.GetLastLocation (_Parent._GoogleClient) : null;
 					// Data is written and the update action called only when a location exists and
 					// permission is granted.
 					if ((location != null) && permissionGranted) {

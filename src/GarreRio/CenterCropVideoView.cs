@@ -83,6 +83,10 @@ namespace SelreBex.GarreRio
                     // Example: (3413 - 1080) / 2 gives an offset of -1166.
                     leftAdjustment = -(scaledVideoHeightWithCrop - viewWidth) / 2;
                 }
+                else
+                {
+                    leftAdjustment = 0;
+                }
 
                 topAdjustment = 0;
             }
@@ -98,6 +102,10 @@ namespace SelreBex.GarreRio
                 if (scaledVideoHeightWithCrop != viewHeight)
                 {
                     topAdjustment = -(scaledVideoHeightWithCrop - viewHeight) / 2;
+                }
+                else
+                {
+                    topAdjustment = 0;
                 }
 
                 leftAdjustment = 0;
@@ -126,7 +134,7 @@ namespace SelreBex.GarreRio
 
                 // GetRules indexes by rule verb; a value of -1 marks a rule as set (true), 0 marks
                 // it unset.
-                if (relativeParamRules [centerInParentMask] != -1)
+                if (relativeParamRules [centerInParentMask] == -1)
                 {
                     if (relativeParamRules [centerHorizontalMask] != -1 &&
                         leftAdjustment != 0)

@@ -140,7 +140,6 @@ namespace SelreBex.GarreRio
 	                // Clearing the flag before the diagnostics work lets the next frame be
 	                // accepted right away.
 	                imagePresented = true;
-	                frame.release();
 
 	                if (_FpsLayout != null)
 	                {                    
@@ -162,6 +161,8 @@ namespace SelreBex.GarreRio
 	                        frame.VideoFps.ToString("F2"), frame.OutputFps.ToString("F2"), frame.ImageConversionFps.ToString("F2"), frame.IntegralImageFps.ToString("F2"), frame.FaceDetectionFps.ToString("F2"), frame.TrackingFps.ToString("F2"), frame.PaintingFps.ToString("F2")
 	                        , processingFps.ToString("F2"), frame.Width, frame.Height);
 	                }
+	                // Released only after the diagnostics have read the frame.
+	                frame.release();
                 });
             }
         }

@@ -140,10 +140,10 @@ namespace SelreBex.GarreRio
                 return;
             }
 
-            // The flag is cleared before finishing, so the dismissal happens only once per launch.
+            // The flag stays set, so OnStop skips the OnExit of managers this finishing activity
+            // never entered.
             if (_ShouldDismissActivity)
             {
-                _ShouldDismissActivity = false;
                 FinishInternalActivity ();
             }
             else
@@ -177,7 +177,7 @@ namespace SelreBex.GarreRio
 		{
             base.OnStop ();
 
-            if (!ApplicationManager.Instance.IsInitialized)
+            if (!ApplicationManager.Instance.IsInitialized || _ShouldDismissActivity)
             {
                 return;
             }
@@ -793,11 +793,9 @@ namespace SelreBex.GarreRio
                 RelativeLayout faces = FindViewById<RelativeLayout>(Resource.Id.swipeTutorialFacesContainer);
                 faces.Visibility = ViewStates.Visible;
 
-                // This adds a new click handler every time the tutorial is shown in the Faces
-                // flavor.
-                SwipeOverlayView.Click += delegate {
-                    ApplicationManager.Instance.MainViewManager.OnTutorialOverlayClicked();
-                };
+                // The handler is taken off first, so showing the tutorial again adds no second one.
+                SwipeOverlayView.Click -= OnSwipeOverlayClicked;
+                SwipeOverlayView.Click += OnSwipeOverlayClicked;
             }
             else
             {
@@ -962,6 +960,11 @@ namespace SelreBex.GarreRio
         {
             Log.ForContext("TAG", TAG).Error("Cannot find appstore");
         }
+
+        void OnSwipeOverlayClicked(object sender, EventArgs e)
+        {
+            ApplicationManager.Instance.MainViewManager.OnTutorialOverlayClicked();
+        }
         #endregion
 
         #region helper methods
@@ -1060,17 +1063,17 @@ namespace SelreBex.GarreRio
                         }
                         catch (Exception e)
                         {
-                            Log.ForContext("TAG", TAG).Error(TAG, "Failed starting Messenger Share activity", e); 
+                            Log.ForContext("TAG", TAG).Error(e, "Failed starting Messenger Share activity"); 
                         }
                     }
                     catch(Exception e)
                     {
-                        Log.ForContext("TAG", TAG).Error(TAG, "Failed creating Uri for tempFile", e);
+                        Log.ForContext("TAG", TAG).Error(e, "Failed creating Uri for tempFile");
                     }
                 }
                 catch(Exception e)
                 {
-                    Log.ForContext("TAG", TAG).Error(TAG, "Error copying captured media to temp file", e);
+                    Log.ForContext("TAG", TAG).Error(e, "Error copying captured media to temp file");
                 }
             }
         }

@@ -340,9 +340,10 @@ namespace SelreBex.GarreRio
                 var bm = _RecordingManager.GetLastSnapshot() as Android.Graphics.Bitmap;
                 try
                 {
-                    var stream = new System.IO.FileStream(path, System.IO.FileMode.Create);
-                    bm.Compress(Android.Graphics.Bitmap.CompressFormat.Jpeg, 85, stream);
-                    stream.Close();
+                    using (var stream = new System.IO.FileStream(path, System.IO.FileMode.Create))
+                    {
+                        bm.Compress(Android.Graphics.Bitmap.CompressFormat.Jpeg, 85, stream);
+                    }
 
                     Log.ForContext("TAG", TAG).Information("Save image succeeded for {FileName}", path);
 
@@ -396,9 +397,10 @@ namespace SelreBex.GarreRio
                 var bm = _RecordingManager.GetLastSnapshot() as Android.Graphics.Bitmap;
                 try
                 {
-                    var stream = new System.IO.FileStream(path, System.IO.FileMode.Create);
-                    bm.Compress(Android.Graphics.Bitmap.CompressFormat.Jpeg, 85, stream);
-                    stream.Close();
+                    using (var stream = new System.IO.FileStream(path, System.IO.FileMode.Create))
+                    {
+                        bm.Compress(Android.Graphics.Bitmap.CompressFormat.Jpeg, 85, stream);
+                    }
 
                     Log.ForContext("TAG", TAG).Information("Save image succeeded for {FileName}", path);
 

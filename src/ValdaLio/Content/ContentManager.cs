@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.IO;
+using System.Globalization;
 using System.Text;
 using System.Threading.Tasks;
 
@@ -517,7 +518,7 @@ namespace SelreBex.ValdaLio.Content
 
       if (longitude >= -180.0 && longitude <= 180.0 && latitude >= -90.0 && latitude <= 90.0)
       {
-        linkUrl += string.Format ("?longitude={0}&latitude={1}", longitude, latitude);
+        linkUrl += string.Format (CultureInfo.InvariantCulture, "?longitude={0}&latitude={1}", longitude, latitude);
       }
 
       CachedHttpDownloader.DownloadUrl (linkUrl, CachedHttpDownloader.Priority.High, CachedHttpDownloader.CachingPolicy.Default,
@@ -716,6 +717,15 @@ namespace SelreBex.ValdaLio.Content
               _ContentsToDownload.RemoveFirst();
               StartDownloadingContent(nextContent);
             }
+            else if (_TotalDownloads == 0)
+            {
+              // Every item was skipped: no download event will come to run the finish check.
+              _Parent.BulkDownloadsFinished ();
+              if (_Parent.BulkDownloadContentFinished != null)
+              {
+                _Parent.BulkDownloadContentFinished (!_AtLeastOneDownloadFailedOrCanceled);
+              }
+            }
           }
         }
         catch (Exception e)
@@ -761,8 +771,8 @@ namespace SelreBex.ValdaLio.Content
               break;
             case DownloadEvent.Failed:
             case DownloadEvent.Canceled:
-              // A failure does not start the next item or increase _NumDownloaded, so the
-              // remaining queue is not processed.
+              // A failed item counts as done and the next one starts, so the queue still
+              // finishes; the finish event then reports the failure.
               _AtLeastOneDownloadFailedOrCanceled = true;
 
               // An earlier copy on disk keeps the mask usable after a failed re-download.
@@ -781,7 +791,14 @@ namespace SelreBex.ValdaLio.Content
               }
 
               productDownloader.RemoveProgressListener (this);
+              _NumDownloaded ++;
 
+              if (_ContentsToDownload.Count > 0)
+              {
+                var nextContent = _ContentsToDownload.First.Value;
+                _ContentsToDownload.RemoveFirst ();
+                StartDownloadingContent (nextContent);
+              }
               break;
 
             case DownloadEvent.Completed:
@@ -811,8 +828,8 @@ namespace SelreBex.ValdaLio.Content
               break;
           }
 
-          // Completion is checked after every event. It fires once the completed count reaches the
-          // total, which was lowered for skipped items.
+          // Completion is checked after every event. It fires once the count of completed or
+          // failed items reaches the total, which was lowered for skipped items.
           if (_NumDownloaded == _TotalDownloads)
           {
             _Parent.BulkDownloadsFinished ();

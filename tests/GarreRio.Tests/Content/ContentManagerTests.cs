@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
@@ -137,6 +138,58 @@ namespace GarreRio.Tests.Content
 			Assert.DoesNotContain("/files/masks/m-war.zip", _Server.Requested);
 			Assert.False(Directory.Exists(Path.Combine(_PacksDir, "Harbor State", "War Paint")));
 			Assert.Equal(new[] { "pack-free" }, content.GetAvailableProducts().Cast<ContentPackModel>().Select(p => p.id));
+		}
+
+		/// <summary>Loads the league, then the team's manifest; the bulk download's result, which must come.</summary>
+		static bool BulkDownload(ContentManager content, string teamCode)
+		{
+			Assert.True(LoadLeague(content));
+			bool? allOk = null;
+			var finished = new ManualResetEventSlim();
+			content.BulkDownloadContentFinished += ok => { allOk = ok; finished.Set(); };
+			content.LoadManifestForTeam(content.Teams.Single(t => t.code == teamCode));
+			Assert.True(finished.Wait(TimeSpan.FromSeconds(30)), "bulk download did not finish");
+			return allOk.Value;
+		}
+
+		[Fact]
+		public void BulkDownloadEndsWhenAMaskFailsOrNoMaskHasASource()
+		{
+			var files = _Server.Url + "files";
+			_Server.Answer("/api/sports/v2/leagues/NCAAF", ContentJson.League);
+			_Server.Answer("/api/sports/v2/NCAAF/CST/HRB/monolithic", ContentJson.Manifest(files));
+			_Server.Answer("/api/sports/v2/NCAAF/CST/BAY/monolithic", ContentJson.Manifest(files).Replace("\"source\"", "\"nosource\""));
+			// The first free mask, Team Tint, is not served.
+			_Server.Answer("/files/masks/m-cheeks.zip", Zip("cheeks.imbin"));
+			_Server.Answer("/files/masks/m-stripes.zip", Zip("stripes.imbin"));
+			PreferencesUtils.SetStringPreference("CURRENT_TEAM", null);
+
+			// The others still download; the team becomes current and the failure is reported.
+			var content = NewContentManager();
+			Assert.False(BulkDownload(content, "HRB"));
+			Assert.Equal("team-hrb", content.CurrentTeam.id);
+			var free = content.ContentPacks.Single(p => p.id == "pack-free");
+			Assert.Equal(ContentStatus.Invalid, free.masks.Single(m => m.id == "m-tint").contentStatus);
+			Assert.True(File.Exists(free.masks.Single(m => m.id == "m-stripes").filePath));
+
+			// No mask has a source: nothing to fetch, and the team becomes current.
+			content = NewContentManager();
+			Assert.True(BulkDownload(content, "BAY"));
+			Assert.Equal("team-bay", content.CurrentTeam.id);
+		}
+
+		[Fact]
+		public void LinkLocationIsWrittenWithADecimalPointWhateverTheCulture()
+		{
+			_Server.Answer("/api/sports/v2/NCAAF/CST/HRB/links/vu", "{\"url\":\"http://h/visit\"}");
+			var culture = CultureInfo.CurrentCulture;
+			CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+			try {
+				Assert.Equal("http://h/visit", NewContentManager().GetLinkWithLocation("CST", "HRB", "vu", -87.55, 33.21).Result);
+			} finally {
+				CultureInfo.CurrentCulture = culture;
+			}
+			Assert.Equal("/api/sports/v2/NCAAF/CST/HRB/links/vu?longitude=-87.55&latitude=33.21", _Server.Received.RawUrl);
 		}
 	}
 }

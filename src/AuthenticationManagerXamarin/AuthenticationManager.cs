@@ -214,9 +214,8 @@ namespace SelreBex.AuthenticationManagerXamarin
 
         public bool IsUserOldEnough()
         {
-            // Only calendar years are compared: a birthdate of December 2006 checked in January
-            // 2024 counts as 18.
-            return(!_RequiresAgeVerification || (DateTime.Today.Year - UserBirthdate.Year) >= _MinimumAgeRequired);
+            // Old enough once the birthday that reaches the minimum age has come.
+            return(!_RequiresAgeVerification || UserBirthdate.Date <= DateTime.Today.AddYears(-_MinimumAgeRequired));
         }
     }
 }

@@ -145,12 +145,10 @@ namespace SelreBex.DrabetixNCAAFShared
 
         public bool IsUserOldEnoughToShare()
         {
-            // Age is the difference in calendar years only, so the birthday itself is ignored. For
-            // example, someone born in December of one year counts as 13 from January of the year
-            // 13 later. While the birthdate is still DateTime.MaxValue (year 9999), the difference
-            // is negative, so sharing is refused until a birthdate is set, unless SkipAgePrompt is
-            // on.
-            return DrabetixNCAAFSharedConstants.Constants.SkipAgePrompt || (((DateTime.Today.Year - UserBirthdate.Year) >= DrabetixNCAAFSharedConstants.Constants.MinimumAgeForPublicGallery));
+            // Old enough once the birthday that reaches the minimum age has come. While the
+            // birthdate is still DateTime.MaxValue (year 9999), sharing is refused until a
+            // birthdate is set, unless SkipAgePrompt is on.
+            return DrabetixNCAAFSharedConstants.Constants.SkipAgePrompt || (UserBirthdate.Date <= DateTime.Today.AddYears(-DrabetixNCAAFSharedConstants.Constants.MinimumAgeForPublicGallery));
         }
 
         public async Task<bool> UploadToPublicGallery(LocalGalleryItem galleryItem)

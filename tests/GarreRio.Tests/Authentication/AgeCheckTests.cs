@@ -53,9 +53,21 @@ namespace GarreRio.Tests.Authentication
 		}
 
 		[Fact]
-		public void OldEnoughByCalendarYearPassesAndIsNotAskedAgain()
+		public void BirthdayReachingTheMinimumAgeStillToComeIsRefused()
 		{
-			var view = new AgeView { Answer = new DateTime(DateTime.Today.Year - MinimumAge, 12, 31) };
+			var view = new AgeView { Answer = DateTime.Today.AddYears(-MinimumAge).AddDays(1) };
+			var passed = 0;
+
+			FreshManager(true).VerifyUserAge(view, () => passed++);
+
+			Assert.Equal(0, passed);
+			Assert.Single(view.Errors);
+		}
+
+		[Fact]
+		public void OldEnoughOnTheBirthdayPassesAndIsNotAskedAgain()
+		{
+			var view = new AgeView { Answer = DateTime.Today.AddYears(-MinimumAge) };
 			var passed = 0;
 
 			FreshManager(true).VerifyUserAge(view, () => passed++);

@@ -539,15 +539,17 @@ namespace SelreBex.DrabetixNCAAFShared
             {
                 throw new NullReferenceException("galleryItem is null");
             }
-            if (string.IsNullOrEmpty(galleryItem.Team))
+            // A never-published item (no ID) is deleted on the device alone, which needs no team,
+            // age or sign-in.
+            if (!string.IsNullOrEmpty(galleryItem.ID) && string.IsNullOrEmpty(galleryItem.Team))
             {
                 throw new NullReferenceException("teamCode is themeId");
             }
-            if (!IsUserOldEnoughToShare())
+            if (!string.IsNullOrEmpty(galleryItem.ID) && !IsUserOldEnoughToShare())
             {
                 throw new InvalidOperationException("User is not old enough to delete");
             }
-            if (string.IsNullOrEmpty(_AuthManager.UserFacebookId))
+            if (!string.IsNullOrEmpty(galleryItem.ID) && string.IsNullOrEmpty(_AuthManager.UserFacebookId))
             {
                 throw new InvalidOperationException("User has not been authenticated");
             }

@@ -558,15 +558,17 @@ namespace SelreBex.ValdaLio.Gallery
             {
                 throw new System.NullReferenceException("galleryItem is null");
             }
-            if (String.IsNullOrEmpty(galleryItem.Team))
+            // A never-published item (no ID) is deleted on the device alone, which needs no team,
+            // age or sign-in.
+            if (!String.IsNullOrEmpty(galleryItem.ID) && String.IsNullOrEmpty(galleryItem.Team))
             {
                 throw new System.NullReferenceException("teamCode is themeId");
             }
-            if (!IsUserOldEnoughToShare())
+            if (!String.IsNullOrEmpty(galleryItem.ID) && !IsUserOldEnoughToShare())
             {
                 throw new System.InvalidOperationException("User is not old enough to delete");
             }
-            if (String.IsNullOrEmpty(_AuthManager.UserFacebookId))
+            if (!String.IsNullOrEmpty(galleryItem.ID) && String.IsNullOrEmpty(_AuthManager.UserFacebookId))
             {
                 throw new System.InvalidOperationException("User has not been authenticated") ;
             }

@@ -1,13 +1,15 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using SelreBex.AuthenticationManagerXamarin;
+using SelreBex.ValdaLio.Gallery;
 using Xunit;
 
 namespace GarreRio.Tests.Authentication
 {
 	/// <summary>
 	/// Sharing to the public gallery needs a minimum age: the birthdate is asked once and kept, and
-	/// a user too young never gets past the check.
+	/// a user too young never gets past the check, but still deletes a capture never published.
 	/// </summary>
 	public class AgeCheckTests
 	{
@@ -78,6 +80,19 @@ namespace GarreRio.Tests.Authentication
 			Assert.Equal(1, view.Prompts);
 			Assert.Empty(view.Errors);
 			Assert.True(later.HasUserBeenPromptedForAge());
+		}
+
+		[Fact]
+		public void NeverPublishedCaptureIsDeletedWithoutAgeTeamOrSignIn()
+		{
+			var dir = Temp.Folder("gallery");
+			var gallery = new GalleryManager(FreshManager(true), "NCAAF", "secret", dir);
+			var item = gallery.AddLocalGalleryItem(GalleryMediaType.Image, Temp.Jpeg(), new List<string>(), null);
+
+			Assert.True(gallery.DeleteLocalGalleryItem(item).Result);
+			Assert.Empty(Directory.GetFiles(dir));
+			Assert.Empty(gallery.LocalGalleryItems);
+			Directory.Delete(dir);
 		}
 
 		[Fact]

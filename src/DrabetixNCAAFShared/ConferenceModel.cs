@@ -26,8 +26,9 @@ namespace SelreBex.DrabetixNCAAFShared
 				return;
 
 			try{
-				// Same parse as for teams, so "#RRGGBB" yields a transparent color.
-				BackgroundColor = System.Drawing.Color.FromArgb(System.Int32.Parse(backgroundColorStr.Replace("#", string.Empty).Trim(), System.Globalization.NumberStyles.AllowHexSpecifier));
+				// Same parse as for teams, so "#RRGGBB" is made opaque.
+				string hex = backgroundColorStr.Replace("#", string.Empty).Trim();
+				BackgroundColor = System.Drawing.Color.FromArgb(System.Int32.Parse(hex.Length == 6 ? "FF" + hex : hex, System.Globalization.NumberStyles.AllowHexSpecifier));
 			}catch(System.Exception e){
 				// The log tag and message say team, but the code logged is the conference's code.
 				Serilog.Log.ForContext("TAG", "TeamModel").Error(e, "Error parsing backgroundColorStr {0}, team code {1}", backgroundColorStr, code);

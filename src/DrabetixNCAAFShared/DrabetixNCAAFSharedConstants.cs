@@ -453,13 +453,13 @@ namespace SelreBex.DrabetixNCAAFShared
 
 			MaskItemPhoneScale = 0.75f;
 
-            // The parsed value has no alpha byte, so FromArgb(int) gives alpha 0. 0xF2F2F2 becomes
-            // A=0, R=242, G=242, B=242.
-            BackgroundColorOdd = Color.FromArgb(int.Parse("F2F2F2", NumberStyles.HexNumber));
-            BackgroundColorEven = Color.FromArgb(int.Parse("FFFFFF", NumberStyles.HexNumber));
+            // The parsed value carries its alpha byte: 0xFFF2F2F2 becomes A=255, R=242, G=242,
+            // B=242.
+            BackgroundColorOdd = Color.FromArgb(int.Parse("FFF2F2F2", NumberStyles.HexNumber));
+            BackgroundColorEven = Color.FromArgb(int.Parse("FFFFFFFF", NumberStyles.HexNumber));
 
-            // Same alpha rule: 0xBB1845 gives A=0, R=187, G=24, B=69.
-            SelectedTint = Color.FromArgb(int.Parse("BB1845", NumberStyles.HexNumber));
+            // Same alpha rule: 0xFFBB1845 gives A=255, R=187, G=24, B=69.
+            SelectedTint = Color.FromArgb(int.Parse("FFBB1845", NumberStyles.HexNumber));
 
             // Only the packs, logs and gallery folders are created here. TempDir is not, so code
             // writing to it must create it first. CreateDirectory also creates any missing parent

@@ -50,9 +50,10 @@ namespace SelreBex.DrabetixNCAAFShared
 				return;
 
 			try{
-				// "#RRGGBB" parses with alpha 0, so FromArgb gives a transparent color, e.g.
-				// "#FF0000" becomes 0x00FF0000; an "#AARRGGBB" value sets alpha as well.
-				BackgroundColor = System.Drawing.Color.FromArgb(System.Int32.Parse(backgroundColorStr.Replace("#", string.Empty).Trim(), System.Globalization.NumberStyles.AllowHexSpecifier));
+				// "#RRGGBB" carries no alpha, so it is made opaque, e.g. "#FF0000" becomes
+				// 0xFFFF0000; an "#AARRGGBB" value sets alpha as well.
+				string hex = backgroundColorStr.Replace("#", string.Empty).Trim();
+				BackgroundColor = System.Drawing.Color.FromArgb(System.Int32.Parse(hex.Length == 6 ? "FF" + hex : hex, System.Globalization.NumberStyles.AllowHexSpecifier));
 			}catch(System.Exception e){
 				Serilog.Log.ForContext("TAG", "TeamModel").Error(e, "Error parsing backgroundColorStr {0}, team code {1}", backgroundColorStr, code);
 				// Values that are not hex fall back to blue instead of failing the whole load.

@@ -47,8 +47,9 @@ namespace SelreBex.ValdaLio.Content
       try
       {
         // A leading "#" is stripped and the rest parsed as hex, so "#FF0000FF" becomes 0xFF0000FF.
-        // A six-digit value has a zero alpha byte.
-        BackgroundColor = Color.FromArgb (Int32.Parse(backgroundColorStr.Replace("#", string.Empty).Trim(), NumberStyles.HexNumber));
+        // A six-digit value carries no alpha, so it is made opaque.
+        string hex = backgroundColorStr.Replace("#", string.Empty).Trim();
+        BackgroundColor = Color.FromArgb (Int32.Parse(hex.Length == 6 ? "FF" + hex : hex, NumberStyles.HexNumber));
       }
       catch (Exception ex)
       {

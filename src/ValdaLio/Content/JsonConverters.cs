@@ -290,12 +290,12 @@ namespace SelreBex.ValdaLio.Content
             {
                 try
                 {
-                    // A six-digit string such as "#1E90FF" parses to 0x001E90FF, whose top byte is
-                    // 0, so FromArgb yields a fully transparent colour; only eight-digit AARRGGBB
-                    // strings carry their own alpha.
+                    // A six-digit string such as "#1E90FF" carries no alpha, so it is made opaque;
+                    // only eight-digit AARRGGBB strings carry their own alpha.
+                    string hex = backgroundColorStr.Replace("#", string.Empty).Trim();
                     BackgroundColor = Color.FromArgb(
                         Int32.Parse(
-                            backgroundColorStr.Replace("#", string.Empty).Trim(),
+                            hex.Length == 6 ? "FF" + hex : hex,
                             System.Globalization.NumberStyles.HexNumber));
                 }
                 catch(Exception ex)

@@ -28,9 +28,9 @@ namespace GarreRio.Tests.Content
 			var prairie = league.conferences.Single(c => c.code == "PRA");
 			var coastal = league.conferences.Single(c => c.code == "CST");
 			Assert.Equal(Color.FromArgb(255, 0, 255, 0).ToArgb(), prairie.BackgroundColor.ToArgb());
-			// Six digits carry no alpha.
-			Assert.Equal(0, coastal.BackgroundColor.A);
-			Assert.Equal(0x1E3A5F, coastal.BackgroundColor.ToArgb());
+			// Six digits are an opaque colour, for a conference and for a team.
+			Assert.Equal(Color.FromArgb(255, 0x1E, 0x3A, 0x5F).ToArgb(), coastal.BackgroundColor.ToArgb());
+			Assert.Equal(Color.FromArgb(255, 0x9E, 0x1B, 0x32).ToArgb(), prairie.teams.Single(t => t.code == "PLT").BackgroundColor.ToArgb());
 
 			var harbor = coastal.teams.Single(t => t.code == "HRB");
 			Assert.Equal("Harbor subject", harbor.shareEmailSubject);

@@ -24,7 +24,7 @@ namespace GarreRio.Tests.Content
     { ""_id"": ""conf-pra"", ""name"": ""Prairie"", ""order"": 2, ""code"": ""PRA"", ""backgroundColor"": ""#FF00FF00"",
       ""teams"": [
         { ""_id"": ""team-fan"", ""name"": ""Fan Favorites"", ""order"": 4, ""code"": ""FAN"", ""isReal"": false },
-        { ""_id"": ""team-plt"", ""name"": ""Plains Tech"", ""order"": 0, ""code"": ""PLT"" } ] },
+        { ""_id"": ""team-plt"", ""name"": ""Plains Tech"", ""order"": 0, ""code"": ""PLT"", ""backgroundColor"": ""#9E1B32"" } ] },
     { ""_id"": ""conf-cst"", ""name"": ""Coastal"", ""order"": 1, ""code"": ""CST"", ""backgroundColor"": ""1E3A5F"",
       ""teams"": [
         { ""_id"": ""team-hrb"", ""name"": ""Harbor State"", ""order"": 1, ""code"": ""HRB"", ""isReal"": true,

@@ -163,11 +163,11 @@ namespace SelreBex.SyveTo
 		{
 			var result = string.Empty;
 
-			foreach (char symbol in value)
+			foreach (Rune symbol in value.EnumerateRunes())
 			{
 				// Characters outside the unreserved set become one %XX per UTF-8 byte, e.g. a
-				// space becomes "%20".
-				result += Unreserved.Contains(symbol) ? symbol.ToString() : PercentEncode(symbol.ToString());
+				// space becomes "%20"; a character outside the basic plane is encoded whole.
+				result += Unreserved.Contains(symbol.ToString()) ? symbol.ToString() : PercentEncode(symbol.ToString());
 			}
 
 			return result;

@@ -21,22 +21,19 @@ namespace Backend
             }
         }
 
-        // Each UTF-16 char on its own: kept if unreserved, else %XX for each of its UTF-8 bytes.
+        // Percent-encoding of the value's UTF-8 bytes: an unreserved byte is kept, any other becomes %XX.
         public static string EncodeStrict(string value)
         {
             var sb = new StringBuilder();
-            foreach (char c in value ?? string.Empty)
+            foreach (byte b in Encoding.UTF8.GetBytes(value ?? string.Empty))
             {
-                if (Unreserved.IndexOf(c) >= 0)
+                if (Unreserved.IndexOf((char)b) >= 0)
                 {
-                    sb.Append(c);
+                    sb.Append((char)b);
                 }
                 else
                 {
-                    foreach (byte b in Encoding.UTF8.GetBytes(c.ToString()))
-                    {
-                        sb.Append('%').Append(b.ToString("X2"));
-                    }
+                    sb.Append('%').Append(b.ToString("X2"));
                 }
             }
             return sb.ToString();

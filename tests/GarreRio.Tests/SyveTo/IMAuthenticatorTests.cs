@@ -70,12 +70,13 @@ namespace GarreRio.Tests.SyveTo
 				request.AddQueryParameter("locale", "en-US");
 				request.AddParameter("from", "é/1");
 				request.AddParameter("tag", "Abc");
+				request.AddParameter("caption", "Go \U0001F3C8");
 				return request;
 			});
 
 			Assert.Equal("GET", sent.Method);
 			AssertSignedAs(sent,
-				"/api/sports/v2/gallery?from=%C3%A9%2F1&locale=en-US&tag=Abc&tag=Fan%20Gallery&teamId=a,b~c",
+				"/api/sports/v2/gallery?caption=Go%20%F0%9F%8F%88&from=%C3%A9%2F1&locale=en-US&tag=Abc&tag=Fan%20Gallery&teamId=a,b~c",
 				string.Empty);
 		}
 

@@ -507,7 +507,9 @@ namespace SelreBex.DrabetixNCAAFShared
                         if (_Parent.DownloadPackageFailed != null)
                             _Parent.DownloadPackageFailed(content.productId);
                     }
-                    else if (_NumDownloaded == _TotalDownloads)
+                    // A batch of a team no longer pending (another team was picked meanwhile) ends
+                    // without making its team current.
+                    else if (_NumDownloaded == _TotalDownloads && _Team == _Parent._PendingTeamSelection)
                     {
                         _Parent.BulkDownloadsFinished();
                         if(_Parent.DownloadPackageFinished != null)

@@ -51,8 +51,10 @@ namespace SelreBex.DrabetixNCAAFShared
 		/// <param name="progressListener">Progress listener.</param>
 		public void AddProgressListener (IDataDownloadProgress progressListener)
 		{
-			if (!downloadListerners.Contains (progressListener)) {
-				downloadListerners.Add (progressListener);
+			lock (downloadListerners) {
+				if (!downloadListerners.Contains (progressListener)) {
+					downloadListerners.Add (progressListener);
+				}
 			}
 		}
 
@@ -62,7 +64,9 @@ namespace SelreBex.DrabetixNCAAFShared
 		/// <param name="progressListener">Progress listener.</param>
 		public void RemoveProgressListener (IDataDownloadProgress progressListener)
 		{
-			downloadListerners.Remove (progressListener);
+			lock (downloadListerners) {
+				downloadListerners.Remove (progressListener);
+			}
 		}
 		#endregion
 
@@ -93,6 +97,7 @@ namespace SelreBex.DrabetixNCAAFShared
 			CachedHttpDownloader.DownloadUrl(url, CachedHttpDownloader.Priority.Low, CachedHttpDownloader.CachingPolicy.Default, this, ProgressCallback, (response) => {
 				Task.Factory.StartNew(()=>{
 					Log.ForContext("TAG", TAG).Information("DownloadFile::onDownloadComplete");
+					downloadSucceeded = true;
 					// Assumes the downloader always puts IS_CACHED_KEY in the headers; a missing
 					// key or a non-bool value throws inside the task.
 					bool isCached = (bool)response.Headers[CachedHttpDownloader.IS_CACHED_KEY];
@@ -140,8 +145,6 @@ namespace SelreBex.DrabetixNCAAFShared
 						catch (Exception e) {
 							//unable to write file to disk
 							Log.ForContext("TAG", TAG).Error(e, "DownloadFile write to file error");
-							// The flag is never set back to true, so after one failure every later
-							// download from this instance reports FAILED.
 							downloadSucceeded = false;
 						}
 					}
@@ -152,20 +155,24 @@ namespace SelreBex.DrabetixNCAAFShared
 					Dictionary<string, object> data = new Dictionary<string, object> () {
 						{ContextKey, context}
 					};
+					IDataDownloadProgress[] listeners;
+					lock (downloadListerners) {
+						listeners = downloadListerners.ToArray ();
+					}
 					// Listeners get FAILED for empty content or any extraction error; COMPLETED
 					// also carries DataIsCachedKey.
 					if (!downloadSucceeded) {
 						Log.ForContext("TAG", TAG).Warning("DownloadFile download failed");
 
 						CachedHttpDownloader.CancelDownload(this);
-						foreach (IDataDownloadProgress temp in downloadListerners) {
+						foreach (IDataDownloadProgress temp in listeners) {
 							temp.ProgressChanged (DownloadEvent.FAILED_EVENT, data);
 						}
 					}
 					else {
 						Log.ForContext("TAG", TAG).Information("DownloadFile download succeeded");
 						data [DataIsCachedKey] = isCached;
-						foreach (IDataDownloadProgress temp in downloadListerners) {
+						foreach (IDataDownloadProgress temp in listeners) {
 							temp.ProgressChanged (DownloadEvent.COMPLETED_EVENT, data);
 						}
 					}

@@ -145,12 +145,10 @@ namespace SelreBex.DrabetixNCAAFShared
 
         public bool IsUserOldEnoughToShare()
         {
-            // Age is the difference in calendar years only, so the birthday itself is ignored. For
-            // example, someone born in December of one year counts as 13 from January of the year
-            // 13 later. While the birthdate is still DateTime.MaxValue (year 9999), the difference
-            // is negative, so sharing is refused until a birthdate is set, unless SkipAgePrompt is
-            // on.
-            return DrabetixNCAAFSharedConstants.Constants.SkipAgePrompt || (((DateTime.Today.Year - UserBirthdate.Year) >= DrabetixNCAAFSharedConstants.Constants.MinimumAgeForPublicGallery));
+            // Old enough once the birthday that reaches the minimum age has come. While the
+            // birthdate is still DateTime.MaxValue (year 9999), sharing is refused until a
+            // birthdate is set, unless SkipAgePrompt is on.
+            return DrabetixNCAAFSharedConstants.Constants.SkipAgePrompt || (UserBirthdate.Date <= DateTime.Today.AddYears(-DrabetixNCAAFSharedConstants.Constants.MinimumAgeForPublicGallery));
         }
 
         public async Task<bool> UploadToPublicGallery(LocalGalleryItem galleryItem)
@@ -541,15 +539,17 @@ namespace SelreBex.DrabetixNCAAFShared
             {
                 throw new NullReferenceException("galleryItem is null");
             }
-            if (string.IsNullOrEmpty(galleryItem.Team))
+            // A never-published item (no ID) is deleted on the device alone, which needs no team,
+            // age or sign-in.
+            if (!string.IsNullOrEmpty(galleryItem.ID) && string.IsNullOrEmpty(galleryItem.Team))
             {
                 throw new NullReferenceException("teamCode is themeId");
             }
-            if (!IsUserOldEnoughToShare())
+            if (!string.IsNullOrEmpty(galleryItem.ID) && !IsUserOldEnoughToShare())
             {
                 throw new InvalidOperationException("User is not old enough to delete");
             }
-            if (string.IsNullOrEmpty(_AuthManager.UserFacebookId))
+            if (!string.IsNullOrEmpty(galleryItem.ID) && string.IsNullOrEmpty(_AuthManager.UserFacebookId))
             {
                 throw new InvalidOperationException("User has not been authenticated");
             }

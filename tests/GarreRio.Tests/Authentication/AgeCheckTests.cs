@@ -1,13 +1,15 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using SelreBex.AuthenticationManagerXamarin;
+using SelreBex.ValdaLio.Gallery;
 using Xunit;
 
 namespace GarreRio.Tests.Authentication
 {
 	/// <summary>
 	/// Sharing to the public gallery needs a minimum age: the birthdate is asked once and kept, and
-	/// a user too young never gets past the check.
+	/// a user too young never gets past the check, but still deletes a capture never published.
 	/// </summary>
 	public class AgeCheckTests
 	{
@@ -53,9 +55,21 @@ namespace GarreRio.Tests.Authentication
 		}
 
 		[Fact]
-		public void OldEnoughByCalendarYearPassesAndIsNotAskedAgain()
+		public void BirthdayReachingTheMinimumAgeStillToComeIsRefused()
 		{
-			var view = new AgeView { Answer = new DateTime(DateTime.Today.Year - MinimumAge, 12, 31) };
+			var view = new AgeView { Answer = DateTime.Today.AddYears(-MinimumAge).AddDays(1) };
+			var passed = 0;
+
+			FreshManager(true).VerifyUserAge(view, () => passed++);
+
+			Assert.Equal(0, passed);
+			Assert.Single(view.Errors);
+		}
+
+		[Fact]
+		public void OldEnoughOnTheBirthdayPassesAndIsNotAskedAgain()
+		{
+			var view = new AgeView { Answer = DateTime.Today.AddYears(-MinimumAge) };
 			var passed = 0;
 
 			FreshManager(true).VerifyUserAge(view, () => passed++);
@@ -66,6 +80,19 @@ namespace GarreRio.Tests.Authentication
 			Assert.Equal(1, view.Prompts);
 			Assert.Empty(view.Errors);
 			Assert.True(later.HasUserBeenPromptedForAge());
+		}
+
+		[Fact]
+		public void NeverPublishedCaptureIsDeletedWithoutAgeTeamOrSignIn()
+		{
+			var dir = Temp.Folder("gallery");
+			var gallery = new GalleryManager(FreshManager(true), "NCAAF", "secret", dir);
+			var item = gallery.AddLocalGalleryItem(GalleryMediaType.Image, Temp.Jpeg(), new List<string>(), null);
+
+			Assert.True(gallery.DeleteLocalGalleryItem(item).Result);
+			Assert.Empty(Directory.GetFiles(dir));
+			Assert.Empty(gallery.LocalGalleryItems);
+			Directory.Delete(dir);
 		}
 
 		[Fact]

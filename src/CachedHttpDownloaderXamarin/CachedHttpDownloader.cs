@@ -417,6 +417,9 @@ namespace SelreBex.CachedHttpDownloaderXamarin
                 }
             } catch (WebException exception) {
                 HandleConnectionFailed(item, cacheEntry, exception.Message);
+            } catch (AggregateException exception) {
+                // The body read failed; as with a short read, the new entry holds nothing.
+                HandleConnectionFailed(item, null, exception.Message);
             }
         }
 

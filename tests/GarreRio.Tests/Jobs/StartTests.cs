@@ -1,5 +1,10 @@
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
 using Xunit;
 
 namespace GarreRio.Tests.Jobs
@@ -42,6 +47,40 @@ namespace GarreRio.Tests.Jobs
 				using (var device = new DeviceSession(backend, data)) {
 					Assert.Contains("stack: MainActivity > CalibrationActivity", device.WaitFor(Calibration));
 				}
+			}
+		}
+
+		[Fact]
+		public void ATeamPictureCutOffMidwayLeavesTheTeamToPick()
+		{
+			// A server that answers each request with the start of a picture and then hangs up.
+			var cutOff = new TcpListener(IPAddress.Loopback, 0);
+			cutOff.Start();
+			var answered = new SemaphoreSlim(0);
+			Task.Run(async () => {
+				while (true) {
+					using (var client = await cutOff.AcceptTcpClientAsync()) {
+						var stream = client.GetStream();
+						await stream.ReadAsync(new byte[4096]);
+						await stream.WriteAsync(Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\r\nContent-Length: 1000\r\n\r\nPNG"));
+					}
+					answered.Release();
+				}
+			});
+			try {
+				using (var backend = new BackendServer()) {
+					var league = Path.Combine(backend.DataDir, "leagues", "NCAAF.json");
+					File.WriteAllText(league, File.ReadAllText(league).Replace("\"images/teams/hrb.png\"", "\"http://" + cutOff.LocalEndpoint + "/hrb.png\""));
+					using (var device = new DeviceSession(backend)) {
+						device.WaitFor(Teams);
+						Assert.True(answered.Wait(20000), "the team picture was not asked for");
+						device.Run("wait 1000");
+						device.Run("pick ACTIVITY_TEAMS_LIST 0");
+						device.WaitFor(Calibration);
+					}
+				}
+			} finally {
+				cutOff.Stop();
 			}
 		}
 

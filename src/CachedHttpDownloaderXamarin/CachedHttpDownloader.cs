@@ -329,14 +329,13 @@ namespace SelreBex.CachedHttpDownloaderXamarin
                 }
                 // if url has entry then callback
                 if (item._Policy == CachingPolicy.ReturnCachedThenLatest && cacheEntry != null) {
-                    // Return the cached entry first
+                    // Return the cached entry first; the request below then asks for the latest,
+                    // with the entry's etag.
                     if (CallCompleteWithEntry(item, cacheEntry, true) == false) {
                         // A throwing callback drops the cache entry so the same content is not
                         // served again on the next request.
                         await _Cache.Value.Invalidate(key);
                     }
-                    RemoveInflightDownloadItem(item);
-                    return;
                 }
             }
 
@@ -359,14 +358,18 @@ namespace SelreBex.CachedHttpDownloaderXamarin
 
                 var httpResponse = (HttpWebResponse)await getResponseTask;
 
-                // 304 and other non-OK statuses return without calling the callback or removing
-                // the item from the inflight set.
+                // A 304 leaves the cached entry already returned; any other status but 200 is a
+                // failure. Both release the response and the item's inflight place.
                 if (httpResponse.StatusCode == HttpStatusCode.NotModified) {
                     // Not modified
+                    httpResponse.Dispose();
+                    RemoveInflightDownloadItem(item);
                     return;
                 }
                 if (httpResponse.StatusCode != HttpStatusCode.OK) {
                     // Error
+                    httpResponse.Dispose();
+                    HandleConnectionFailed(item, cacheEntry, "httpResponse.StatusCode != OK");
                     return;
                 }
                 cacheEntry = new Entry();
@@ -393,9 +396,9 @@ namespace SelreBex.CachedHttpDownloaderXamarin
                     HandleConnectionFailed(item, null, "readResponse != cacheEntry.ContentLength");
                     return;
                 }
-                // Stores under item._Url, which still includes any "|key" suffix, while the cache
-                // lookup above uses the bare url; the two keys differ when the bar is present.
-                var insertObject = _Cache.Value.InsertObject(item._Url, cacheEntry);
+                // Stores under the key after the bar, which the next "url|key" request looks up
+                // first, or else under the url.
+                var insertObject = _Cache.Value.InsertObject(parts.Length > 1 ? parts[1] : url, cacheEntry);
                 insertObject.Subscribe(unit => {
                     // This happens prior to onCompleted
                 }, e => {

@@ -1,0 +1,63 @@
+using System;
+using System.Collections.Concurrent;
+using System.Linq;
+using System.Text;
+using Xunit;
+using Downloader = SelreBex.CachedHttpDownloaderXamarin.CachedHttpDownloader;
+
+namespace GarreRio.Tests.CachedHttpDownloader
+{
+	/// <summary>
+	/// The download rules: every request ends in a callback, the cached copy comes before the latest, a "url|key"
+	/// download is kept under its key.
+	/// </summary>
+	public class CachedHttpDownloaderTests : IDisposable
+	{
+		readonly LoopbackServer _Server = new LoopbackServer();
+		readonly string _Name = Guid.NewGuid().ToString("N");
+
+		public void Dispose()
+		{
+			_Server.Dispose();
+		}
+
+		/// <summary>The contents (null: none) of the first count callbacks, "(none)" for each that does not come within 10 s.</summary>
+		static string[] Download(string url, Downloader.CachingPolicy policy, int count)
+		{
+			var answers = new BlockingCollection<string>();
+			Downloader.DownloadUrl(url, policy, response => answers.Add(response.Content == null ? null : Encoding.UTF8.GetString(response.Content)));
+			return Enumerable.Range(0, count).Select(i => answers.TryTake(out var answer, 10000) ? answer : "(none)").ToArray();
+		}
+
+		[Fact]
+		public void AnAnswerWithoutContentStillEndsInACallback()
+		{
+			using (var noContent = new LoopbackServer("", 204))
+				Assert.Equal(new string[] { null }, Download(noContent.Url + _Name, Downloader.CachingPolicy.Default, 1));
+		}
+
+		[Fact]
+		public void CachedThenLatestGivesTheCachedCopyThenTheNewOne()
+		{
+			var url = _Server.Url + _Name;
+			_Server.Answer("/" + _Name, "one");
+			Assert.Equal(new[] { "one" }, Download(url, Downloader.CachingPolicy.ReturnCachedThenLatest, 1));
+			Wait.Until(() => Downloader.UrlIsCached(url), 10, () => "not cached: " + url);
+
+			_Server.Answer("/" + _Name, "two");
+			Assert.Equal(new[] { "one", "two" }, Download(url, Downloader.CachingPolicy.ReturnCachedThenLatest, 2));
+		}
+
+		[Fact]
+		public void ADownloadWithAKeyIsServedFromTheCacheTheNextTime()
+		{
+			var key = "key-" + _Name;
+			_Server.Answer("/" + _Name, "mask");
+			Assert.Equal(new[] { "mask" }, Download(_Server.Url + _Name + "|" + key, Downloader.CachingPolicy.Default, 1));
+			Wait.Until(() => Downloader.UrlIsCached(key), 10, () => "nothing cached under " + key);
+
+			Assert.Equal(new[] { "mask" }, Download(_Server.Url + _Name + "|" + key, Downloader.CachingPolicy.Default, 1));
+			Assert.Single(_Server.Requested);
+		}
+	}
+}

@@ -119,6 +119,7 @@ namespace SelreBex.CachedHttpDownloaderXamarin
 							img = GetBitmapOfSize (response.Content, Width, Height);
 							if (img == null) {
 								_ProcessingImage = false;
+								MiscUtils.RunOnUIThread (() => ActivityIndicator.Visibility = Android.Views.ViewStates.Invisible);
 								return;
 							}
 							if (IsCircleCrop) {
@@ -148,6 +149,7 @@ namespace SelreBex.CachedHttpDownloaderXamarin
 						});
 					} catch (Exception ex) {
 						_ProcessingImage = false;
+						MiscUtils.RunOnUIThread (() => ActivityIndicator.Visibility = Android.Views.ViewStates.Invisible);
                         Log.ForContext("TAG", TAG).Error(ex, "Download image error");
 						// The flag is cleared before rethrowing so later loads are not blocked.
 						throw;
@@ -155,6 +157,7 @@ namespace SelreBex.CachedHttpDownloaderXamarin
 
 				} else {
 					_ProcessingImage = false;
+					MiscUtils.RunOnUIThread (() => ActivityIndicator.Visibility = Android.Views.ViewStates.Invisible);
 				}
 			});
 		}
@@ -314,8 +317,7 @@ namespace SelreBex.CachedHttpDownloaderXamarin
 		}
 
         private string GetCacheKey(string url, int maxWidth, int maxHeight) {
-            // Uses the field _Url, not the url argument.
-            return string.Format("#{0}#{1}#{2}", maxWidth, maxHeight, _Url);
+            return string.Format("#{0}#{1}#{2}", maxWidth, maxHeight, url);
         }
 
     }

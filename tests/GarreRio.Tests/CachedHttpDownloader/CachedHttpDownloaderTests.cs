@@ -2,6 +2,10 @@ using System;
 using System.Collections.Concurrent;
 using System.Linq;
 using System.Text;
+using System.Threading;
+using Android.Views;
+using SelreBex.CachedHttpDownloaderXamarin;
+using SelreBex.MiscUtilsXamarin;
 using Xunit;
 using Downloader = SelreBex.CachedHttpDownloaderXamarin.CachedHttpDownloader;
 
@@ -9,7 +13,7 @@ namespace GarreRio.Tests.CachedHttpDownloader
 {
 	/// <summary>
 	/// The download rules: every request ends in a callback, the cached copy comes before the latest, a "url|key"
-	/// download is kept under its key.
+	/// download is kept under its key; a network picture's spinner goes when the picture does not come.
 	/// </summary>
 	public class CachedHttpDownloaderTests : IDisposable
 	{
@@ -58,6 +62,30 @@ namespace GarreRio.Tests.CachedHttpDownloader
 
 			Assert.Equal(new[] { "mask" }, Download(_Server.Url + _Name + "|" + key, Downloader.CachingPolicy.Default, 1));
 			Assert.Single(_Server.Requested);
+		}
+
+		static T OnUi<T>(Func<T> work)
+		{
+			var result = default(T);
+			var done = new ManualResetEventSlim();
+			MiscUtils.RunOnUIThread(() => { result = work(); done.Set(); });
+			Assert.True(done.Wait(10000), "the UI thread did not come round");
+			return result;
+		}
+
+		[Fact]
+		public void NetworkImageViewHidesItsSpinnerWhenNoPictureComes()
+		{
+			var view = OnUi(() => {
+				var v = new NetworkImageView(Android.App.Application.Context);
+				v.Layout(0, 0, 32, 32);
+				v.Url = _Server.Url + _Name + ".png";
+				return v;
+			});
+			// The server answers 404; the spinner was shown before the request went out.
+			Assert.Equal("/" + _Name + ".png", _Server.Received.Path);
+			OnUi(() => 0);
+			Wait.Until(() => view.ActivityIndicator.Visibility == ViewStates.Invisible, 10, () => "the spinner stays");
 		}
 	}
 }

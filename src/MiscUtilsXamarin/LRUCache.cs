@@ -42,8 +42,8 @@ namespace SelreBex.MiscUtilsXamarin
 		{
 			// An existing key whose stored value is non-null is left unchanged, so Put never
 			// replaces a value or its size.
-			if (Get (key) == null) {
-				lock (this) {
+			lock (this) {
+				if (Get (key) == null) {
 					_OpenNode.Value._ItemKey = key;
 					_OpenNode.Value._ItemValue = value;
 					_OpenNode.Value._Size = size;

@@ -112,6 +112,8 @@ namespace SelreBex.MiscUtilsXamarin
 				{
 					UnSubscribe (subscribedTreeEntry.First.Value, s);
 				}
+				// The emptied reverse entry goes too, so the subscriber is not kept alive.
+				_SubscriptionTree.Remove (s);
 			}
 		}
 

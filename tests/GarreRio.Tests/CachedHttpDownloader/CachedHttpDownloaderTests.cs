@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Concurrent;
 using System.Linq;
+using System.Runtime.CompilerServices;
 using System.Text;
 using System.Threading;
 using Android.Views;
@@ -13,7 +14,8 @@ namespace GarreRio.Tests.CachedHttpDownloader
 {
 	/// <summary>
 	/// The download rules: every request ends in a callback, the cached copy comes before the latest, a "url|key"
-	/// download is kept under its key; a network picture's spinner goes when the picture does not come.
+	/// download is kept under its key; a network picture's spinner goes when the picture does not come; the
+	/// property tree lets go of a subscriber that unsubscribed.
 	/// </summary>
 	public class CachedHttpDownloaderTests : IDisposable
 	{
@@ -86,6 +88,33 @@ namespace GarreRio.Tests.CachedHttpDownloader
 			Assert.Equal("/" + _Name + ".png", _Server.Received.Path);
 			OnUi(() => 0);
 			Wait.Until(() => view.ActivityIndicator.Visibility == ViewStates.Invisible, 10, () => "the spinner stays");
+		}
+
+		sealed class Screen : ISubscriber
+		{
+			public void onValueChanged(string path, object value) { }
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		static WeakReference SubscribeAndUnsubscribe(PropertyTree tree)
+		{
+			var screen = new Screen();
+			tree.Subscribe("team", screen);
+			tree.Subscribe("mask", screen);
+			tree.UnSubscribe(screen);
+			return new WeakReference(screen);
+		}
+
+		[Fact]
+		public void PropertyTreeLetsGoOfASubscriberThatUnsubscribed()
+		{
+			var tree = new PropertyTree();
+			var screen = SubscribeAndUnsubscribe(tree);
+			GC.Collect();
+			GC.WaitForPendingFinalizers();
+			GC.Collect();
+			Assert.False(screen.IsAlive);
+			GC.KeepAlive(tree);
 		}
 	}
 }

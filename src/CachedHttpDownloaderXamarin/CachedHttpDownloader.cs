@@ -239,7 +239,10 @@ namespace SelreBex.CachedHttpDownloaderXamarin
         {
             try {
                 var seedVersionPath = Path.Combine(seedDir, SEED_VERSION_FILENAME);
-                var seedVersion = new StreamReader(Application.Context.Assets.Open(seedVersionPath), Encoding.UTF8).ReadToEnd();
+                string seedVersion;
+                using (var reader = new StreamReader(Application.Context.Assets.Open(seedVersionPath), Encoding.UTF8)) {
+                    seedVersion = reader.ReadToEnd();
+                }
                 // Seeding runs once per seed version; the stored version is only written after
                 // every insert completes, so an interrupted seed is retried on the next launch.
                 if (seedVersion.Equals(PreferencesUtils.GetStringPreference(SEED_VERSION_KEY, null))) {
@@ -253,7 +256,9 @@ namespace SelreBex.CachedHttpDownloaderXamarin
                 }
 
                 var urlEtagsSeen = new HashSet<string>();
-                int cachedEntries = 0;
+                // One count held by the loop itself, so inserts that complete while entries are
+                // still being queued cannot bring it to zero.
+                int cachedEntries = 1;
                 foreach (var item in seedList) {
                     if (item == null) {
                         continue;
@@ -285,15 +290,17 @@ namespace SelreBex.CachedHttpDownloaderXamarin
                             entry.Content = binaryReader.ToArray();
                         }
                     }
-                    cachedEntries++;
-                    // The counter is incremented before each insert, so it can drop to zero early
-                    // if an insert completes before the next item is queued; errors leave it above
-                    // zero and the version unsaved.
+                    Interlocked.Increment(ref cachedEntries);
+                    // Inserts complete on pool threads, so the counter changes atomically; errors
+                    // leave it above zero and the version unsaved.
                     _Cache.Value.InsertObject(urlEtag, entry).Subscribe(Retval => { }, () => {
-                        if (--cachedEntries == 0) {
+                        if (Interlocked.Decrement(ref cachedEntries) == 0) {
                             PreferencesUtils.SetStringPreference(SEED_VERSION_KEY, seedVersion);
                         }
                     });
+                }
+                if (Interlocked.Decrement(ref cachedEntries) == 0) {
+                    PreferencesUtils.SetStringPreference(SEED_VERSION_KEY, seedVersion);
                 }
             } catch (Exception exception) {
                 Log.ForContext("TAG", TAG).Error(exception, "Exception while seeding cache");

@@ -144,8 +144,9 @@ namespace SelreBex.MiscUtilsXamarin
             if (p != null)
             {
                 int[] rules = p.GetRules();
-                // With RelativeLayout parameters the shift applies only when the centering rules
-                // are set; any other parent always gets the shift.
+                // A set rule is -1. RelativeLayout itself centers the oversized view along an axis
+                // with a centering rule, so the shift applies only along an axis without one; any
+                // other parent always gets the shift.
                 if (rules[(int)LayoutRules.CenterInParent] != -1)
                 {
                     if (rules[(int)LayoutRules.CenterHorizontal] != -1 && leftAdjustment != 0)

@@ -239,7 +239,10 @@ namespace SelreBex.CachedHttpDownloaderXamarin
         {
             try {
                 var seedVersionPath = Path.Combine(seedDir, SEED_VERSION_FILENAME);
-                var seedVersion = new StreamReader(Application.Context.Assets.Open(seedVersionPath), Encoding.UTF8).ReadToEnd();
+                string seedVersion;
+                using (var reader = new StreamReader(Application.Context.Assets.Open(seedVersionPath), Encoding.UTF8)) {
+                    seedVersion = reader.ReadToEnd();
+                }
                 // Seeding runs once per seed version; the stored version is only written after
                 // every insert completes, so an interrupted seed is retried on the next launch.
                 if (seedVersion.Equals(PreferencesUtils.GetStringPreference(SEED_VERSION_KEY, null))) {
@@ -253,7 +256,9 @@ namespace SelreBex.CachedHttpDownloaderXamarin
                 }
 
                 var urlEtagsSeen = new HashSet<string>();
-                int cachedEntries = 0;
+                // One count held by the loop itself, so inserts that complete while entries are
+                // still being queued cannot bring it to zero.
+                int cachedEntries = 1;
                 foreach (var item in seedList) {
                     if (item == null) {
                         continue;
@@ -285,15 +290,17 @@ namespace SelreBex.CachedHttpDownloaderXamarin
                             entry.Content = binaryReader.ToArray();
                         }
                     }
-                    cachedEntries++;
-                    // The counter is incremented before each insert, so it can drop to zero early
-                    // if an insert completes before the next item is queued; errors leave it above
-                    // zero and the version unsaved.
+                    Interlocked.Increment(ref cachedEntries);
+                    // Inserts complete on pool threads, so the counter changes atomically; errors
+                    // leave it above zero and the version unsaved.
                     _Cache.Value.InsertObject(urlEtag, entry).Subscribe(Retval => { }, () => {
-                        if (--cachedEntries == 0) {
+                        if (Interlocked.Decrement(ref cachedEntries) == 0) {
                             PreferencesUtils.SetStringPreference(SEED_VERSION_KEY, seedVersion);
                         }
                     });
+                }
+                if (Interlocked.Decrement(ref cachedEntries) == 0) {
+                    PreferencesUtils.SetStringPreference(SEED_VERSION_KEY, seedVersion);
                 }
             } catch (Exception exception) {
                 Log.ForContext("TAG", TAG).Error(exception, "Exception while seeding cache");
@@ -329,14 +336,13 @@ namespace SelreBex.CachedHttpDownloaderXamarin
                 }
                 // if url has entry then callback
                 if (item._Policy == CachingPolicy.ReturnCachedThenLatest && cacheEntry != null) {
-                    // Return the cached entry first
+                    // Return the cached entry first; the request below then asks for the latest,
+                    // with the entry's etag.
                     if (CallCompleteWithEntry(item, cacheEntry, true) == false) {
                         // A throwing callback drops the cache entry so the same content is not
                         // served again on the next request.
                         await _Cache.Value.Invalidate(key);
                     }
-                    RemoveInflightDownloadItem(item);
-                    return;
                 }
             }
 
@@ -359,14 +365,18 @@ namespace SelreBex.CachedHttpDownloaderXamarin
 
                 var httpResponse = (HttpWebResponse)await getResponseTask;
 
-                // 304 and other non-OK statuses return without calling the callback or removing
-                // the item from the inflight set.
+                // A 304 leaves the cached entry already returned; any other status but 200 is a
+                // failure. Both release the response and the item's inflight place.
                 if (httpResponse.StatusCode == HttpStatusCode.NotModified) {
                     // Not modified
+                    httpResponse.Dispose();
+                    RemoveInflightDownloadItem(item);
                     return;
                 }
                 if (httpResponse.StatusCode != HttpStatusCode.OK) {
                     // Error
+                    httpResponse.Dispose();
+                    HandleConnectionFailed(item, cacheEntry, "httpResponse.StatusCode != OK");
                     return;
                 }
                 cacheEntry = new Entry();
@@ -393,9 +403,9 @@ namespace SelreBex.CachedHttpDownloaderXamarin
                     HandleConnectionFailed(item, null, "readResponse != cacheEntry.ContentLength");
                     return;
                 }
-                // Stores under item._Url, which still includes any "|key" suffix, while the cache
-                // lookup above uses the bare url; the two keys differ when the bar is present.
-                var insertObject = _Cache.Value.InsertObject(item._Url, cacheEntry);
+                // Stores under the key after the bar, which the next "url|key" request looks up
+                // first, or else under the url.
+                var insertObject = _Cache.Value.InsertObject(parts.Length > 1 ? parts[1] : url, cacheEntry);
                 insertObject.Subscribe(unit => {
                     // This happens prior to onCompleted
                 }, e => {
@@ -417,6 +427,9 @@ namespace SelreBex.CachedHttpDownloaderXamarin
                 }
             } catch (WebException exception) {
                 HandleConnectionFailed(item, cacheEntry, exception.Message);
+            } catch (AggregateException exception) {
+                // The body read failed; as with a short read, the new entry holds nothing.
+                HandleConnectionFailed(item, null, exception.Message);
             }
         }
 

@@ -203,7 +203,7 @@ namespace SelreBex.FacePaintSDKXamarin
             _OutputCallback = new OutputCallback(this);
 
             // Created here but started only by SetThrottleInput(true). A Thread cannot be
-            // restarted, so turning throttling back on after it was switched off throws.
+            // restarted, so turning throttling back on starts a new one.
             _InputThread = new Thread(new ThreadStart(InputThreadFunc));
         }
 
@@ -428,11 +428,19 @@ namespace SelreBex.FacePaintSDKXamarin
             _ThrottleInput = throttleInput;
             if (_ThrottleInput)
             {
-                _InputThread.Start();
+                if (!_InputThread.IsAlive)
+                {
+                    if (_InputThread.ThreadState != ThreadState.Unstarted)
+                    {
+                        _InputThread = new Thread(new ThreadStart(InputThreadFunc));
+                    }
+                    _InputThread.Start();
+                }
             }
-            else
+            else if (_InputThread.IsAlive)
             {
                 _InputThread.Interrupt();
+                _InputThread.Join();
             }
         }
 
@@ -543,12 +551,14 @@ namespace SelreBex.FacePaintSDKXamarin
 
                 lock(_DiscardNumOfFramesLock)
 				{
-                    // A discarded frame is returned without release(), so its image is not
-                    // disposed and the frame does not go back to the pool.
+                    // A discarded frame is released unseen, so its image is disposed and the
+                    // frame goes back to the pool.
                     if(_DiscardNumOfFrames>0)
 					{
                         _DiscardNumOfFrames--;
                         // We are flushing this frame buffer
+                        frame.addRef();
+                        frame.release();
                         return;
                     }
 				}

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.Runtime.InteropServices;
@@ -118,6 +119,24 @@ namespace GarreRio.Tests.FacePaint
 				Hand(manager, picture, 32, 24);
 
 			Assert.Equal(new[] { 1, 4 }, numbers);
+		}
+
+		[Fact]
+		public void ThrottledInputStillComesThroughAfterThrottlingIsTurnedOnTwiceThenOffAndOn()
+		{
+			var manager = new FacePaintManagerInternal("licence");
+			manager.Start();
+			var numbers = new BlockingCollection<int>();
+			manager.FrameAvailable = frame => numbers.Add(frame.ImageNumber);
+
+			manager.SetThrottleInput(true);
+			manager.SetThrottleInput(true);
+			manager.SetThrottleInput(false);
+			manager.SetThrottleInput(true);
+			Hand(manager, I420(32, 24, 128, 128, 128), 32, 24);
+
+			Assert.True(numbers.TryTake(out _, TimeSpan.FromSeconds(10)), "the input thread processed no frame");
+			manager.SetThrottleInput(false);
 		}
 	}
 }

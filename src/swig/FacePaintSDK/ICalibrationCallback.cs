@@ -7,11 +7,6 @@ using System.Runtime.InteropServices;
 /// A director class: native callbacks reach overrides in a managed subclass through delegates.
 /// </summary>
 public class ICalibrationCallback : IDisposable {
-  /// <summary>
-  /// Static: only the most recently constructed callback receives native calls, because every
-  /// director trampoline forwards to this single field.
-  /// </summary>
-  private static ICalibrationCallback instance;
   protected bool swigCMemOwn;
   private HandleRef swigCPtr;
   /// <summary>
@@ -28,11 +23,9 @@ public class ICalibrationCallback : IDisposable {
   }
 
   /// <summary>
-  /// Creates and owns a new native object, then registers this as the static target and wires up
-  /// the directors.
+  /// Creates and owns a new native object, then wires up the directors.
   /// </summary>
   public ICalibrationCallback() : this(FacePaintSDKPINVOKE.new_ICalibrationCallback(), true) {
-    instance = this;
     SwigDirectorConnect();
   }
 
@@ -84,28 +77,28 @@ public class ICalibrationCallback : IDisposable {
   }
 
   /// <summary>
-  /// Looks up only methods declared on the runtime type with the exact parameter list. A match
-  /// whose declaring type is a subclass counts as an override.
+  /// Looks up the runtime type's method with the exact parameter list, inherited ones included. A
+  /// match whose declaring type is a subclass counts as an override.
   /// </summary>
   private bool SwigDerivedClassHasMethod(string methodName, Type[] methodTypes) {
-    System.Reflection.MethodInfo methodInfo = this.GetType().GetMethod(methodName, System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.DeclaredOnly, null, methodTypes, null);
+    System.Reflection.MethodInfo methodInfo = this.GetType().GetMethod(methodName, System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance, null, methodTypes, null);
     bool hasDerivedMethod = methodInfo.DeclaringType.IsSubclassOf(typeof(ICalibrationCallback));
     return hasDerivedMethod;
   }
 
   /// <summary>
-  /// Forwards to the static instance, not to the object native code registered.
+  /// Forwards to this object, the one whose native object the delegates were connected to.
   /// </summary>
-  private static void SwigDirectorOnCalibrationReset() {
-    instance.OnCalibrationReset();
+  private void SwigDirectorOnCalibrationReset() {
+    OnCalibrationReset();
   }
 
-  private static void SwigDirectorOnCalibrationStarted() {
-    instance.OnCalibrationStarted();
+  private void SwigDirectorOnCalibrationStarted() {
+    OnCalibrationStarted();
   }
 
-  private static void SwigDirectorOnCalibrationFinished() {
-    instance.OnCalibrationFinished();
+  private void SwigDirectorOnCalibrationFinished() {
+    OnCalibrationFinished();
   }
 
   public delegate void SwigDelegateICalibrationCallback_0();

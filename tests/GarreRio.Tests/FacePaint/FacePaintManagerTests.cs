@@ -138,5 +138,32 @@ namespace GarreRio.Tests.FacePaint
 			Assert.True(numbers.TryTake(out _, TimeSpan.FromSeconds(10)), "the input thread processed no frame");
 			manager.SetThrottleInput(false);
 		}
+
+		/// <summary>A calibration callback that overrides only the start.</summary>
+		class StartOnlyCallback : ICalibrationCallback
+		{
+			public int Started;
+
+			public override void OnCalibrationStarted()
+			{
+				Started++;
+			}
+		}
+
+		[Fact]
+		public void CalibrationReachesTheRegisteredCallbackNotOneMadeLaterThatOverridesLess()
+		{
+			var manager = new FacePaintManagerInternal("licence");
+			manager.Start();
+			int started = 0, finished = 0;
+			manager.CalibrationStarted = () => started++;
+			manager.CalibrationFinished = () => finished++;
+			var later = new StartOnlyCallback();
+
+			manager.Calibrate();
+			Hand(manager, I420(32, 24, 128, 128, 128), 32, 24);
+
+			Assert.Equal((1, 1, 0), (started, finished, later.Started));
+		}
 	}
 }

@@ -175,16 +175,20 @@ namespace SelreBex.CameraManagerXamarin
                         throw new Java.Lang.Exception ("Rear facing camera not found");
                     }
                 }
-                Camera camera;
+                Camera camera = null;
                 try {
                     camera = Camera.Open(findCameraId);
                     SetupCamera(camera);
                 } catch (Java.Lang.Exception e) {
+                    if (camera != null) {
+                        camera.Release();
+                    }
                     throw new System.Exception("Failed to open the camera", e);
                 }
                 try {
                     camera.StartPreview();
                 } catch (Java.Lang.Exception e) {
+                    camera.Release();
                     throw new System.Exception("Failed to start camera preview", e);
                 }
                 using (Camera.Parameters cameraParams = camera.GetParameters())

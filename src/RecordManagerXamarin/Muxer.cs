@@ -16,6 +16,7 @@ namespace SelreBex.RecordManagerXamarin
         MediaMuxer _MediaMuxer;
         int _TotalNumTracks;
         int _NumTracksStarted = 0;
+        volatile bool _Failed = false;
         Action<bool> _FinishCallback;
         private Thread _DrainThread;
 
@@ -52,9 +53,19 @@ namespace SelreBex.RecordManagerXamarin
                 {
                     Drain(codec);
                 }
+                catch (ThreadInterruptedException ex)
+                {
+                    // Stopped by ForceStopMuxer, whose caller reports the failure.
+                    Serilog.Log.ForContext("TAG", TAG).Error(ex, string.Empty);
+                }
                 catch (Exception ex)
                 {
                     Serilog.Log.ForContext("TAG", TAG).Error(ex, string.Empty);
+                    // This track never reaches end of stream: it leaves the barrier so that the
+                    // other tracks do not wait there for it, and the recording is reported failed.
+                    _Barrier.RemoveParticipant();
+                    _Failed = true;
+                    ReportFailure();
                 }
             });
             _DrainThread.Start();
@@ -63,6 +74,23 @@ namespace SelreBex.RecordManagerXamarin
         public void SetFinishCallback(Action<bool> finishCallback)
         {
             _FinishCallback = finishCallback;
+            if (_Failed)
+            {
+                ReportFailure();
+            }
+        }
+
+        /// <summary>
+        /// Hands the callback false once; a track that failed before the callback was set is
+        /// reported when it is set.
+        /// </summary>
+        void ReportFailure()
+        {
+            Action<bool> finishCallback = Interlocked.Exchange(ref _FinishCallback, null);
+            if (finishCallback != null)
+            {
+                finishCallback(false);
+            }
         }
 
         void Drain(MediaCodec codec)
@@ -101,7 +129,7 @@ namespace SelreBex.RecordManagerXamarin
 
                             // The last track to reach end of stream stops and releases the muxer
                             // and then reports success.
-                            if (--_NumTracksStarted == 0)
+                            if (Interlocked.Decrement(ref _NumTracksStarted) == 0)
                             {
                                 Serilog.Log.ForContext("TAG", TAG).Information("Stopping muxer");
                                 _MediaMuxer.Stop();
@@ -116,6 +144,10 @@ namespace SelreBex.RecordManagerXamarin
 
                             break;
                         }
+                    }
+                    else
+                    {
+                        codec.ReleaseOutputBuffer(outIndex, false);
                     }
                 }
                 else if (outIndex == (int)MediaCodecInfoState.TryAgainLater)
@@ -132,7 +164,7 @@ namespace SelreBex.RecordManagerXamarin
                     trackIndex = _MediaMuxer.AddTrack(format);
                     // MediaMuxer.Start must wait until every track is added, so only the final
                     // track starts it.
-                    if (++_NumTracksStarted == _TotalNumTracks)
+                    if (Interlocked.Increment(ref _NumTracksStarted) == _TotalNumTracks)
                     {
                         _MediaMuxer.Start();
                     }

@@ -63,8 +63,8 @@ namespace SelreBex.RecordManagerXamarin
         {
             var inputBuffers = _MediaCodec.GetInputBuffers();
 
-            // The loop repeats only when an exception is thrown. Because the dequeue waits without
-            // a timeout, each call queues exactly one buffer.
+            // Because the dequeue waits without a timeout, each call queues exactly one buffer. A
+            // call that throws is logged and queues none; it is not retried.
             while (true)
             {
                 try
@@ -92,6 +92,7 @@ namespace SelreBex.RecordManagerXamarin
                 catch (Exception ex)
                 {
                     Serilog.Log.ForContext("TAG", TAG).Error(ex, string.Empty);
+                    break;
                 }
             }
         }

@@ -125,10 +125,15 @@ namespace SelreBex.RecordManagerXamarin
                         return true;
                     }
                 }
+                _MediaExtractor.Release();
             }
             catch (System.Exception ex)
             {
                 Serilog.Log.ForContext("TAG", TAG).Error(ex, string.Empty);
+                if (_MediaExtractor != null)
+                {
+                    _MediaExtractor.Release();
+                }
             }
             return false;
         }
@@ -154,12 +159,17 @@ namespace SelreBex.RecordManagerXamarin
                         if (inIndex >= 0)
                         {
                             int sampleSize = _MediaExtractor.ReadSampleData(inputBuffers[inIndex], 0);
-                            // A negative size means the extractor has no more samples. Nothing
-                            // more is queued, and the loop keeps draining until Finish.
+                            // A negative size means the extractor has no more samples. End of
+                            // stream is queued, and the loop keeps draining until the decoder
+                            // hands it out or Finish is called.
                             if (sampleSize >= 0)
                             {
                                 _MediaCodec.QueueInputBuffer(inIndex, 0, sampleSize, _MediaExtractor.SampleTime, 0);
                                 _MediaExtractor.Advance();
+                            }
+                            else
+                            {
+                                _MediaCodec.QueueInputBuffer(inIndex, 0, 0, 0, MediaCodecBufferFlags.EndOfStream);
                             }
                         }
 
@@ -184,6 +194,13 @@ namespace SelreBex.RecordManagerXamarin
                                 //// wait to be read
                                 _WriteEvent.WaitOne();
 
+                                // After the last decoded buffer, decoding ends, and Read then
+                                // returns 0 as end of stream.
+                                if ((info.Flags & MediaCodecBufferFlags.EndOfStream) != 0)
+                                {
+                                    _IsDecoding = false;
+                                }
+
                                 if (_Realtime && _IsDecoding)
                                 {
                                     // For example, with a sample at 500000 us and 300000 us
@@ -200,7 +217,8 @@ namespace SelreBex.RecordManagerXamarin
                     }
 
                     // Wakes any reader waiting on _ReadEvent so that it is not blocked forever
-                    // after decoding stops.
+                    // after decoding stops; with no buffer index, it returns 0.
+                    _OutIndex = -1;
                     _ReadEvent.Set();
                     _MediaExtractor.Release();
                     _MediaExtractor.Dispose();
@@ -215,6 +233,8 @@ namespace SelreBex.RecordManagerXamarin
         public void Finish()
         {
             _IsDecoding = false;
+            // Wakes the decoder thread if it waits for a buffer to be read, so that it stops.
+            _WriteEvent.Set();
         }
 
         public int Read(ByteBuffer buffer)
@@ -224,8 +244,8 @@ namespace SelreBex.RecordManagerXamarin
                 //// wait until you can read
                 _ReadEvent.WaitOne();
 
-                // A stale index can be seen after the final wakeup. In that case the method
-                // returns 0, which the encoder treats as end of stream.
+                // After the final wakeup the index is -1. In that case the method returns 0,
+                // which the encoder treats as end of stream.
                 if (_OutIndex >= 0)
                 {
                     var outputBuffers = _MediaCodec.GetOutputBuffers();
@@ -240,9 +260,9 @@ namespace SelreBex.RecordManagerXamarin
                     //// notify that the read is done
                     _WriteEvent.Set();
 
-                    // Returns the buffer's limit, not the number of bytes copied, so callers
-                    // depend on the buffer having been cleared beforehand.
-                    var bytes = buffer.Limit();
+                    // Returns the number of bytes copied, which is where the put left the
+                    // cleared buffer's position.
+                    var bytes = buffer.Position();
                     return bytes;
                 }
             }

@@ -66,7 +66,7 @@ namespace SelreBex.RecordManagerXamarin
             {
                 Process.SetThreadPriority(Android.OS.ThreadPriority.Audio);
 
-                while (_IsRecording)
+                while (_IsRecording && !_EosSent)
                 {
                     Encode(GetTimeStamp());
                 }
@@ -86,6 +86,14 @@ namespace SelreBex.RecordManagerXamarin
             if (_IsRecording)
             {
                 int numBytes = _MediaDataSource.Read(byteBuffer);
+                // A source that has ended, or failed, returns 0 or less: end of stream is queued,
+                // and the source is finished.
+                if (numBytes <= 0)
+                {
+                    _EosSent = true;
+                    _MediaDataSource.Finish();
+                    return 0;
+                }
                 // Setting position to the byte count and then flipping leaves a readable range of
                 // 0 to numBytes.
                 byteBuffer.Position(numBytes);

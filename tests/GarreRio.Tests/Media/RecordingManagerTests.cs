@@ -1,7 +1,10 @@
 using System;
 using System.IO;
+using System.Linq;
+using System.Runtime.InteropServices;
 using System.Threading;
 using Android.Graphics;
+using Android.Media;
 using SelreBex.FacePaintSDKXamarin;
 using SelreBex.RecordManagerXamarin;
 using GarreRio.Tests.FacePaint;
@@ -121,6 +124,75 @@ namespace GarreRio.Tests.Media
 			// Luma: dark where the camera saw grey, bright under the watermark.
 			Assert.InRange(first[0], 30, 50);
 			Assert.True(first[(Height - 1) * Width + Width - 1] > 200, "no watermark at the bottom-right");
+		}
+
+		/// <summary>A sound file as the phone writes one: 16-bit mono PCM at 22050 Hz in chunks of 2048 bytes, chunk i all i+1.</summary>
+		static string Sound(int chunks)
+		{
+			var path = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "sound-" + Guid.NewGuid().ToString("N") + ".mp4");
+			var muxer = new MediaMuxer(path, MuxerOutputType.Mpeg4);
+			int track = muxer.AddTrack(MediaFormat.CreateAudioFormat(MediaFormat.MimetypeAudioRaw, 22050, 1));
+			muxer.Start();
+			var chunk = Java.Nio.ByteBuffer.AllocateDirect(2048);
+			var info = new MediaCodec.BufferInfo();
+			for (int i = 0; i < chunks; i++)
+			{
+				chunk.Clear();
+				chunk.Put(Enumerable.Repeat((byte)(i + 1), 2048).ToArray());
+				info.Set(0, 2048, i * 2048 * 1000000L / 44100, MediaCodecBufferFlags.None);
+				muxer.WriteSampleData(track, chunk, info);
+			}
+			muxer.Stop();
+			muxer.Release();
+			return path;
+		}
+
+		[Fact]
+		public void APresetSoundShorterThanTheVideoGoesIntoItWholeAndAloneAndTheVideoStillFinishes()
+		{
+			// About half a second of sound under a second of video.
+			var recorder = new VideoRecorder_MediaCodec(Width, Height, 524288, 64000, Sound(11));
+			var path = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "video-" + Guid.NewGuid().ToString("N") + ".mp4");
+			Assert.True(recorder.SetupRecording(path));
+			var picture = GCHandle.Alloc(new byte[Width * Height * 4], GCHandleType.Pinned);
+			var finished = new System.Threading.Tasks.TaskCompletionSource<bool>();
+			try
+			{
+				recorder.StartRecording(0);
+				for (int i = 0; i < 25; i++)
+				{
+					recorder.WriteVideoSampleBuffer(picture.AddrOfPinnedObject(), i * 40000L);
+					Thread.Sleep(40);
+				}
+				recorder.FinishRecording(finished.SetResult);
+				Assert.True(finished.Task.Wait(TimeSpan.FromSeconds(10)), "the recording never finished");
+			}
+			finally
+			{
+				picture.Free();
+			}
+			Assert.True(finished.Task.Result);
+
+			var extractor = new MediaExtractor();
+			extractor.SetDataSource(path);
+			for (int i = 0; i < extractor.TrackCount; i++)
+			{
+				if (extractor.GetTrackFormat(i).GetString(MediaFormat.KeyMime).StartsWith("audio/"))
+					extractor.SelectTrack(i);
+			}
+			var sample = Java.Nio.ByteBuffer.AllocateDirect(1 << 16);
+			var sound = new System.Collections.Generic.List<byte>();
+			int size;
+			while ((size = extractor.ReadSampleData(sample, 0)) > 0)
+			{
+				var bytes = new byte[size];
+				sample.Get(bytes);
+				sound.AddRange(bytes);
+				extractor.Advance();
+			}
+			extractor.Release();
+			Assert.Equal(11 * 2048, sound.Count);
+			Assert.True(sound.Select((b, i) => b == i / 2048 + 1).All(x => x), "the sound's samples are not as written");
 		}
 	}
 }

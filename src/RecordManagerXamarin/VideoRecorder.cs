@@ -50,6 +50,7 @@ namespace SelreBex.RecordManagerXamarin
 
         byte[] _AudioBuffer = null;
         AudioRecord _AudioRecord = null;
+        System.Threading.Thread _CaptureThread = null;
 
         public VideoRecorder(int videoWidth, int videoHeight, int videoBitRate, int audioSampleRate, int audioChannels, int audioBitRate)
         {
@@ -112,18 +113,20 @@ namespace SelreBex.RecordManagerXamarin
 
                 // create capture thread
 
-                new System.Threading.Thread(new System.Threading.ThreadStart(() => {
+                _CaptureThread = new System.Threading.Thread(new System.Threading.ThreadStart(() => {
                     // This function is called from a separate thread.
                     while (_IsRecording) {
                         // The loop ends when FinishRecording or CancelRecording clears
-                        // _IsRecording. The last read may still complete after that.
+                        // _IsRecording. They wait for the thread to end before they release
+                        // the microphone and finalise the file.
                         int bytes = _AudioRecord.Read(_AudioBuffer, 0, _AudioBuffer.Length);
                         if (bytes > 0) {
                             // Bytes are converted to a sample count, 2 bytes per 16-bit sample.
                             WriteAudioSampleBuffer(_AudioBuffer, bytes / 2);
                         }
                     }
-                })).Start();
+                }));
+                _CaptureThread.Start();
             }
         }
 
@@ -173,6 +176,11 @@ namespace SelreBex.RecordManagerXamarin
             if (_AudioRecord != null)
             {
                 _AudioRecord.Stop();
+                if (_CaptureThread != null)
+                {
+                    _CaptureThread.Join();
+                }
+                _AudioRecord.Release();
                 _AudioRecord = null;
             }
 
@@ -187,6 +195,11 @@ namespace SelreBex.RecordManagerXamarin
             if (_AudioRecord != null)
             {
                 _AudioRecord.Stop();
+                if (_CaptureThread != null)
+                {
+                    _CaptureThread.Join();
+                }
+                _AudioRecord.Release();
                 _AudioRecord = null;
             }
 

@@ -247,9 +247,9 @@ namespace SelreBex.RecordManagerXamarin
         private void VideoSampleAvailable(FacePaintFrame frame)
         {
             frame.addRef();
-            if (_IsRecording)
+            lock (_WriteMutex)
             {
-                lock (_WriteMutex)
+                if (_IsRecording)
                 {
                     // The first frame written starts the encoders with its timestamp, and
                     // RecordingStarted fires once.
@@ -324,9 +324,9 @@ namespace SelreBex.RecordManagerXamarin
 
         private void AudioSampleAvailable(object sample)
         {
-            if (_IsRecording)
+            lock (_WriteMutex)
             {
-                lock (_WriteMutex)
+                if (_IsRecording)
                 {
                     // Audio reaches the recorder through the same lock as video, so audio and
                     // video writes never run at the same time.
@@ -383,7 +383,11 @@ namespace SelreBex.RecordManagerXamarin
 
                 using (System.IO.Stream stream = System.IO.File.Open(imagePath, System.IO.FileMode.Create))
                 {
-                    return bitmap.Compress(Bitmap.CompressFormat.Jpeg, 75, stream);
+                    bool succeed = bitmap.Compress(Bitmap.CompressFormat.Jpeg, 75, stream);
+                    // The copy's pixels are given back at once.
+                    bitmap.Recycle();
+                    bitmap.Dispose();
+                    return succeed;
                 }
             }
             catch (Exception e)

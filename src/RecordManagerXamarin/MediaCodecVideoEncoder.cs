@@ -82,6 +82,10 @@ namespace SelreBex.RecordManagerXamarin
             catch (Exception ex)
             {
                 Serilog.Log.ForContext("TAG", TAG).Error(ex, string.Empty);
+                if (_MediaCodec != null)
+                {
+                    _MediaCodec.Release();
+                }
                 return false;
             }
             return _MediaCodec != null;

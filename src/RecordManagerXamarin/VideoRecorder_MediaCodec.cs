@@ -107,6 +107,7 @@ namespace SelreBex.RecordManagerXamarin
 						codec.Dispose();
 						return ret;
 					}
+					codec.Release();
 				}
 			} catch (Exception e) {
 				Log.ForContext("TAG", TAG, false).Error(e, string.Empty);

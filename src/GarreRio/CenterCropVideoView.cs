@@ -134,7 +134,7 @@ namespace SelreBex.GarreRio
 
                 // GetRules indexes by rule verb; a value of -1 marks a rule as set (true), 0 marks
                 // it unset.
-                if (relativeParamRules [centerInParentMask] == -1)
+                if (relativeParamRules [centerInParentMask] != -1)
                 {
                     if (relativeParamRules [centerHorizontalMask] != -1 &&
                         leftAdjustment != 0)

@@ -7,6 +7,11 @@ using System.Runtime.InteropServices;
 /// A director class: native callbacks reach overrides in a managed subclass through delegates.
 /// </summary>
 public class ICalibrationCallback : IDisposable {
+  /// <summary>
+  /// Static: the most recently constructed callback. Native calls reach the object they were
+  /// connected for, through its own director delegates.
+  /// </summary>
+  private static ICalibrationCallback instance;
   protected bool swigCMemOwn;
   private HandleRef swigCPtr;
   /// <summary>
@@ -23,9 +28,11 @@ public class ICalibrationCallback : IDisposable {
   }
 
   /// <summary>
-  /// Creates and owns a new native object, then wires up the directors.
+  /// Creates and owns a new native object, then records this as the static instance and wires up
+  /// the directors.
   /// </summary>
   public ICalibrationCallback() : this(FacePaintSDKPINVOKE.new_ICalibrationCallback(), true) {
+    instance = this;
     SwigDirectorConnect();
   }
 

@@ -923,7 +923,14 @@ namespace SelreBex.DrabetixNCAAFShared
 			{
 				CurrentAnimation = null;
 
-				SelectMask(CurrentMask, false);
+				if (CurrentMask != null)
+				{
+					SelectMask(CurrentMask, false);
+				}
+				else
+				{
+					ApplyMasks(new List<MaskModel>());
+				}
 			}
 		}
 

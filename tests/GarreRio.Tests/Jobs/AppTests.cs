@@ -85,6 +85,28 @@ namespace GarreRio.Tests.Jobs
 		}
 
 		[Fact]
+		public void CheersTurnedOffBeforeAnyMaskIsChosenTakeTheCheerOff()
+		{
+			using (var backend = new BackendServer()) {
+				// The pack for sale comes first, so the camera screen starts with the cheer alone.
+				var manifest = Path.Combine(backend.DataDir, "manifests", "NCAAF", "HRB.json");
+				var json = JsonNode.Parse(File.ReadAllText(manifest));
+				json["contentPacks"].AsArray().Single(p => (string)p["_id"] == "hrb-pack-pro")["order"] = 0;
+				File.WriteAllText(manifest, json.ToJsonString());
+				using (var device = new DeviceSession(backend)) {
+					device.StartOnCameraScreen();
+					device.PutSwipeTutorialAway();
+					OpenSidebarRow(device, "SETTINGS", "SettingsActivity");
+					device.Run("tap settingsActivity_animatedCheersTitleSwitch");
+					var from = device.Log.Length;
+					device.Run("back");
+					Assert.Contains(Main, device.WaitFor("#captureButton"));
+					device.WaitForLog(from, "Masks cleared");
+				}
+			}
+		}
+
+		[Fact]
 		public void SwipeUpShowsTheCheerHintAndTheTriggerHidesIt()
 		{
 			using (var backend = new BackendServer())

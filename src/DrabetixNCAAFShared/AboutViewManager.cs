@@ -48,7 +48,10 @@ namespace SelreBex.DrabetixNCAAFShared
             
             if (string.IsNullOrEmpty(visitUsUrl))
             {
-                _ViewController.ShowAlertMessage(MiscUtils.Localized("Error", "error"), MiscUtils.Localized("You must be connected to the internet to use this app.", "download_failed_message"));
+                if (_ViewController != null)
+                {
+                    _ViewController.ShowAlertMessage(MiscUtils.Localized("Error", "error"), MiscUtils.Localized("You must be connected to the internet to use this app.", "download_failed_message"));
+                }
                 return;
             }
 
@@ -70,8 +73,8 @@ namespace SelreBex.DrabetixNCAAFShared
         }
 
         /// <summary>
-        /// async void: the view controller must stay set until the awaited lookup returns, because
-        /// OnExit nulls it and the later calls dereference it.
+        /// async void: OnExit may release the view controller while the lookup is awaited, so it
+        /// is checked again after the await.
         /// </summary>
         public async void OnPrivacyPolicyButtonTapped()
         {
@@ -90,7 +93,10 @@ namespace SelreBex.DrabetixNCAAFShared
             
             if (string.IsNullOrEmpty(privacyPolicyUrl))
             {
-                _ViewController.ShowAlertMessage(MiscUtils.Localized("Error", "error"), MiscUtils.Localized("You must be connected to the internet to use this app.", "download_failed_message"));
+                if (_ViewController != null)
+                {
+                    _ViewController.ShowAlertMessage(MiscUtils.Localized("Error", "error"), MiscUtils.Localized("You must be connected to the internet to use this app.", "download_failed_message"));
+                }
                 return;
             }
             
@@ -140,8 +146,11 @@ namespace SelreBex.DrabetixNCAAFShared
             }
             
             // Runs after the catch as well, so the progress indicator is cleared on both success
-            // and failure.
-            _ViewController.ClearProgress();
+            // and failure, unless OnExit released the screen meanwhile.
+            if (_ViewController != null)
+            {
+                _ViewController.ClearProgress();
+            }
             
             return url;
         }

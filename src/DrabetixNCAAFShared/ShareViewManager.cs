@@ -143,10 +143,9 @@ namespace SelreBex.DrabetixNCAAFShared
 					_GalleryItemToOperate = _ApplicationManager.GalleryManager.AddLocalGalleryItem( mediaType, mediaFilePath, masksIds, currentTeamId );
 
 					// Mark as shared to local gallery
-					HasSharedToLocalGallery = true;
+					HasSharedToLocalGallery = _GalleryItemToOperate != null;
 				}
-				// This is null either when the local save failed or when an earlier save failed
-				// and left the flag false.
+				// This is null when the local save just failed.
 				if ( _GalleryItemToOperate != null )
 				{
 					Log.ForContext("TAG",TAG, false).Information ("Successfully saved local gallery item");

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.IO;
 using SelreBex.AuthenticationManagerXamarin;
 using SelreBex.DrabetixNCAAFShared;
 using SelreBex.MiscUtilsXamarin;
@@ -48,6 +49,26 @@ namespace GarreRio.Tests.Shared
 			app.ShareViewManager.OnShareButtonTapped(GalleryMediaType.Image, capture + ".gone");
 			Assert.Single(share.Calls("ShowSaveLocalGalleryFailedMessage"));
 			Assert.Equal(2, share.Calls("ShowNativeShareView").Count);
+			app.ShareViewManager.OnExit();
+		}
+
+		[Fact]
+		public void APublicShareWhoseLocalSaveFailedSavesOnTheNextTap()
+		{
+			var app = StartedApp();
+			ViewRecorder share, age;
+			app.ShareViewManager.OnCreate();
+			app.ShareViewManager.OnEnter(ViewRecorder.Create<IShareViewController>(out share), ViewRecorder.Create<IAgeVerificationView>(out age));
+			var saved = app.GalleryManager.LocalGalleryItems.Count;
+
+			// A video, as the gallery names files by the second and the other test may save a photo in the same one.
+			var capture = Path.Combine(Temp.Folder("capture"), "capture.mp4");
+			app.ShareViewManager.OnShareToPublicButtonTapped(GalleryMediaType.Video, capture);
+			Assert.Single(share.Calls("ShowSaveLocalGalleryFailedMessage"));
+			File.Copy(Temp.Jpeg(), capture);
+			app.ShareViewManager.OnShareToPublicButtonTapped(GalleryMediaType.Video, capture);
+			Assert.Single(share.Calls("ShowSaveLocalGalleryFailedMessage"));
+			Assert.Equal(saved + 1, app.GalleryManager.LocalGalleryItems.Count);
 			app.ShareViewManager.OnExit();
 		}
 

@@ -358,10 +358,13 @@ namespace SelreBex.DrabetixNCAAFShared
         private void TryOnMasks (List<MaskModel> masks)
         {
             // The animated view flag and the mask list are set before OnApplyMasks runs, so the
-            // main view sees them when it applies the masks.
+            // main view sees them when it applies the masks. OnApplyMasks needs at least one mask,
+            // so a post whose masks are all unknown keeps the current ones.
             this._ApplicationManager.MainViewManager.ShouldShowAnimatedCheersView = true;
             this._ApplicationManager.UpdateMasksToApply (masks);
-            this._ApplicationManager.MainViewManager.OnApplyMasks (masks);
+            if (masks.Count > 0) {
+                this._ApplicationManager.MainViewManager.OnApplyMasks (masks);
+            }
 
             if (this.ViewController != null) {
                 // Without calibration the user is sent to the calibration view instead of the main
@@ -391,9 +394,22 @@ namespace SelreBex.DrabetixNCAAFShared
                     this.ViewController.ShowProgressOverlay (string.Format ("Loading {0}...".Localized ("load_named_team"), team.name));
 
                     // The delegates are declared as null first so each lambda can refer to itself
-                    // and the other one when it unsubscribes.
+                    // and the others when it unsubscribes. A manifest failure detaches all three
+                    // too, as in the remote try-on.
+                    Action downloadFailedAction = null;
                     Action<int> downloadProgress = null;
                     Action<bool> downloadFinishAction = null;
+                    downloadFailedAction = (() => {
+                        this._ApplicationManager.ContentManager.DownloadManifestFailed -= downloadFailedAction;
+                        this._ApplicationManager.ContentManager.BulkDownloadContentProgress -= downloadProgress;
+                        this._ApplicationManager.ContentManager.BulkDownloadContentFinished -= downloadFinishAction;
+
+                        MiscUtils.RunOnUIThread (() => {
+                            if (this.ViewController != null) {
+                                this.ViewController.ShowToastOverlay ("Error loading content.".Localized ("load_team_failed"));
+                            }
+                        });
+                    });
                     // Progress events are marshalled to the UI thread before they touch the view
                     // controller, because the event may fire on another thread.
                     downloadProgress = (progress => MiscUtils.RunOnUIThread (() => {
@@ -402,9 +418,10 @@ namespace SelreBex.DrabetixNCAAFShared
                         }
                     }));
                     downloadFinishAction = (success => {
-                        // Both handlers detach here before anything else, so a later bulk download
+                        // All three handlers detach here before anything else, so a later bulk download
                         // started by another tap does not call this closure again. A handler that
                         // stayed attached would run this try-on a second time.
+                        this._ApplicationManager.ContentManager.DownloadManifestFailed -= downloadFailedAction;
                         this._ApplicationManager.ContentManager.BulkDownloadContentProgress -= downloadProgress;
                         this._ApplicationManager.ContentManager.BulkDownloadContentFinished -= downloadFinishAction;
 
@@ -423,6 +440,7 @@ namespace SelreBex.DrabetixNCAAFShared
                     });
                     // The handlers are attached before the manifest load starts, so a download
                     // that finishes at once still finds them attached.
+                    this._ApplicationManager.ContentManager.DownloadManifestFailed += downloadFailedAction;
                     this._ApplicationManager.ContentManager.BulkDownloadContentProgress += downloadProgress;
                     this._ApplicationManager.ContentManager.BulkDownloadContentFinished += downloadFinishAction;
 

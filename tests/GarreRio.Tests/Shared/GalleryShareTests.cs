@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.IO;
+using System.Threading;
 using SelreBex.AuthenticationManagerXamarin;
 using SelreBex.DrabetixNCAAFShared;
 using SelreBex.MiscUtilsXamarin;
@@ -70,6 +71,36 @@ namespace GarreRio.Tests.Shared
 			Assert.Single(share.Calls("ShowSaveLocalGalleryFailedMessage"));
 			Assert.Equal(saved + 1, app.GalleryManager.LocalGalleryItems.Count);
 			app.ShareViewManager.OnExit();
+		}
+
+		[Fact]
+		public void LocalTryOnWithoutKnownMasksOrWhoseTeamFailsToLoadLeavesTheMasksAsTheyAre()
+		{
+			// The sports API answers 404.
+			using (var server = new LoopbackServer())
+			using (server.ServeSportsApi()) {
+				var app = StartedApp();
+				var ala = app.ContentManager.CurrentTeam;
+				app.ContentManager.Conferences.Add(ala.conference);
+				TestApp.Team("LSU", ala.conference);
+				ViewRecorder gallery, age;
+				app.GalleryViewManager.OnEnter(ViewRecorder.Create<IGalleryViewController>(out gallery), ViewRecorder.Create<IAgeVerificationView>(out age));
+
+				// The team's content no longer holds the post's mask: on to the face scan with the masks as they were.
+				app.GalleryViewManager.OnLocalTryOnButtonTapped(new LocalGalleryItem { Team = "ALA-id", MaskIds = new List<string> { "gone" } });
+				Assert.Single(gallery.Calls("ShowCalibrationView"));
+				Assert.Equal("m1", Assert.Single(app.MainViewManager.CurrentMasks).id);
+
+				// Another team whose content is not found: an error, and a later download does not try the post on.
+				app.GalleryViewManager.OnLocalTryOnButtonTapped(new LocalGalleryItem { Team = "LSU-id", MaskIds = new List<string> { "gone" } });
+				Assert.Equal("Error loading content.", gallery.WaitFor("ShowToastOverlay")[0]);
+				app.ContentManager.BulkDownloadContentFinished?.Invoke(true);
+				var done = new ManualResetEventSlim();
+				MiscUtils.RunOnUIThread(done.Set);
+				Assert.True(done.Wait(10000));
+				Assert.Single(gallery.Calls("ShowCalibrationView"));
+				app.GalleryViewManager.OnExit();
+			}
 		}
 
 		[Fact]

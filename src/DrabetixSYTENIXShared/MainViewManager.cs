@@ -496,12 +496,16 @@ namespace SelreBex.DrabetixNCAAFShared
 			// can slightly exceed 1.
 			if (recordingTime > maxRecordingTime)
 			{
-                if (_RecordingTimer != null)
+                // Ticks can overlap, so only the one that still finds the timer stops the recording.
+                lock (_RecordTimerLock)
                 {
-                    _RecordingTimer.Dispose();
-                    _RecordingTimer = null;
+                    if (_RecordingTimer != null)
+                    {
+                        _RecordingTimer.Dispose();
+                        _RecordingTimer = null;
+                        StopRecording();
+                    }
                 }
-                StopRecording();
 			}
 
 

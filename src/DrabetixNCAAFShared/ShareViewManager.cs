@@ -99,8 +99,12 @@ namespace SelreBex.DrabetixNCAAFShared
 			}
 				
 			// The timer fires immediately and then every 500 ms on a pool thread, so the label
-			// update is marshalled to the UI thread. A second tap replaces the field without
-			// disposing the earlier timer.
+			// update is marshalled to the UI thread. A second tap disposes the earlier timer
+			// before replacing it.
+			if ( _ReplayTimer != null )
+			{
+				_ReplayTimer.Dispose ();
+			}
 			_ReplayTimer = new Timer ( ( x ) =>
 				{
 					UpdateReplayTimer();

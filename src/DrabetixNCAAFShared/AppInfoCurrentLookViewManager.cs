@@ -42,8 +42,8 @@ namespace SelreBex.DrabetixNCAAFShared
 
 		void LoadCurrentLookItems ()
 		{
-			// A null mask list leaves the list empty. Rows are appended, so each OnEnter adds
-			// another copy.
+			// A null mask list leaves the list empty. Each OnEnter lists the current masks afresh.
+			CurrentLookItems.Clear ();
 			List<MaskModel> masks = _ApplicationManager.MainViewManager.CurrentMasks;
 
 			int maskCount = 0;

@@ -99,8 +99,12 @@ namespace SelreBex.DrabetixNCAAFShared
 			}
 				
 			// The timer fires immediately and then every 500 ms on a pool thread, so the label
-			// update is marshalled to the UI thread. A second tap replaces the field without
-			// disposing the earlier timer.
+			// update is marshalled to the UI thread. A second tap disposes the earlier timer
+			// before replacing it.
+			if ( _ReplayTimer != null )
+			{
+				_ReplayTimer.Dispose ();
+			}
 			_ReplayTimer = new Timer ( ( x ) =>
 				{
 					UpdateReplayTimer();
@@ -143,10 +147,9 @@ namespace SelreBex.DrabetixNCAAFShared
 					_GalleryItemToOperate = _ApplicationManager.GalleryManager.AddLocalGalleryItem( mediaType, mediaFilePath, masksIds, currentTeamId );
 
 					// Mark as shared to local gallery
-					HasSharedToLocalGallery = true;
+					HasSharedToLocalGallery = _GalleryItemToOperate != null;
 				}
-				// This is null either when the local save failed or when an earlier save failed
-				// and left the flag false.
+				// This is null when the local save just failed.
 				if ( _GalleryItemToOperate != null )
 				{
 					Log.ForContext("TAG",TAG, false).Information ("Successfully saved local gallery item");

@@ -9,7 +9,6 @@ namespace Android.App
 	{
 		static readonly object _Lock = new object();
 		static Android.Content.Context _Context;
-		static string _DeviceDataDir;
 
 		public Application()
 		{
@@ -36,20 +35,19 @@ namespace Android.App
 			}
 		}
 
-		/// <summary>The device's data folder: env ANDROID_DATA_DIR, else a folder under the temp dir.</summary>
+		/// <summary>
+		/// The device's data folder: env ANDROID_DATA_DIR, else a folder under the temp dir. Read each time,
+		/// so a test can point it at a folder of its own.
+		/// </summary>
 		public static string DeviceDataDir
 		{
 			get {
-				lock (_Lock) {
-					if (_DeviceDataDir == null) {
-						var dir = System.Environment.GetEnvironmentVariable("ANDROID_DATA_DIR");
-						if (string.IsNullOrEmpty(dir))
-							dir = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "garrerio-device");
-						_DeviceDataDir = System.IO.Path.GetFullPath(dir);
-						System.IO.Directory.CreateDirectory(_DeviceDataDir);
-					}
-					return _DeviceDataDir;
-				}
+				var dir = System.Environment.GetEnvironmentVariable("ANDROID_DATA_DIR");
+				if (string.IsNullOrEmpty(dir))
+					dir = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "garrerio-device");
+				dir = System.IO.Path.GetFullPath(dir);
+				System.IO.Directory.CreateDirectory(dir);
+				return dir;
 			}
 		}
 

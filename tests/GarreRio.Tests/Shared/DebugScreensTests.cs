@@ -14,8 +14,22 @@ namespace GarreRio.Tests.Shared
 	/// team's manifest and empties the app's folders (keeping them) and its preferences.
 	/// </summary>
 	[Collection("SharedApp")]
-	public class DebugScreensTests
+	public class DebugScreensTests : IDisposable
 	{
+		// Delete all data empties the data folder, so the test has one of its own: the files of the other tests in
+		// this process, and the downloader's open cache, stay.
+		readonly string _DataDir = Environment.GetEnvironmentVariable("ANDROID_DATA_DIR");
+
+		public DebugScreensTests()
+		{
+			Environment.SetEnvironmentVariable("ANDROID_DATA_DIR", Temp.Folder("device"));
+		}
+
+		public void Dispose()
+		{
+			Environment.SetEnvironmentVariable("ANDROID_DATA_DIR", _DataDir);
+		}
+
 		[Fact]
 		public void ExplorerStaysInTheDataFolderAndTheSettingsCenterReloadsAndDeletesData()
 		{

@@ -559,20 +559,20 @@ namespace SelreBex.CameraManagerXamarin
             // If we weren't able to find an exact match that isn't fixedFps, attempt to find something closes
             if (minFpsRange == -1)
             {
-                int minRange = -1;
+                int widestRange = -1;
                 foreach (int[] range in fpsRanges)
                 {
                     int minFramerate = range[0];
                     int maxFramerate = range[1];
 
                     int newRange = maxFramerate - minFramerate;
-                    if (minRange == -1 || newRange > minRange)
+                    if (widestRange == -1 || newRange > widestRange)
                     {
                         minFpsRange = minFramerate;
                         maxFpsRange = maxFramerate;
-                        minRange = newRange;
+                        widestRange = newRange;
                     }
-                    else if (newRange == minRange && maxFramerate > maxFpsRange)
+                    else if (newRange == widestRange && maxFramerate > maxFpsRange)
                     {
                         minFpsRange = minFramerate;
                         maxFpsRange = maxFramerate;

@@ -43,8 +43,8 @@ namespace SelreBex.RecordManagerXamarin
 					string[] types = codecInfo.GetSupportedTypes();
 					Log.ForContext("TAG", TAG, false).Information("Encoder: {0} {1}", codecInfo.Name, types);
 					foreach (string type in types) {
-						MediaCodecInfo.CodecCapabilities capaabilities = codecInfo.GetCapabilitiesForType(type);
-						Log.Information("{0}", capaabilities.ColorFormats);
+						MediaCodecInfo.CodecCapabilities capabilities = codecInfo.GetCapabilitiesForType(type);
+						Log.Information("{0}", capabilities.ColorFormats);
 					}
 				}
 			} catch (Exception e) {

@@ -222,9 +222,9 @@ namespace SelreBex.RecordManagerXamarin
             return _LastSnapshot;
         }
 
-        public bool CreateWatermarkedImage(object snapshort, string filePath)
+        public bool CreateWatermarkedImage(object snapshot, string filePath)
         {
-            var image = snapshort as Bitmap;
+            var image = snapshot as Bitmap;
             return AddWatermarkToImage(image, filePath);
         }
 

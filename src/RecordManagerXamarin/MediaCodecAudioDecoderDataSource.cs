@@ -249,11 +249,11 @@ namespace SelreBex.RecordManagerXamarin
                 if (_OutIndex >= 0)
                 {
                     var outputBuffers = _MediaCodec.GetOutputBuffers();
-                    ByteBuffer _outputBuffer = outputBuffers[_OutIndex];
+                    ByteBuffer outputBuffer = outputBuffers[_OutIndex];
 
                     // The destination must have room for the whole decoded buffer. The encoder
                     // clears it before each call.
-                    buffer.Put(_outputBuffer);
+                    buffer.Put(outputBuffer);
 
                     _MediaCodec.ReleaseOutputBuffer(_OutIndex, false);
 

@@ -262,8 +262,7 @@ namespace SelreBex.RecordManagerXamarin
 
                     // Returns the number of bytes copied, which is where the put left the
                     // cleared buffer's position.
-                    var bytes = buffer.Position();
-                    return bytes;
+                    return buffer.Position();
                 }
             }
 

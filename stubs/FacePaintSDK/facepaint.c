@@ -256,8 +256,8 @@ static void fp_clear_masks(fp_engine *e)
 	pthread_mutex_unlock(&e->lock);
 }
 
-/* Reads the strings of a JSON array such as ["a.imbin","b.osgb"], calling add for each. */
-static void fp_json_strings(fp_engine *e, const char *json)
+/* Reads the strings of a JSON array such as ["a.imbin","b.osgb"] and adds each as a mask. */
+static void fp_add_masks_from_json(fp_engine *e, const char *json)
 {
 	const char *p = json ? strchr(json, '[') : NULL;
 	if (p == NULL) {
@@ -695,7 +695,7 @@ API void CSharp_IFacePaint_SetMasks(fp_engine *e, const char *json)
 {
 	fp_begin_loading(e);
 	fp_clear_masks(e);
-	fp_json_strings(e, json);
+	fp_add_masks_from_json(e, json);
 	fp_end_loading(e);
 }
 

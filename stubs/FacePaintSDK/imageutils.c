@@ -193,8 +193,8 @@ FP_EXPORT void addWatermarkNative(void *image, void *watermark, int iw, int ih, 
 /* ---- bitmap --------------------------------------------------------------------------------- */
 
 /*
- * The Android stand-in's Bitmap.Handle points at this block (stubs/Mono.Android, Bitmap.engine.cs):
- * the bitmap's size, row stride, pixel format and pixel memory.
+ * The Android stand-in's Bitmap.Handle (stubs/Mono.Android, class Android.Graphics.Bitmap) points
+ * at this block: the bitmap's size, row stride, pixel format and pixel memory.
  */
 typedef struct {
 	int32_t width;

@@ -894,10 +894,10 @@ namespace SelreBex.CameraManagerXamarin
         {
             public int Compare(Camera.Size size1, Camera.Size size2)
             {
-                int val1 = size1.Width * size1.Height;
-                int val2 = size2.Width * size2.Height;
+                int numPixels1 = size1.Width * size1.Height;
+                int numPixels2 = size2.Width * size2.Height;
                 // Larger pixel counts sort first.
-                return val2 - val1;
+                return numPixels2 - numPixels1;
             }
         }
 

@@ -315,8 +315,8 @@ namespace SelreBex.CachedHttpDownloaderXamarin
             // bar is requested.
             var parts = url.Split(new char[] { '|' });
             if (parts.Length > 1) {
-                var isConnectionFailed = await HandleIMBandwidthOptimization(parts, item);
-                if (isConnectionFailed) {
+                var servedFromCache = await HandleIMBandwidthOptimization(parts, item);
+                if (servedFromCache) {
                     return;
                 }
                 url = parts[0];

@@ -285,15 +285,15 @@ namespace SelreBex.CachedHttpDownloaderXamarin
                     }
                     urlEtagsSeen.Add(urlEtag);
                     using (var stream = Application.Context.Assets.Open(path)) {
-                        using (var binaryReader = new MemoryStream()) {
-                            stream.CopyTo(binaryReader);
-                            entry.Content = binaryReader.ToArray();
+                        using (var memoryStream = new MemoryStream()) {
+                            stream.CopyTo(memoryStream);
+                            entry.Content = memoryStream.ToArray();
                         }
                     }
                     Interlocked.Increment(ref cachedEntries);
                     // Inserts complete on pool threads, so the counter changes atomically; errors
                     // leave it above zero and the version unsaved.
-                    _Cache.Value.InsertObject(urlEtag, entry).Subscribe(Retval => { }, () => {
+                    _Cache.Value.InsertObject(urlEtag, entry).Subscribe(unit => { }, () => {
                         if (Interlocked.Decrement(ref cachedEntries) == 0) {
                             PreferencesUtils.SetStringPreference(SEED_VERSION_KEY, seedVersion);
                         }

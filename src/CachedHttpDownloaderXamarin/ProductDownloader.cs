@@ -120,23 +120,23 @@ namespace SelreBex.CachedHttpDownloaderXamarin {
                     var data = new Dictionary<string, object> ();
                     data.Add(ContextKey, context);
 
-                    List<IDataDownloadProgress> res = new List<IDataDownloadProgress> ();
+                    List<IDataDownloadProgress> downloadListeners = new List<IDataDownloadProgress> ();
                     lock (_DownloadListerners) {
-                        res.AddRange (_DownloadListerners);
+                        downloadListeners.AddRange (_DownloadListerners);
                     }
                     if (result != DownloadResult.Succeeded) {
                         Log.ForContext("TAG", TAG).Warning("DownloadFile download failed");
                         // On failure the download is also cancelled before listeners hear of it.
                         CachedHttpDownloader.CancelDownload(this);
                         data[DownloadResultKey] = result;
-                        foreach (var l in res) {
+                        foreach (var l in downloadListeners) {
                             l.ProgressChanged(this, DownloadEvent.Failed, data);
                         }
                     }
                     else {
                         Log.ForContext("TAG", TAG).Information("DownloadFile download succeeded");
                         data[DataIsCachedKey] = isCached;
-                        foreach (var l in res) {
+                        foreach (var l in downloadListeners) {
                             l.ProgressChanged(this, DownloadEvent.Completed, data);
                         }
                     }

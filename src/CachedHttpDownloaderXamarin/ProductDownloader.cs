@@ -204,8 +204,8 @@ namespace SelreBex.CachedHttpDownloaderXamarin {
                 oemFieldInfo.SetValue(tiObject, System.Text.Encoding.UTF8.CodePage);
 
                 Type archiveEncodingType = typeof(ZipArchive).Assembly.GetType("SharpCompress.Common.ArchiveEncoding");
-                FieldInfo m = archiveEncodingType.GetField("Default");
-                Object archiveTiObject = m.GetValue(null);
+                FieldInfo defaultFieldInfo = archiveEncodingType.GetField("Default");
+                Object archiveTiObject = defaultFieldInfo.GetValue(null);
                 // The OEM code page is put back to its first value after the archive encoding is
                 // read.
                 oemFieldInfo.SetValue(tiObject, acp);

@@ -33,7 +33,7 @@ namespace SelreBex.MiscUtilsXamarin
         {
             System.Diagnostics.Process myProcess = System.Diagnostics.Process.GetCurrentProcess();
             // This is the process's private memory use, not free device memory.
-            return (long)myProcess.PrivateMemorySize64;
+            return myProcess.PrivateMemorySize64;
         }
 
         public static UInt64 GetFreeDiskSpace()
@@ -60,8 +60,7 @@ namespace SelreBex.MiscUtilsXamarin
         {
             // Truncates toward zero, e.g. 5 px at density 2.0 gives 2 dp, while ConvertDpToPixels
             // rounds.
-            var dp = (int)(pixelValue / context.Resources.DisplayMetrics.Density);
-            return dp;
+            return (int)(pixelValue / context.Resources.DisplayMetrics.Density);
         }
 
         public static int ConvertDpToPixels(Context context, float dpValue)

@@ -38,17 +38,17 @@ namespace SelreBex.MiscUtilsXamarin
 
         public static UInt64 GetFreeDiskSpace()
         {
-            Android.OS.StatFs path = new Android.OS.StatFs(Android.OS.Environment.ExternalStorageDirectory.AbsolutePath);
+            Android.OS.StatFs statFs = new Android.OS.StatFs(Android.OS.Environment.ExternalStorageDirectory.AbsolutePath);
 
             // Available free bytes themselves
-            return (ulong)path.AvailableBytes;
+            return (ulong)statFs.AvailableBytes;
         }
 
         public static UInt64 GetTotalDiskSpace()
         {
-            Android.OS.StatFs path = new Android.OS.StatFs(Android.OS.Environment.ExternalStorageDirectory.AbsolutePath);
+            Android.OS.StatFs statFs = new Android.OS.StatFs(Android.OS.Environment.ExternalStorageDirectory.AbsolutePath);
 
-            return (ulong)path.TotalBytes;
+            return (ulong)statFs.TotalBytes;
         }
 
         public static String GetOS()

@@ -91,11 +91,11 @@ namespace SelreBex.MiscUtilsXamarin
 
 		}
 
-		public static int GetResourceId(string variableName, string resourceName, string packageName)
+		public static int GetResourceId(string variableName, string resourceType, string packageName)
 		{
 			try {
 				// GetIdentifier returns 0 when nothing matches, so 0 uniformly means not found.
-				return Android.App.Application.Context.Resources.GetIdentifier (variableName, resourceName, packageName);
+				return Android.App.Application.Context.Resources.GetIdentifier (variableName, resourceType, packageName);
 			} catch (Exception) {
 				return 0;
 			}

@@ -186,16 +186,16 @@ namespace SelreBex.CachedHttpDownloaderXamarin
 				    int desiredHeight = GetResizedDimension (maxHeight, maxWidth, h, w);
 				    opts.InJustDecodeBounds = false;
 				    opts.InSampleSize = FindBestSampleSize (w, h, desiredWidth, desiredHeight);
-				    Bitmap tmp = BitmapFactory.DecodeByteArray (data, 0, data.Length, opts);
+				    Bitmap sampled = BitmapFactory.DecodeByteArray (data, 0, data.Length, opts);
 				    // Sampling only halves, so the result can still be larger than asked; scale
 				    // down the rest and free the bigger copy.
-				    if (tmp != null && (tmp.Width > desiredWidth || tmp.Height > desiredHeight)) {
-					    result = Bitmap.CreateScaledBitmap (tmp, desiredWidth, desiredHeight, true);
-					    tmp.Recycle ();
-					    tmp.Dispose ();
-					    tmp = null;
+				    if (sampled != null && (sampled.Width > desiredWidth || sampled.Height > desiredHeight)) {
+					    result = Bitmap.CreateScaledBitmap (sampled, desiredWidth, desiredHeight, true);
+					    sampled.Recycle ();
+					    sampled.Dispose ();
+					    sampled = null;
 				    } else {
-					    result = tmp;
+					    result = sampled;
 				    }
 			    }
 			    return result;

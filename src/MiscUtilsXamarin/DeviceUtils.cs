@@ -33,22 +33,22 @@ namespace SelreBex.MiscUtilsXamarin
         {
             System.Diagnostics.Process myProcess = System.Diagnostics.Process.GetCurrentProcess();
             // This is the process's private memory use, not free device memory.
-            return (long)myProcess.PrivateMemorySize64;
+            return myProcess.PrivateMemorySize64;
         }
 
         public static UInt64 GetFreeDiskSpace()
         {
-            Android.OS.StatFs path = new Android.OS.StatFs(Android.OS.Environment.ExternalStorageDirectory.AbsolutePath);
+            Android.OS.StatFs statFs = new Android.OS.StatFs(Android.OS.Environment.ExternalStorageDirectory.AbsolutePath);
 
             // Available free bytes themselves
-            return (ulong)path.AvailableBytes;
+            return (ulong)statFs.AvailableBytes;
         }
 
         public static UInt64 GetTotalDiskSpace()
         {
-            Android.OS.StatFs path = new Android.OS.StatFs(Android.OS.Environment.ExternalStorageDirectory.AbsolutePath);
+            Android.OS.StatFs statFs = new Android.OS.StatFs(Android.OS.Environment.ExternalStorageDirectory.AbsolutePath);
 
-            return (ulong)path.TotalBytes;
+            return (ulong)statFs.TotalBytes;
         }
 
         public static String GetOS()
@@ -60,8 +60,7 @@ namespace SelreBex.MiscUtilsXamarin
         {
             // Truncates toward zero, e.g. 5 px at density 2.0 gives 2 dp, while ConvertDpToPixels
             // rounds.
-            var dp = (int)(pixelValue / context.Resources.DisplayMetrics.Density);
-            return dp;
+            return (int)(pixelValue / context.Resources.DisplayMetrics.Density);
         }
 
         public static int ConvertDpToPixels(Context context, float dpValue)

@@ -316,8 +316,8 @@ namespace SelreBex.ValdaLio.Content
 
       string manifestUrl = Path.Combine (SportsBallConstants.ApiBaseUrl, _WebServiceLeague,
                          team.conference.code, team.code, "monolithic");
-      string locale1 = IMWebServiceUtils.GetLocale();
-      manifestUrl = manifestUrl + string.Format("?locale={0}", locale1);
+      string locale = IMWebServiceUtils.GetLocale();
+      manifestUrl = manifestUrl + string.Format("?locale={0}", locale);
 
       CachedHttpDownloader.DownloadUrl (manifestUrl, CachedHttpDownloader.Priority.High, CachedHttpDownloader.CachingPolicy.Default, DownloadManifestUpdated,
         response =>
@@ -802,16 +802,16 @@ namespace SelreBex.ValdaLio.Content
               break;
 
             case DownloadEvent.Completed:
-              string complete_downloadTargetDirectory = productDownloader.DownloadTargetDirectory;
+              string downloadTargetDirectory = productDownloader.DownloadTargetDirectory;
 
               // The file extension follows techType: "osg" gives .osgb, anything else .imbin.
               if (mask.techType == "osg")
               {
-                mask.filePath = Path.Combine (complete_downloadTargetDirectory, string.Format ("{0}.osgb", mask.tech));
+                mask.filePath = Path.Combine (downloadTargetDirectory, string.Format ("{0}.osgb", mask.tech));
               }
               else
               {
-                mask.filePath = Path.Combine (complete_downloadTargetDirectory, string.Format ("{0}.imbin", mask.tech));
+                mask.filePath = Path.Combine (downloadTargetDirectory, string.Format ("{0}.imbin", mask.tech));
               }
 
               mask.contentStatus = ContentStatus.Valid;

@@ -54,16 +54,16 @@ namespace SelreBex.SyveTo
             client.UserAgent = _UserAgent;
 			var baseUri = new Uri(client.BaseUrl, request.Resource);
             string data;
-            var x = new List<Parameter>();
+            var parameters = new List<Parameter>();
             // Client default parameters and request parameters are merged so both take part in the
             // signature.
             foreach (var p in client.DefaultParameters.Where(p => p.Type == ParameterType.GetOrPost || p.Type == ParameterType.QueryString))
             {
-                x.Add(new Parameter(p.Name, p.Value, p.Type));
+                parameters.Add(new Parameter(p.Name, p.Value, p.Type));
             }
 		    foreach (var p in request.Parameters.Where(p => p.Type == ParameterType.GetOrPost || p.Type == ParameterType.QueryString))
 			{
-                x.Add(new Parameter(p.Name, p.Value, p.Type));
+                parameters.Add(new Parameter(p.Name, p.Value, p.Type));
             }
 			string resource = baseUri.PathAndQuery;
 
@@ -74,14 +74,14 @@ namespace SelreBex.SyveTo
                 request.AddHeader("content-type","application/json");
                 var body = request.Parameters.Find(param => param.Type == ParameterType.RequestBody);
                 data = body == null ? string.Empty : (request.Body != null ? request.Body.Value : body.Value).ToString();
-                if (x.Count > 0)
+                if (parameters.Count > 0)
                 {
-                    resource += "?" + NormalizeRequestParameters(x);
+                    resource += "?" + NormalizeRequestParameters(parameters);
                 }
             }
             else
             {
-                data = NormalizeRequestParameters(x);
+                data = NormalizeRequestParameters(parameters);
             }
             // The service rebuilds this exact string, so the order and single spaces must not
             // change, e.g. "GET 2020-01-01T00:00:00Z /api/x?a=1 ".

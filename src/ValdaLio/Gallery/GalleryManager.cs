@@ -223,7 +223,6 @@ namespace SelreBex.ValdaLio.Gallery
                 // requests take no token and cannot be cancelled.
                 _UploadCancellationTokenSource = new CancellationTokenSource();
                 IRestResponse response = await client.ExecuteTaskAsync(request, _UploadCancellationTokenSource.Token);
-                var responseStatusCode = response.StatusCode;
                 if (HttpStatusCode.OK == response.StatusCode)
                 {
                     JObject jsonResponse = JObject.Parse(response.Content);
@@ -309,7 +308,6 @@ namespace SelreBex.ValdaLio.Gallery
                     { "privacy", privacy.ToString() },
                 });
                 IRestResponse response = await client.ExecuteTaskAsync(request);
-                var responseStatusCode = response.StatusCode;
                 if (HttpStatusCode.OK == response.StatusCode)
                 {
                     // Marked published only after the server confirms, then written to the item's
@@ -389,7 +387,6 @@ namespace SelreBex.ValdaLio.Gallery
                 var authenticator = new IMAuthenticator(_WebServiceAccessId, _WebServiceAccessSharedSecret);
                 client.Authenticator = authenticator;
                 IRestResponse response = await client.ExecuteTaskAsync(request);
-                var responseStatusCode = response.StatusCode;
                 if (HttpStatusCode.OK == response.StatusCode)
                 {
                     GalleryModel result = JsonConvert.DeserializeObject<GalleryModel>(response.Content);
@@ -455,7 +452,6 @@ namespace SelreBex.ValdaLio.Gallery
                     { "userId", _AuthManager.UserFacebookId },
                 });
                 IRestResponse response = await client.ExecuteTaskAsync(request);
-                var responseStatusCode = response.StatusCode;
                 if (HttpStatusCode.OK == response.StatusCode)
                 {
                     Log.ForContext("TAG", TAG).Information("Like gallery item succeeded");
@@ -521,7 +517,6 @@ namespace SelreBex.ValdaLio.Gallery
                     { "userId", _AuthManager.UserFacebookId },
                 });
                 IRestResponse response = await client.ExecuteTaskAsync(request);
-                var responseStatusCode = response.StatusCode;
                 if (HttpStatusCode.OK == response.StatusCode)
                 {
                     Log.ForContext("TAG", TAG).Information("Flag gallery item succeeded");
@@ -594,7 +589,6 @@ namespace SelreBex.ValdaLio.Gallery
                         { "userId", _AuthManager.UserFacebookId },
                     });
                     IRestResponse response = await client.ExecuteTaskAsync(request);
-                    var responseStatusCode = response.StatusCode;
                     if (HttpStatusCode.OK == response.StatusCode)
                     {
                         // Device files are removed only after the server confirms the delete. If
@@ -660,7 +654,6 @@ namespace SelreBex.ValdaLio.Gallery
                     { "userId", _AuthManager.UserFacebookId },
                 });
                 IRestResponse response = await client.ExecuteTaskAsync(request);
-                var responseStatusCode = response.StatusCode;
                 if (HttpStatusCode.OK == response.StatusCode)
                 {
                     galleryItem.IsPublished = false;
@@ -730,7 +723,6 @@ namespace SelreBex.ValdaLio.Gallery
                     { "privacy", privacy.ToString() },
                 });
                 IRestResponse response = await client.ExecuteTaskAsync(request);
-                var responseStatusCode = response.StatusCode;
                 if (HttpStatusCode.OK == response.StatusCode)
                 {
                     Log.ForContext("TAG", TAG).Information("Gallery item update location succeeded");

@@ -1,5 +1,5 @@
 // Stand-in for the app's web server: the push registry (Constants.PushNotificationRegistrationBaseUrl).
-// The app's registration code is missing from the first commit, so the request form is this one: a
+// The request is the one RemoteNotificationManagerAndroid.UploadDeviceToken sends: a
 // signed POST of JSON {"token": device token, "platform", "appVersion", ..., "properties": {name: value}};
 // the device is stored in devices.json under its token, later properties merged into earlier ones.
 using System;

@@ -116,10 +116,7 @@ namespace Xamarin.Auth
 				return;
 			new Handler(Looper.MainLooper).Post(() => {
 				authenticator.OnCompleted(authenticator.SignIn());
-				// Finish comes from the activity stack's part of the Android stand-in.
-				var finish = typeof(Activity).GetMethod("Finish", Type.EmptyTypes);
-				if (finish != null)
-					finish.Invoke(this, null);
+				Finish();
 			});
 		}
 	}

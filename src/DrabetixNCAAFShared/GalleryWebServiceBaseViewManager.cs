@@ -577,14 +577,14 @@ namespace SelreBex.DrabetixNCAAFShared
                 return;
             }
 
-            var shareLocation = !_ApplicationManager.SettingsViewManager.ShareLocation;
+            var privacy = !_ApplicationManager.SettingsViewManager.ShareLocation;
 
             switch (_RemoteAction)
             {
                 case RemoteAction.Upload:
                     this.ViewController.UploadStarted();
 
-                    var galleryItemUploaded = await _ApplicationManager.GalleryManager.UploadToPublicGallery(_GalleryItemToOperate, shareLocation);
+                    var galleryItemUploaded = await _ApplicationManager.GalleryManager.UploadToPublicGallery(_GalleryItemToOperate, privacy);
 
                     // The view may have exited during the await. Every later step needs
                     // ViewController, so the method stops without calling the finished callback.
@@ -607,7 +607,7 @@ namespace SelreBex.DrabetixNCAAFShared
 
                         // Location is sent only after a successful upload, because UpdateLocation
                         // posts it against _GalleryItemToOperate.
-                        UpdateLocation(shareLocation);
+                        UpdateLocation(privacy);
 
                         this.ViewController.ShowPublicShareSuccessOverlay("Successfully Uploaded".Localized("share_public_succeed"));
 
@@ -646,7 +646,7 @@ namespace SelreBex.DrabetixNCAAFShared
                     break;
 
                 case RemoteAction.Show:
-                    var galleryItemShown = await _ApplicationManager.GalleryManager.ShowToPublicGallery(_GalleryItemToOperate, shareLocation);
+                    var galleryItemShown = await _ApplicationManager.GalleryManager.ShowToPublicGallery(_GalleryItemToOperate, privacy);
 
                     if (this.ViewController == null)
                     {
@@ -662,7 +662,7 @@ namespace SelreBex.DrabetixNCAAFShared
                             PreferencesUtils.SetBoolPreference(alwaysShareRemotelyPrefKey, true);
                         }
 
-                        UpdateLocation(shareLocation);
+                        UpdateLocation(privacy);
 
                         this.ViewController.ShowPublicShareSuccessOverlay("Successfully Uploaded".Localized("share_public_succeed"));
 

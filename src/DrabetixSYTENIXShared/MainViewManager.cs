@@ -710,15 +710,15 @@ namespace SelreBex.DrabetixNCAAFShared
 		}
 
 		/// <summary>
-		/// The parameter name is reversed: true moves forward (left swipe) and false moves back
+		/// True moves forward (left swipe) and false moves back
 		/// (right swipe). Both directions wrap around the ends of the list. If CurrentMask is not
 		/// in the list, IndexOf returns -1. Moving forward from -1 picks index 0; moving back picks
 		/// the last mask. The list must not be empty.
 		/// </summary>
-		private void SelectNextMask(bool prev)
+		private void SelectNextMask(bool forward)
 		{
 			var nextIndex = AllMasks.IndexOf(CurrentMask);
-			if (prev == false)
+			if (forward == false)
 			{
 				nextIndex -= 1;
 				if (nextIndex < 0)
@@ -743,10 +743,10 @@ namespace SelreBex.DrabetixNCAAFShared
 		/// Same wrap-around rules as SelectNextMask, applied to AllAnimations. Swipe top passes
 		/// true and swipe bottom passes false. Callers check first that the list is non-empty.
 		/// </summary>
-		private void SelectNextAnimation(bool prev)
+		private void SelectNextAnimation(bool forward)
 		{
 			var nextIndex = AllAnimations.IndexOf(CurrentAnimation);
-			if (prev == false)
+			if (forward == false)
 			{
 				nextIndex -= 1;
 				if (nextIndex < 0)

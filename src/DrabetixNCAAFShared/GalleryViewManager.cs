@@ -538,8 +538,8 @@ namespace SelreBex.DrabetixNCAAFShared
                 }
             };
             ViewController.ShowDeletePrompt ("Delete".Localized ("delete_post_title"), "Do you want to delete this post?".Localized ("delete_post_message"), 
-                isFlag => {
-                    if (isFlag) {
+                shouldDelete => {
+                    if (shouldDelete) {
                         // A local item without an ID has never been uploaded, so it is deleted
                         // only on the device. The view updates only if that delete returns true.
                         // Items with an ID go through VerifyAndDelete.

@@ -471,11 +471,11 @@ namespace SelreBex.DrabetixNCAAFShared
                     // fires first leaves no handler behind.
                     Action downloadFailedAction = null;
                     Action<int> downloadProgressAction = null;
-                    Action<bool> downloadTeamsSucceedAction = null;
+                    Action<bool> downloadFinishAction = null;
                     downloadFailedAction = (() => {
                         this._ApplicationManager.ContentManager.DownloadManifestFailed -= downloadFailedAction;
                         this._ApplicationManager.ContentManager.BulkDownloadContentProgress -= downloadProgressAction;
-                        this._ApplicationManager.ContentManager.BulkDownloadContentFinished -= downloadTeamsSucceedAction;
+                        this._ApplicationManager.ContentManager.BulkDownloadContentFinished -= downloadFinishAction;
 
                         MiscUtils.RunOnUIThread (() => {
                             if (this.ViewController != null) {
@@ -491,10 +491,10 @@ namespace SelreBex.DrabetixNCAAFShared
                     // The success flag comes from the bulk download. A false value shows the same
                     // error toast as a manifest failure, and the progress overlay stays up in both
                     // cases.
-                    downloadTeamsSucceedAction = (success => {
+                    downloadFinishAction = (success => {
                         this._ApplicationManager.ContentManager.DownloadManifestFailed -= downloadFailedAction;
                         this._ApplicationManager.ContentManager.BulkDownloadContentProgress -= downloadProgressAction;
-                        this._ApplicationManager.ContentManager.BulkDownloadContentFinished -= downloadTeamsSucceedAction;
+                        this._ApplicationManager.ContentManager.BulkDownloadContentFinished -= downloadFinishAction;
 
                         if (success) {
                             MiscUtils.RunOnUIThread (() => {
@@ -513,7 +513,7 @@ namespace SelreBex.DrabetixNCAAFShared
                     });
                     this._ApplicationManager.ContentManager.DownloadManifestFailed += downloadFailedAction;
                     this._ApplicationManager.ContentManager.BulkDownloadContentProgress += downloadProgressAction;
-                    this._ApplicationManager.ContentManager.BulkDownloadContentFinished += downloadTeamsSucceedAction;
+                    this._ApplicationManager.ContentManager.BulkDownloadContentFinished += downloadFinishAction;
                     this._ApplicationManager.ContentManager.LoadManifestForTeam (teamModel);
 
                 } else {

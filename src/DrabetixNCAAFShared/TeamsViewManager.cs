@@ -233,8 +233,8 @@ namespace SelreBex.DrabetixNCAAFShared
 			// Perceived darkness from luma weights 0.299/0.587/0.114. For example, white
 			// (255,255,255) gives 0, so a dark foreground is used. Black gives 1, so a light one
 			// is used.
-			double a = 1 - (0.299 * backgroundColor.R + 0.587 * backgroundColor.G + 0.114 * backgroundColor.B)/255;
-			return a < 0.5;
+			double darkness = 1 - (0.299 * backgroundColor.R + 0.587 * backgroundColor.G + 0.114 * backgroundColor.B)/255;
+			return darkness < 0.5;
 		}
 		
 		private void CallUpdateTeamName(string name)

@@ -381,8 +381,8 @@ namespace SelreBex.DrabetixNCAAFShared
 
 				// Resets the label to zero against the configured maximum before the recorder
 				// starts. With a 15 s maximum it reads "0:00 / 0:15".
-				var recordingTimerFormatString = string.Format(RecordingTimerFormatString, 0.ToString("D2"), DrabetixNCAAFSharedConstants.Constants.MaxRecordingTimeInSeconds.ToString("D2"));
-				_ViewController.UpdateRecordTimerLabel(recordingTimerFormatString, 0f);
+				var recordingTimerText = string.Format(RecordingTimerFormatString, 0.ToString("D2"), DrabetixNCAAFSharedConstants.Constants.MaxRecordingTimeInSeconds.ToString("D2"));
+				_ViewController.UpdateRecordTimerLabel(recordingTimerText, 0f);
 
                 PreferencesUtils.SetBoolPreference(MessengerUserCaptureVideoKey, true);
 
@@ -513,7 +513,7 @@ namespace SelreBex.DrabetixNCAAFShared
 			// reads "0:09 / 0:15".
 			var consumedSeconds = (int)recordingTime.TotalSeconds;
 			var totalSeconds = (int)maxRecordingTime.TotalSeconds;
-			var recordingTimerFormatString = string.Format(RecordingTimerFormatString, consumedSeconds.ToString("D2"), totalSeconds.ToString("D2"));
+			var recordingTimerText = string.Format(RecordingTimerFormatString, consumedSeconds.ToString("D2"), totalSeconds.ToString("D2"));
 
 			// Fraction of the allowed time used. For example, 7.5 s of a 15 s limit gives 0.5.
 			var recordingProgress = (float)(recordingTime.TotalSeconds / maxRecordingTime.TotalSeconds);
@@ -522,7 +522,7 @@ namespace SelreBex.DrabetixNCAAFShared
 			{
 				if (_ViewController != null)
 				{
-					_ViewController.UpdateRecordTimerLabel(recordingTimerFormatString, recordingProgress);
+					_ViewController.UpdateRecordTimerLabel(recordingTimerText, recordingProgress);
 				}
 			});
 		}

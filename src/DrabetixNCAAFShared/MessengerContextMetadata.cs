@@ -101,8 +101,7 @@ namespace SelreBex.DrabetixNCAAFShared
 
             try
             {
-                string metadataString = JsonConvert.SerializeObject(dict);
-                return metadataString;
+                return JsonConvert.SerializeObject(dict);
             }
             catch(Exception e)
             {

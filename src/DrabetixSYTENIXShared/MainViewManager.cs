@@ -964,8 +964,7 @@ namespace SelreBex.DrabetixNCAAFShared
 		{
 			if (DrabetixNCAAFSharedConstants.Constants.AppFlavor == AppFlavor.DieHardFan)
 			{
-				var status = ApplicationManager.Instance.SettingsViewManager.AnimatedCheers;
-				return status;
+				return ApplicationManager.Instance.SettingsViewManager.AnimatedCheers;
 			}
 			return false;
 		}

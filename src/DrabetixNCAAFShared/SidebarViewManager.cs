@@ -33,10 +33,10 @@ namespace SelreBex.DrabetixNCAAFShared
 		{
 			if (_ViewController != null)
 			{
-				var currentFlavor = DrabetixNCAAFSharedConstants.Constants;
+				var constants = DrabetixNCAAFSharedConstants.Constants;
 						
         		// Show Team Selection
-        		if (tag == currentFlavor.SidebarItems[ currentFlavor.SidebarChooseATeam ])
+        		if (tag == constants.SidebarItems[ constants.SidebarChooseATeam ])
         		{
 					// Record analytics
 					AnalyticsApi.LogEvent ("Sidebar-Teams");
@@ -44,7 +44,7 @@ namespace SelreBex.DrabetixNCAAFShared
 					_ViewController.ShowTeamsView();
         		}
         		// Show Calibration
-        		else if (tag == currentFlavor.SidebarItems[ currentFlavor.SidebarCalibration ])
+        		else if (tag == constants.SidebarItems[ constants.SidebarCalibration ])
         		{
 					// Record analytics
 					AnalyticsApi.LogEvent ("Sidebar-Calibrate");
@@ -52,7 +52,7 @@ namespace SelreBex.DrabetixNCAAFShared
 					_ViewController.ShowCalibrationView();
         		}
         		// Show Gallery
-        		else if (tag == currentFlavor.SidebarItems[ currentFlavor.SidebarMyGallery ])
+        		else if (tag == constants.SidebarItems[ constants.SidebarMyGallery ])
         		{
 					// Record analytics
 					AnalyticsApi.LogEvent ("Sidebar-MyGallery");
@@ -60,7 +60,7 @@ namespace SelreBex.DrabetixNCAAFShared
 					_ViewController.ShowGalleryView( false );
         		}
         		// Show Public Gallery
-        		else if (tag == currentFlavor.SidebarItems[ currentFlavor.SidebarPublicGallery ])
+        		else if (tag == constants.SidebarItems[ constants.SidebarPublicGallery ])
         		{
 					// Record analytics
 					AnalyticsApi.LogEvent ("Sidebar-HallOfFame");
@@ -68,7 +68,7 @@ namespace SelreBex.DrabetixNCAAFShared
 					_ViewController.ShowGalleryView( true );
         		}
 				// Show Most DieHard Schools
-				else if (tag == currentFlavor.SidebarItems[ currentFlavor.SidebarLeaderboard ])
+				else if (tag == constants.SidebarItems[ constants.SidebarLeaderboard ])
 				{
 					// Record analytics
 					AnalyticsApi.LogEvent ("Sidebar-MostDieHardSchool");
@@ -76,7 +76,7 @@ namespace SelreBex.DrabetixNCAAFShared
 					_ViewController.ShowMostDieHardSchoolView();
 				}
         		// Show Settings
-        		else if (tag == currentFlavor.SidebarItems[ currentFlavor.SidebarSettings ])
+        		else if (tag == constants.SidebarItems[ constants.SidebarSettings ])
         		{
 					// Record analytics
 					AnalyticsApi.LogEvent ("Sidebar-Settings");
@@ -84,7 +84,7 @@ namespace SelreBex.DrabetixNCAAFShared
 					_ViewController.ShowSettingsView();
         		}
         		// Show About
-        		else if (tag == currentFlavor.SidebarItems[ currentFlavor.SidebarTermsOfUse ])
+        		else if (tag == constants.SidebarItems[ constants.SidebarTermsOfUse ])
         		{
 					// Record analytics
 					AnalyticsApi.LogEvent ("Sidebar-About");
@@ -103,36 +103,36 @@ namespace SelreBex.DrabetixNCAAFShared
 		{
 			// Based on the current selected flavor, build a list of sidebar menu items
 			var sidebarMenuItems = new List<string>();
-			var currentFlavor = DrabetixNCAAFSharedConstants.Constants;
+			var constants = DrabetixNCAAFSharedConstants.Constants;
 
-			if (!currentFlavor.AppFlavorHasOneTeam) 
+			if (!constants.AppFlavorHasOneTeam) 
 			{
 				// The label constant is passed as the fallback text and the second argument as the
 				// localization key.
-				sidebarMenuItems.Add( MiscUtils.Localized (currentFlavor.SidebarChooseATeam, "sidebar_choose_team") );
+				sidebarMenuItems.Add( MiscUtils.Localized (constants.SidebarChooseATeam, "sidebar_choose_team") );
 			}
 
-			sidebarMenuItems.Add( MiscUtils.Localized (currentFlavor.SidebarCalibration, "sidebar_calibrate") );
-			sidebarMenuItems.Add( MiscUtils.Localized (currentFlavor.SidebarMyGallery, "sidebar_my_gallery") );
+			sidebarMenuItems.Add( MiscUtils.Localized (constants.SidebarCalibration, "sidebar_calibrate") );
+			sidebarMenuItems.Add( MiscUtils.Localized (constants.SidebarMyGallery, "sidebar_my_gallery") );
 
-			if (currentFlavor.AppFlavorHasHallOfFame) 
+			if (constants.AppFlavorHasHallOfFame) 
 			{
-				sidebarMenuItems.Add( MiscUtils.Localized (currentFlavor.SidebarPublicGallery, "sidebar_heisman_gallery") );
+				sidebarMenuItems.Add( MiscUtils.Localized (constants.SidebarPublicGallery, "sidebar_heisman_gallery") );
 			}
 
-			if (currentFlavor.AppFlavorHasLeaderboard) 
+			if (constants.AppFlavorHasLeaderboard) 
 			{
-				sidebarMenuItems.Add( MiscUtils.Localized (currentFlavor.SidebarLeaderboard, "sidebar_most_diehard_school") );
+				sidebarMenuItems.Add( MiscUtils.Localized (constants.SidebarLeaderboard, "sidebar_most_diehard_school") );
 			}
 
-			if (currentFlavor.AppFlavorHasSettings ) 
+			if (constants.AppFlavorHasSettings ) 
 			{
-				sidebarMenuItems.Add( MiscUtils.Localized (currentFlavor.SidebarSettings, "sidebar_settings") );
+				sidebarMenuItems.Add( MiscUtils.Localized (constants.SidebarSettings, "sidebar_settings") );
 			}
 
 			// About and Calibration and My Gallery appear in every flavor. Team choice appears
 			// only when the flavor has more than one team.
-			sidebarMenuItems.Add( MiscUtils.Localized (currentFlavor.SidebarTermsOfUse, "sidebar_about") );
+			sidebarMenuItems.Add( MiscUtils.Localized (constants.SidebarTermsOfUse, "sidebar_about") );
 
 			return sidebarMenuItems;
 		}

@@ -381,8 +381,8 @@ namespace SelreBex.DrabetixNCAAFShared
 
 				// Resets the label to zero against the configured maximum before the recorder
 				// starts. With a 15 s maximum it reads "0:00 / 0:15".
-				var recordingTimerFormatString = string.Format(RecordingTimerFormatString, 0.ToString("D2"), DrabetixNCAAFSharedConstants.Constants.MaxRecordingTimeInSeconds.ToString("D2"));
-				_ViewController.UpdateRecordTimerLabel(recordingTimerFormatString, 0f);
+				var recordingTimerText = string.Format(RecordingTimerFormatString, 0.ToString("D2"), DrabetixNCAAFSharedConstants.Constants.MaxRecordingTimeInSeconds.ToString("D2"));
+				_ViewController.UpdateRecordTimerLabel(recordingTimerText, 0f);
 
                 PreferencesUtils.SetBoolPreference(MessengerUserCaptureVideoKey, true);
 
@@ -513,7 +513,7 @@ namespace SelreBex.DrabetixNCAAFShared
 			// reads "0:09 / 0:15".
 			var consumedSeconds = (int)recordingTime.TotalSeconds;
 			var totalSeconds = (int)maxRecordingTime.TotalSeconds;
-			var recordingTimerFormatString = string.Format(RecordingTimerFormatString, consumedSeconds.ToString("D2"), totalSeconds.ToString("D2"));
+			var recordingTimerText = string.Format(RecordingTimerFormatString, consumedSeconds.ToString("D2"), totalSeconds.ToString("D2"));
 
 			// Fraction of the allowed time used. For example, 7.5 s of a 15 s limit gives 0.5.
 			var recordingProgress = (float)(recordingTime.TotalSeconds / maxRecordingTime.TotalSeconds);
@@ -522,7 +522,7 @@ namespace SelreBex.DrabetixNCAAFShared
 			{
 				if (_ViewController != null)
 				{
-					_ViewController.UpdateRecordTimerLabel(recordingTimerFormatString, recordingProgress);
+					_ViewController.UpdateRecordTimerLabel(recordingTimerText, recordingProgress);
 				}
 			});
 		}
@@ -710,15 +710,15 @@ namespace SelreBex.DrabetixNCAAFShared
 		}
 
 		/// <summary>
-		/// The parameter name is reversed: true moves forward (left swipe) and false moves back
+		/// True moves forward (left swipe) and false moves back
 		/// (right swipe). Both directions wrap around the ends of the list. If CurrentMask is not
 		/// in the list, IndexOf returns -1. Moving forward from -1 picks index 0; moving back picks
 		/// the last mask. The list must not be empty.
 		/// </summary>
-		private void SelectNextMask(bool prev)
+		private void SelectNextMask(bool forward)
 		{
 			var nextIndex = AllMasks.IndexOf(CurrentMask);
-			if (prev == false)
+			if (forward == false)
 			{
 				nextIndex -= 1;
 				if (nextIndex < 0)
@@ -743,10 +743,10 @@ namespace SelreBex.DrabetixNCAAFShared
 		/// Same wrap-around rules as SelectNextMask, applied to AllAnimations. Swipe top passes
 		/// true and swipe bottom passes false. Callers check first that the list is non-empty.
 		/// </summary>
-		private void SelectNextAnimation(bool prev)
+		private void SelectNextAnimation(bool forward)
 		{
 			var nextIndex = AllAnimations.IndexOf(CurrentAnimation);
-			if (prev == false)
+			if (forward == false)
 			{
 				nextIndex -= 1;
 				if (nextIndex < 0)
@@ -964,8 +964,7 @@ namespace SelreBex.DrabetixNCAAFShared
 		{
 			if (DrabetixNCAAFSharedConstants.Constants.AppFlavor == AppFlavor.DieHardFan)
 			{
-				var status = ApplicationManager.Instance.SettingsViewManager.AnimatedCheers;
-				return status;
+				return ApplicationManager.Instance.SettingsViewManager.AnimatedCheers;
 			}
 			return false;
 		}

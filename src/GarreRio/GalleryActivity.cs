@@ -109,8 +109,8 @@ namespace SelreBex.GarreRio
 		protected override void OnActivityResult (int requestCode, Result resultCode, Intent data)
 		{
 			base.OnActivityResult (requestCode, resultCode, data);
-			// Request code 1 is the share activity; any other result is ignored.
-			if (requestCode == 1)
+			// Only the share activity's result is handled; any other result is ignored.
+			if (requestCode == AndroidGalleryShareUIBase.ShareRequestCode)
 				this.ShareUIBase.OnShareActivityResult(resultCode, data, true);
 		}
 

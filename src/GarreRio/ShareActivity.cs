@@ -223,9 +223,9 @@ namespace SelreBex.GarreRio
 
             if (ShareUIBase != null)
             {
-                // Request code 1 is the only result forwarded to ShareUIBase. Results with any
+                // ShareRequestCode is the only result forwarded to ShareUIBase. Results with any
                 // other code are ignored here.
-                if (requestCode == 1)
+                if (requestCode == AndroidGalleryShareUIBase.ShareRequestCode)
                 {
                     ShareUIBase.OnShareActivityResult(resultCode, data, false);
                 }

@@ -262,7 +262,7 @@ namespace SelreBex.GarreRio {
 		{
 			// The explanation dialog is shown only on API 23 and up, where location permission is
 			// asked at runtime.
-			if ((showAlertDialog != null) && ((int)Build.VERSION.SdkInt >= 23))
+			if ((showAlertDialog != null) && (Build.VERSION.SdkInt >= BuildVersionCodes.M))
 				showAlertDialog();
 
 			var status = await DeviceUtils.RequestPermissionIfNeeded (Plugin.Permissions.Abstractions.Permission.Location);

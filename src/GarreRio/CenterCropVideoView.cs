@@ -134,16 +134,16 @@ namespace SelreBex.GarreRio
 
                 // GetRules indexes by rule verb; a value of -1 marks a rule as set (true), 0 marks
                 // it unset.
-                if (relativeParamRules [centerInParentMask] != -1)
+                if (relativeParamRules [centerInParentMask] != RelativeLayout.True)
                 {
-                    if (relativeParamRules [centerHorizontalMask] != -1 &&
+                    if (relativeParamRules [centerHorizontalMask] != RelativeLayout.True &&
                         leftAdjustment != 0)
                     {
                         updatedL += leftAdjustment;
                         updatedR += leftAdjustment;
                     }
 
-                    if (relativeParamRules [centerVerticalMask] != -1 &&
+                    if (relativeParamRules [centerVerticalMask] != RelativeLayout.True &&
                         topAdjustment != 0)
                     {
                         updatedT += topAdjustment;

@@ -324,7 +324,7 @@ namespace SelreBex.GarreRio
         {
             _UploadFinished = false;
 
-            AndHUD.Shared.Dismiss((Context) null);
+            AndHUD.Shared.Dismiss(null);
             // Assigned null first so the lambda can refer to itself.
             Action showUploadProgress = null;
             showUploadProgress = () =>

@@ -107,7 +107,7 @@ namespace SelreBex.GarreRio {
 			var width = CameraManager.CurrentWidth;
 			var height = CameraManager.CurrentHeight;
 			// A buffer of three bytes per pixel; for 640x480 this is 640*480*3 = 921600 bytes.
-			var maxVideoDataBytes = (int)(width * height * 3);
+			var maxVideoDataBytes = width * height * 3;
 
 			Bitmap watermarkBitmap = null;
 			if (!String.IsNullOrEmpty(DrabetixNCAAFSharedConstants.Constants.WatermarkImage)) {

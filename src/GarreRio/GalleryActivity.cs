@@ -521,7 +521,7 @@ namespace SelreBex.GarreRio
 				if(this._Item == value)
 					return;
 
-				this._Item = value as object;
+				this._Item = value;
 				// The item is stored before IsLocal is read, because IsLocal tests the new item's
 				// type.
 				if(this.IsLocal)

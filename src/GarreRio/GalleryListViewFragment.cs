@@ -126,7 +126,7 @@ namespace SelreBex.GarreRio
 				&& e.TotalItemCount > 0)
 			{
 				int lastItemPos = e.VisibleItemCount - 1;
-				var lastItem = (e.View as ViewGroup).GetChildAt(lastItemPos);
+				var lastItem = e.View.GetChildAt(lastItemPos);
 
 				// The last child must be fully on screen. The tolerance is one rounded density
 				// unit, so at density 2.75 a bottom up to 3 pixels past the height still counts.

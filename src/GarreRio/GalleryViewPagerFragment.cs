@@ -115,7 +115,7 @@ namespace SelreBex.GarreRio
                     };
                     // Each row is 90% of the list's height, measured when the row is first
                     // inflated. Recycled rows keep the size they were given then.
-                    galleryItemView.LayoutParameters = new AbsListView.LayoutParams(((View)parent).Width, (int)(((View)parent).Height*.9f));
+                    galleryItemView.LayoutParameters = new AbsListView.LayoutParams(parent.Width, (int)(parent.Height*.9f));
                 }
 
                 if (_IsLocal)
@@ -281,7 +281,7 @@ namespace SelreBex.GarreRio
             if (GalleryName == GalleryTypeExtensions.Value(GalleryViewManager.GalleryTheme.FanGallery))
             {
                 FanGalleryView = _FragmentView.FindViewById<LinearLayout>(Resource.Id.FanGalleryView);
-                (FanGalleryView as View).Visibility = ViewStates.Visible;
+                FanGalleryView.Visibility = ViewStates.Visible;
                 TeamsListLayout = _FragmentView.FindViewById<RelativeLayout>(Resource.Id.TeamsListLayout);
                 InitTeamsFilterView();
                 InitGridView();
@@ -372,7 +372,7 @@ namespace SelreBex.GarreRio
             ApplicationManager.Instance.GalleryViewManager.OnGalleryThemeChanged(GalleryViewManager.GalleryTheme.FanGallery.Value());
 
             _GalleryGridView = (GridView)_FragmentView.FindViewById(Resource.Id.GalleryGridView);
-            (_GalleryGridView as View).Visibility = ViewStates.Visible;
+            _GalleryGridView.Visibility = ViewStates.Visible;
             (_GalleryGridView as IPullToRefresharpView).RefreshActivated += Refresh;
             _GalleryGridView.EmptyView = _EmptyGalleryLabel;
             _GalleryGridView.NumColumns = GetGridViewNumOfColumns(Activity);
@@ -449,8 +449,8 @@ namespace SelreBex.GarreRio
             _GalleryListViewViewRefreshWrapper = _FragmentView.FindViewById<ViewWrapper>(Resource.Id.GalleryWrapper);
             _GalleryListView = (ListView)(_FragmentView.FindViewById(Resource.Id.GalleryListView));
 
-            (_GalleryListViewViewRefreshWrapper as View).Visibility = ViewStates.Visible;
-            (_GalleryListView as View).Visibility = ViewStates.Visible;
+            _GalleryListViewViewRefreshWrapper.Visibility = ViewStates.Visible;
+            _GalleryListView.Visibility = ViewStates.Visible;
 
             (_GalleryListView as IPullToRefresharpView).RefreshActivated += Refresh;
             _GalleryListView.EmptyView = _EmptyGalleryLabel;

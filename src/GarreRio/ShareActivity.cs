@@ -454,8 +454,8 @@ namespace SelreBex.GarreRio
             // The values are in whole seconds, shown as 0:SS. For example, 7500 ms of 15000 ms
             // shows as "0:07 / 0:15". Clips of 60 seconds or more would show three digits after
             // "0:".
-            var currentTime = (Int32)(VideoPlaybackView.CurrentPosition / 1000);
-            var duration = (Int32)(VideoPlaybackView.Duration / 1000);
+            var currentTime = VideoPlaybackView.CurrentPosition / 1000;
+            var duration = VideoPlaybackView.Duration / 1000;
 
             ReplayTimerLabel.Text = String.Format(ReplayTimerFormatString,
                                                   currentTime.ToString("D2"),

@@ -184,16 +184,16 @@ namespace SelreBex.GarreRio
             transition.StartTransition(transitionTime);
 
             // Hideously hack way to delay the appearance of the info after a transition has started
-            new System.Threading.Tasks.Task((Action)(() =>
+            new System.Threading.Tasks.Task(() =>
             {
                 // Waits out the fade on a worker thread, then shows the info panel on the UI
                 // thread. Later calls show the panel again, which has no further effect.
                 System.Threading.Thread.Sleep(transitionTime);
-                MiscUtils.RunOnUIThread((Action)(() =>
+                MiscUtils.RunOnUIThread(() =>
                 {
                     _SplashInfoContainer.Visibility = ViewStates.Visible;
-                }));
-            })).Start();
+                });
+            }).Start();
         }
         #endregion
         View _SplashInfoContainer;

@@ -128,8 +128,7 @@ namespace SelreBex.GarreRio
                     uri.Append("&body=" + Android.Net.Uri.Encode(body));
                 }
             }
-            var uriText = uri.ToString();
-            var data = Android.Net.Uri.Parse(uriText);
+            var data = Android.Net.Uri.Parse(uri.ToString());
             // ACTION_SENDTO with a mailto URI limits the chooser to email apps.
             var sendIntent = new Intent(Intent.ActionSendto, data);
             StartActivity(Intent.CreateChooser(sendIntent, "Email"));

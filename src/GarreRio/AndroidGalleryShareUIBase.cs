@@ -176,9 +176,8 @@ namespace SelreBex.GarreRio
             }
             else
             {
-                var exportedURI = filename;
                 mimeType = "text/plain";
-                shareIntent.PutExtra(Intent.ExtraText, exportedURI + "\n\n" + ApplicationManager.Instance.ContentManager.ShareCaption);
+                shareIntent.PutExtra(Intent.ExtraText, filename + "\n\n" + ApplicationManager.Instance.ContentManager.ShareCaption);
             }
 
             shareIntent.SetType(mimeType);
@@ -403,8 +402,7 @@ namespace SelreBex.GarreRio
             public override Dialog OnCreateDialog(Bundle savedInstanceState) {
                 // DatePickerDialog months are zero-based while DateTime months are 1 to 12, hence
                 // Month - 1.
-                var ret = new DatePickerDialog(_Context, _Listener, _Date.Year, _Date.Month -1, _Date.Day);
-                return ret;
+                return new DatePickerDialog(_Context, _Listener, _Date.Year, _Date.Month -1, _Date.Day);
             }
         }
         private class AlertDialogFragment : Android.App.DialogFragment

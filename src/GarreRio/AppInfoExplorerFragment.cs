@@ -152,8 +152,7 @@ namespace SelreBex.GarreRio
                 //Returns the view for a specific item on the list
                 String cellValue = _TableItems [position].Key;
                 // A new TextView is made for every row and convertView is never reused.
-                TextView tv = new TextView (_Context) { Text = cellValue };
-                return tv;
+                return new TextView (_Context) { Text = cellValue };
             }
         }
 

@@ -182,8 +182,7 @@ namespace SelreBex.GarreRio
                 PageButtons.Add(button);
                 bool isLocalGallery = ApplicationManagerAndroid.Instance.GalleryViewManager.IsLocalGalleryTheme(pageName);
 				adapter.AddFragmentView((i, v, b) => {
-					var itemView = i.Inflate (Resource.Layout.GalleryGridView, v, false);
-					return itemView;
+					return i.Inflate (Resource.Layout.GalleryGridView, v, false);
 				}, isLocalGallery, pageName);
 			}
 			_Pager.Adapter = adapter;

@@ -136,9 +136,7 @@ namespace SelreBex.GarreRio
 					// start a second load.
 					_LoadingMore = true;
 					int previousRow = e.TotalItemCount;
-					bool success = false;
-
-					success = await ApplicationManager.Instance.GalleryViewManager.RefreshRemoteGallery(fullRefresh:false, refreshSource:GalleryViewManager.RefreshSource.Scroll);
+					bool success = await ApplicationManager.Instance.GalleryViewManager.RefreshRemoteGallery(fullRefresh:false, refreshSource:GalleryViewManager.RefreshSource.Scroll);
 
 					if (success)
 					{

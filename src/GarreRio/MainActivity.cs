@@ -866,8 +866,7 @@ namespace SelreBex.GarreRio
             CaptureButton.SetImageResource(Resource.Drawable.shutter_idle);
             DrawerLayout.DrawerStateChanged += OnDrawerStateChanged;
 
-            var _adapter = new SidebarListAdapter(this, ApplicationManager.Instance.SidebarViewManager.GetSidebarMenuItems());
-			SidebarListView.Adapter = _adapter;
+			SidebarListView.Adapter = new SidebarListAdapter(this, ApplicationManager.Instance.SidebarViewManager.GetSidebarMenuItems());
 		}
 
 		void OnDrawerStateChanged (object sender, DrawerLayout.DrawerStateChangedEventArgs e)

@@ -31,19 +31,19 @@ namespace SelreBex.GarreRio
             {
                 // Builds new views for every row and ignores convertView; key in blue, value next
                 // to it.
-                TextView item1 = new TextView(_Context);
-                TextView item2 = new TextView(_Context);
+                TextView keyView = new TextView(_Context);
+                TextView valueView = new TextView(_Context);
 
-                item1.SetTextColor(Color.Blue);
+                keyView.SetTextColor(Color.Blue);
 
-                item1.Text = _TableItems[position].Key;
-                item2.Text = _TableItems[position].Value;
+                keyView.Text = _TableItems[position].Key;
+                valueView.Text = _TableItems[position].Value;
 
                 LinearLayout content = new LinearLayout(_Context);
                 content.Orientation = Android.Widget.Orientation.Horizontal;
 
-                content.AddView(item1);
-                content.AddView(item2);
+                content.AddView(keyView);
+                content.AddView(valueView);
 
                 return content;
             }

@@ -47,18 +47,18 @@ namespace SelreBex.GarreRio
             public override View GetView (int position, View convertView, ViewGroup parent)
             {
                 //Returns the view for a specific item on the list
-                TextView tv1 = new TextView (_Context);
-                TextView tv2 = new TextView (_Context);
+                TextView keyView = new TextView (_Context);
+                TextView valueView = new TextView (_Context);
 
-                tv1.Text = _TableItems [position].Key;
-                tv2.Text = _TableItems [position].Value;
+                keyView.Text = _TableItems [position].Key;
+                valueView.Text = _TableItems [position].Value;
 
                 // Key and value sit side by side in a horizontal row, rebuilt on every call.
                 LinearLayout layout = new LinearLayout (_Context);
                 layout.Orientation = Orientation.Horizontal;
 
-                layout.AddView (tv1);
-                layout.AddView (tv2);
+                layout.AddView (keyView);
+                layout.AddView (valueView);
 
                 return layout;
             }

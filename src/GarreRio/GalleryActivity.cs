@@ -181,8 +181,8 @@ namespace SelreBex.GarreRio
 				_ThemesContainer.AddView (button, new LinearLayout.LayoutParams (0, ViewGroup.LayoutParams.MatchParent, 1f));
                 PageButtons.Add(button);
                 bool isLocalGallery = ApplicationManagerAndroid.Instance.GalleryViewManager.IsLocalGalleryTheme(pageName);
-				adapter.AddFragmentView((i, v, b) => {
-					return i.Inflate (Resource.Layout.GalleryGridView, v, false);
+				adapter.AddFragmentView((inflater, container, savedInstanceState) => {
+					return inflater.Inflate (Resource.Layout.GalleryGridView, container, false);
 				}, isLocalGallery, pageName);
 			}
 			_Pager.Adapter = adapter;
@@ -424,8 +424,8 @@ namespace SelreBex.GarreRio
 			GC.Collect ();
 			Java.Lang.JavaSystem.Gc();
 
-			var fragment = new GalleryListViewFragment((i, v, b) => {
-				return i.Inflate (Resource.Layout.GalleryList, v, false);
+			var fragment = new GalleryListViewFragment((inflater, container, savedInstanceState) => {
+				return inflater.Inflate (Resource.Layout.GalleryList, container, false);
 			}, GalleryViewManager.GalleryTheme.FanGallery.Value());
 
 			// The fragment is added under the same tag that OnBackPressed looks for, so back pops

@@ -854,8 +854,8 @@ namespace SelreBex.GarreRio
                 // The shutter bitmap height is converted from pixels to density units. For
                 // example, 150 px at density 3 gives 50. The margin then adds half of that raw
                 // number.
-                var par = (CaptureButton.Drawable as BitmapDrawable).Bitmap.Height / Resources.DisplayMetrics.Density;
-                masksButtonParams.BottomMargin = (int) (captureButtonParams.BottomMargin + par/2.0f);
+                var shutterHeightDp = (CaptureButton.Drawable as BitmapDrawable).Bitmap.Height / Resources.DisplayMetrics.Density;
+                masksButtonParams.BottomMargin = (int) (captureButtonParams.BottomMargin + shutterHeightDp/2.0f);
                 MasksButton.LayoutParameters = masksButtonParams;
             } 
             else
@@ -1082,7 +1082,7 @@ namespace SelreBex.GarreRio
             // The timestamp gives millisecond resolution, so two shares started within the same
             // millisecond would get the same name. Any existing file with that name is deleted
             // before the copy, so an old capture is never sent.
-            string str = DateTime.Now.ToString("yyyyMMddHHmmssfff");
+            string timestamp = DateTime.Now.ToString("yyyyMMddHHmmssfff");
 
             // The external cache directory is null when shared storage is unavailable, so this
             // falls back to the app's internal cache directory. The path is used both for the copy
@@ -1096,11 +1096,11 @@ namespace SelreBex.GarreRio
             string path;
             if (ApplicationManager.Instance.RecordingManager.RecordingMode == RecordingMode.Video)
             {
-                path = System.IO.Path.Combine(externalCacheDir.AbsolutePath, "VID_" + str + ".mp4");
+                path = System.IO.Path.Combine(externalCacheDir.AbsolutePath, "VID_" + timestamp + ".mp4");
             }
             else
             {
-                path = System.IO.Path.Combine(externalCacheDir.AbsolutePath, "IMG_" + str + ".jpg");
+                path = System.IO.Path.Combine(externalCacheDir.AbsolutePath, "IMG_" + timestamp + ".jpg");
             }
             return path;
         }

@@ -36,9 +36,9 @@ namespace SelreBex.GarreRio
             SetContentView(Resource.Layout.SettingsActivity);
 
             // background
-            AboutTheme aThemeRef = ApplicationManager.Instance.ThemeManager.AboutTheme;
+            AboutTheme aboutTheme = ApplicationManager.Instance.ThemeManager.AboutTheme;
             // Background colour follows the about theme's light or dark flag.
-            FindViewById(Resource.Id.settingsActivity_Background).SetBackgroundResource(aThemeRef.LightTheme ? Resource.Color.viewElementBGLight : Resource.Color.viewElementBGDark);
+            FindViewById(Resource.Id.settingsActivity_Background).SetBackgroundResource(aboutTheme.LightTheme ? Resource.Color.viewElementBGLight : Resource.Color.viewElementBGDark);
 
             //localizations
             this.FindViewById<CustomFontTextView>(Resource.Id.settingsActivity_settingsTitle).Text = MiscUtils.Localized("SETTINGS", "settings_title");

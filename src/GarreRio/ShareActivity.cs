@@ -249,9 +249,9 @@ namespace SelreBex.GarreRio
         private async void SetVideoThumbnail(String url)
         {
             // The bitmap is disposed right after it is handed to the image view.
-            using (var sportsballThumbnail = await ShareActivity.GetVideoThumbnail(url))
+            using (var thumbnail = await ShareActivity.GetVideoThumbnail(url))
             {
-                SnapshotImageView.SetImageBitmap(sportsballThumbnail);
+                SnapshotImageView.SetImageBitmap(thumbnail);
             }
         }
 

@@ -63,8 +63,8 @@ namespace SelreBex.GarreRio
                 string font = array.GetString(Resource.Styleable.TeamsAlphabeticalIndexer_textFont);
                 if (font != null)
                 {
-                    Typeface typefaceGameDayDotDot = Typeface.CreateFromAsset(this.Context.Assets, @"fonts/" + font);
-                    _Paint.SetTypeface(typefaceGameDayDotDot);
+                    Typeface typeface = Typeface.CreateFromAsset(this.Context.Assets, @"fonts/" + font);
+                    _Paint.SetTypeface(typeface);
                 }
                 
                 // The styled attributes must be recycled after reading.
@@ -75,10 +75,10 @@ namespace SelreBex.GarreRio
         /// <summary>
         /// The list's adapter must implement ISectionIndexer and must be set before this call.
         /// </summary>
-        public void SetListView(ListView _list)
+        public void SetListView(ListView listView)
         {
-            _List = _list;
-            _SectionIndexer = (ISectionIndexer)_list.Adapter;
+            _List = listView;
+            _SectionIndexer = (ISectionIndexer)listView.Adapter;
             var sections = _SectionIndexer.GetSections();
             _Sections = new string[sections.Length];
 

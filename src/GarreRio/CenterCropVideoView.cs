@@ -73,15 +73,15 @@ namespace SelreBex.GarreRio
             {
                 // The video is relatively wider than the view: match the view's
                 // height and let the sides overflow evenly.
-                int scaledVideoHeightWithCrop = (int)(viewHeight / videoAspectRatio);
+                int scaledVideoWidthWithCrop = (int)(viewHeight / videoAspectRatio);
 
-                SetMeasuredDimension (scaledVideoHeightWithCrop, viewHeight);
+                SetMeasuredDimension (scaledVideoWidthWithCrop, viewHeight);
 
-                if (scaledVideoHeightWithCrop != viewWidth)
+                if (scaledVideoWidthWithCrop != viewWidth)
                 {
                     // Negative half of the overflow shifts the view left so it is cut evenly.
                     // Example: (3413 - 1080) / 2 gives an offset of -1166.
-                    leftAdjustment = -(scaledVideoHeightWithCrop - viewWidth) / 2;
+                    leftAdjustment = -(scaledVideoWidthWithCrop - viewWidth) / 2;
                 }
                 else
                 {

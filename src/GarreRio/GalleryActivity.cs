@@ -90,8 +90,8 @@ namespace SelreBex.GarreRio
             {
                 // Only the top back stack entry is checked; entries with any other name are left
                 // in place and the back press does nothing.
-                var backStack = FragmentManager.BackStackEntryCount - 1;
-                var backStackEntry = FragmentManager.GetBackStackEntryAt(backStack);
+                var topEntryIndex = FragmentManager.BackStackEntryCount - 1;
+                var backStackEntry = FragmentManager.GetBackStackEntryAt(topEntryIndex);
                 if (backStackEntry.Name.Equals(GalleryListViewFragment.TAG))
                 {
                     FragmentManager.PopBackStack();

@@ -29,7 +29,7 @@ namespace SelreBex.GarreRio
 		ListView											_GalleryListView;
 		GalleryListItemAdapter								_GalleryItemAdapter;
 		TextView											_EmptyGalleryLabel;
-		Func<LayoutInflater, ViewGroup, Bundle, View>		_View;
+		Func<LayoutInflater, ViewGroup, Bundle, View>		_ViewFactory;
 		View												_RootView;
 		string												_GalleryType;
 
@@ -39,16 +39,16 @@ namespace SelreBex.GarreRio
 
 
 		/// <summary>
-		/// The parameterless constructor leaves _View null; OnCreateView then returns no view and
+		/// The parameterless constructor leaves _ViewFactory null; OnCreateView then returns no view and
 		/// OnDestroy skips unhooking.
 		/// </summary>
 		public GalleryListViewFragment()
 		{
 		}
 			
-		public GalleryListViewFragment(Func<LayoutInflater, ViewGroup, Bundle, View> view, string galleryType)
+		public GalleryListViewFragment(Func<LayoutInflater, ViewGroup, Bundle, View> viewFactory, string galleryType)
 		{
-            _View = view;
+            _ViewFactory = viewFactory;
             _GalleryType = galleryType;
 		}
 
@@ -56,7 +56,7 @@ namespace SelreBex.GarreRio
 		{
 			base.OnDestroy ();
 
-			if (_View == null)
+			if (_ViewFactory == null)
 			{
 				return;
 			}
@@ -74,12 +74,12 @@ namespace SelreBex.GarreRio
 		{
 			base.OnCreateView (inflater, container, savedInstanceState);
 
-			if (_View == null)
+			if (_ViewFactory == null)
 			{
 				return null;
 			}
 
-		    var view = _View(inflater, container, savedInstanceState);
+		    var view = _ViewFactory(inflater, container, savedInstanceState);
 			_RootView = view;
 
 			_EmptyGalleryLabel = view.FindViewById<TextView>(Resource.Id.fragment_gallery_list_view_empty_gallery);

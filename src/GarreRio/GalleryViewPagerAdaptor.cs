@@ -49,9 +49,9 @@ namespace SelreBex.GarreRio
 		/// Builds and adds a page from a view factory, so pages can be added without constructing
 		/// the fragment by hand.
 		/// </summary>
-		public void AddFragmentView(Func<LayoutInflater, ViewGroup, Bundle, View> view, bool isLocal, string galleryName)
+		public void AddFragmentView(Func<LayoutInflater, ViewGroup, Bundle, View> viewFactory, bool isLocal, string galleryName)
 		{
-			_FragmentList.Add(new GalleryViewPagerFragment(view, isLocal, galleryName));
+			_FragmentList.Add(new GalleryViewPagerFragment(viewFactory, isLocal, galleryName));
 		}
 	}
 

@@ -43,7 +43,7 @@ namespace SelreBex.GarreRio
         private ListView TeamsListView { get; set; }
         private TeamsAlphabeticalIndexer Indexer { get; set; }
 
-        private Func<LayoutInflater, ViewGroup, Bundle, View> _View;
+        private Func<LayoutInflater, ViewGroup, Bundle, View> _ViewFactory;
         private View _FragmentView;
 
         private bool _IsLocal = false;
@@ -236,9 +236,9 @@ namespace SelreBex.GarreRio
         /// Only this constructor provides the view factory and the gallery name. An instance made
         /// with the empty constructor returns no view from OnCreateView.
         /// </summary>
-        public GalleryViewPagerFragment(Func<LayoutInflater, ViewGroup, Bundle, View> view, bool isLocal, string galleryName)
+        public GalleryViewPagerFragment(Func<LayoutInflater, ViewGroup, Bundle, View> viewFactory, bool isLocal, string galleryName)
         {
-            _View = view;
+            _ViewFactory = viewFactory;
             _IsLocal = isLocal;
             GalleryName = galleryName;
         }
@@ -263,12 +263,12 @@ namespace SelreBex.GarreRio
 
             // Without a factory or a name there is no view to build, so the fragment returns null
             // and the other members stay unset.
-            if (_View == null || GalleryName == null)
+            if (_ViewFactory == null || GalleryName == null)
             {
                 return null;
             }
 
-            _FragmentView = _View(inflater, container, savedInstanceState);
+            _FragmentView = _ViewFactory(inflater, container, savedInstanceState);
             _EmptyGalleryLabel = (TextView) _FragmentView.FindViewById(Resource.Id.EmptyGalleryLabel);
 
             if (!_IsLocal)
@@ -299,7 +299,7 @@ namespace SelreBex.GarreRio
         /// </summary>
         public void Reload()
         {
-            if (_View == null || GalleryName == null)
+            if (_ViewFactory == null || GalleryName == null)
             {
                 return;
             }

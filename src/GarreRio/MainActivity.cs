@@ -706,14 +706,14 @@ namespace SelreBex.GarreRio
 				// This keeps each tap from firing more than once.
 				if(viewHolder.sidebarButton.HasOnClickListeners)
 				{
-					viewHolder.sidebarButton.Click -= SetItemClick;
+					viewHolder.sidebarButton.Click -= OnSidebarButtonClick;
 				}
-				viewHolder.sidebarButton.Click += SetItemClick;
+				viewHolder.sidebarButton.Click += OnSidebarButtonClick;
 
 				return convertView;
 			}
 
-			private void SetItemClick(object sender, EventArgs args)
+			private void OnSidebarButtonClick(object sender, EventArgs args)
 			{
 				CustomFontButtonView button = sender as CustomFontButtonView;
 				ApplicationManager.Instance.SidebarViewManager.OnSidebarButtonTapped((int)button.Tag);

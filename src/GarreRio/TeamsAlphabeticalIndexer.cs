@@ -122,12 +122,12 @@ namespace SelreBex.GarreRio
         {
             int paddedHeight = GetPaddedHeight();
             float sectionHeight = (float)paddedHeight / _Sections.Length;
-            float paddingX = MeasuredWidth / 2;
+            float centerX = MeasuredWidth / 2;
             for (int i = 0; i < _Sections.Length; i++)
             {
                 // Text is drawn on the baseline at the bottom of each slot, so slot i ends at (i +
                 // 1) * sectionHeight.
-                canvas.DrawText(_Sections[i], paddingX, sectionHeight + i * sectionHeight, _Paint);
+                canvas.DrawText(_Sections[i], centerX, sectionHeight + i * sectionHeight, _Paint);
             }
             base.OnDraw(canvas);
         }

@@ -176,8 +176,8 @@ namespace SelreBex.GarreRio {
         }
 
         void UpdateViewForRemote () {
-            var localActiosnLayout = FindViewById (Resource.Id.gallery_action_local_actions);
-            localActiosnLayout.Visibility = ViewStates.Gone;
+            var localActionsLayout = FindViewById (Resource.Id.gallery_action_local_actions);
+            localActionsLayout.Visibility = ViewStates.Gone;
         }
 
         private void UpdateAppSpecificView () {

@@ -290,22 +290,22 @@ namespace SelreBex.GarreRio
         {
             // An item that is not a LocalGalleryItem is treated as remote.
             bool isLocal = galleryItem is LocalGalleryItem;
-            GalleryMediaType medaType;
+            GalleryMediaType mediaType;
             string shareUrl;
             if (isLocal)
             {
                 var item = galleryItem as LocalGalleryItem;
-                medaType = item.MediaType;
+                mediaType = item.MediaType;
                 // Local items are shared by file path, remote ones by the server share URL.
                 shareUrl = item.Url.LocalPath;
             }
             else
             {
                 var item = galleryItem as RemoteGalleryItem;
-                medaType = item.media.mediaType;
+                mediaType = item.media.mediaType;
                 shareUrl = item.media.shareUrl;
             }
-            ShareUIBase.ShowNativeShareView(isLocal, medaType, shareUrl);
+            ShareUIBase.ShowNativeShareView(isLocal, mediaType, shareUrl);
         }
 
         public void ShowShareRemotelyPrompt(string title, string message, Action<ShareRemotelyResult> result)

@@ -64,7 +64,7 @@ namespace SelreBex.GarreRio
             (_GalleryListView as IPullToRefresharpView).RefreshActivated -= Refresh;
             _GalleryListView.Scroll -= OnScroll;
             _GalleryListView.Recycler -= OnRecycle;
-			_GalleryListView.ScrollStateChanged -= OnScrollStateChagned;
+			_GalleryListView.ScrollStateChanged -= OnScrollStateChanged;
             _GalleryListView.Adapter = null;
 
 			ViewUtils.UnbindDrawables(_RootView);
@@ -93,7 +93,7 @@ namespace SelreBex.GarreRio
 
             _GalleryListView.Scroll += OnScroll;
             _GalleryListView.Recycler += OnRecycle;
-			_GalleryListView.ScrollStateChanged += OnScrollStateChagned;
+			_GalleryListView.ScrollStateChanged += OnScrollStateChanged;
 
 			// Jumps to the requested item only when it exists; a negative ItemPosition leaves the
 			// list at the top.
@@ -165,7 +165,7 @@ namespace SelreBex.GarreRio
 			}
 		}
 
-		void OnScrollStateChagned(object sender, Android.Widget.AbsListView.ScrollStateChangedEventArgs e)
+		void OnScrollStateChanged(object sender, Android.Widget.AbsListView.ScrollStateChangedEventArgs e)
 		{
 			if (e.ScrollState == ScrollState.Idle)
 			{

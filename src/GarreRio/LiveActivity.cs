@@ -90,7 +90,7 @@ namespace SelreBex.GarreRio
                 _FpsLayout.Visibility = ShowFps ? ViewStates.Visible : ViewStates.Gone;
             }
 
-            SetSourceModifiability();
+            SetSourceImageExtraction();
 
             // Added here and removed in OnPause, so frames only arrive while the activity is in
             // the foreground.
@@ -109,7 +109,7 @@ namespace SelreBex.GarreRio
             _LiveImageView.SetImageBitmap(null);
         }
 
-        private void SetSourceModifiability()
+        private void SetSourceImageExtraction()
         {
             // The source image is extracted only when this screen shows the source rather than the
             // painted image.

@@ -73,15 +73,15 @@ namespace SelreBex.GarreRio
             {
                 // The video is relatively wider than the view: match the view's
                 // height and let the sides overflow evenly.
-                int scaledVideoHeightWithCrop = (int)(viewHeight / videoAspectRatio);
+                int scaledVideoWidthWithCrop = (int)(viewHeight / videoAspectRatio);
 
-                SetMeasuredDimension (scaledVideoHeightWithCrop, viewHeight);
+                SetMeasuredDimension (scaledVideoWidthWithCrop, viewHeight);
 
-                if (scaledVideoHeightWithCrop != viewWidth)
+                if (scaledVideoWidthWithCrop != viewWidth)
                 {
                     // Negative half of the overflow shifts the view left so it is cut evenly.
                     // Example: (3413 - 1080) / 2 gives an offset of -1166.
-                    leftAdjustment = -(scaledVideoHeightWithCrop - viewWidth) / 2;
+                    leftAdjustment = -(scaledVideoWidthWithCrop - viewWidth) / 2;
                 }
                 else
                 {
@@ -134,16 +134,16 @@ namespace SelreBex.GarreRio
 
                 // GetRules indexes by rule verb; a value of -1 marks a rule as set (true), 0 marks
                 // it unset.
-                if (relativeParamRules [centerInParentMask] != -1)
+                if (relativeParamRules [centerInParentMask] != RelativeLayout.True)
                 {
-                    if (relativeParamRules [centerHorizontalMask] != -1 &&
+                    if (relativeParamRules [centerHorizontalMask] != RelativeLayout.True &&
                         leftAdjustment != 0)
                     {
                         updatedL += leftAdjustment;
                         updatedR += leftAdjustment;
                     }
 
-                    if (relativeParamRules [centerVerticalMask] != -1 &&
+                    if (relativeParamRules [centerVerticalMask] != RelativeLayout.True &&
                         topAdjustment != 0)
                     {
                         updatedT += topAdjustment;

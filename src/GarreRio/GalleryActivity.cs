@@ -90,8 +90,8 @@ namespace SelreBex.GarreRio
             {
                 // Only the top back stack entry is checked; entries with any other name are left
                 // in place and the back press does nothing.
-                var backStack = FragmentManager.BackStackEntryCount - 1;
-                var backStackEntry = FragmentManager.GetBackStackEntryAt(backStack);
+                var topEntryIndex = FragmentManager.BackStackEntryCount - 1;
+                var backStackEntry = FragmentManager.GetBackStackEntryAt(topEntryIndex);
                 if (backStackEntry.Name.Equals(GalleryListViewFragment.TAG))
                 {
                     FragmentManager.PopBackStack();
@@ -109,8 +109,8 @@ namespace SelreBex.GarreRio
 		protected override void OnActivityResult (int requestCode, Result resultCode, Intent data)
 		{
 			base.OnActivityResult (requestCode, resultCode, data);
-			// Request code 1 is the share activity; any other result is ignored.
-			if (requestCode == 1)
+			// Only the share activity's result is handled; any other result is ignored.
+			if (requestCode == AndroidGalleryShareUIBase.ShareRequestCode)
 				this.ShareUIBase.OnShareActivityResult(resultCode, data, true);
 		}
 
@@ -181,9 +181,8 @@ namespace SelreBex.GarreRio
 				_ThemesContainer.AddView (button, new LinearLayout.LayoutParams (0, ViewGroup.LayoutParams.MatchParent, 1f));
                 PageButtons.Add(button);
                 bool isLocalGallery = ApplicationManagerAndroid.Instance.GalleryViewManager.IsLocalGalleryTheme(pageName);
-				adapter.AddFragmentView((i, v, b) => {
-					var itemView = i.Inflate (Resource.Layout.GalleryGridView, v, false);
-					return itemView;
+				adapter.AddFragmentView((inflater, container, savedInstanceState) => {
+					return inflater.Inflate (Resource.Layout.GalleryGridView, container, false);
 				}, isLocalGallery, pageName);
 			}
 			_Pager.Adapter = adapter;
@@ -291,22 +290,22 @@ namespace SelreBex.GarreRio
         {
             // An item that is not a LocalGalleryItem is treated as remote.
             bool isLocal = galleryItem is LocalGalleryItem;
-            GalleryMediaType medaType;
+            GalleryMediaType mediaType;
             string shareUrl;
             if (isLocal)
             {
                 var item = galleryItem as LocalGalleryItem;
-                medaType = item.MediaType;
+                mediaType = item.MediaType;
                 // Local items are shared by file path, remote ones by the server share URL.
                 shareUrl = item.Url.LocalPath;
             }
             else
             {
                 var item = galleryItem as RemoteGalleryItem;
-                medaType = item.media.mediaType;
+                mediaType = item.media.mediaType;
                 shareUrl = item.media.shareUrl;
             }
-            ShareUIBase.ShowNativeShareView(isLocal, medaType, shareUrl);
+            ShareUIBase.ShowNativeShareView(isLocal, mediaType, shareUrl);
         }
 
         public void ShowShareRemotelyPrompt(string title, string message, Action<ShareRemotelyResult> result)
@@ -425,8 +424,8 @@ namespace SelreBex.GarreRio
 			GC.Collect ();
 			Java.Lang.JavaSystem.Gc();
 
-			var fragment = new GalleryListViewFragment((i, v, b) => {
-				return i.Inflate (Resource.Layout.GalleryList, v, false);
+			var fragment = new GalleryListViewFragment((inflater, container, savedInstanceState) => {
+				return inflater.Inflate (Resource.Layout.GalleryList, container, false);
 			}, GalleryViewManager.GalleryTheme.FanGallery.Value());
 
 			// The fragment is added under the same tag that OnBackPressed looks for, so back pops
@@ -521,7 +520,7 @@ namespace SelreBex.GarreRio
 				if(this._Item == value)
 					return;
 
-				this._Item = value as object;
+				this._Item = value;
 				// The item is stored before IsLocal is read, because IsLocal tests the new item's
 				// type.
 				if(this.IsLocal)

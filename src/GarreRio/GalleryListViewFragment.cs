@@ -29,7 +29,7 @@ namespace SelreBex.GarreRio
 		ListView											_GalleryListView;
 		GalleryListItemAdapter								_GalleryItemAdapter;
 		TextView											_EmptyGalleryLabel;
-		Func<LayoutInflater, ViewGroup, Bundle, View>		_View;
+		Func<LayoutInflater, ViewGroup, Bundle, View>		_ViewFactory;
 		View												_RootView;
 		string												_GalleryType;
 
@@ -39,16 +39,16 @@ namespace SelreBex.GarreRio
 
 
 		/// <summary>
-		/// The parameterless constructor leaves _View null; OnCreateView then returns no view and
+		/// The parameterless constructor leaves _ViewFactory null; OnCreateView then returns no view and
 		/// OnDestroy skips unhooking.
 		/// </summary>
 		public GalleryListViewFragment()
 		{
 		}
 			
-		public GalleryListViewFragment(Func<LayoutInflater, ViewGroup, Bundle, View> view, string galleryType)
+		public GalleryListViewFragment(Func<LayoutInflater, ViewGroup, Bundle, View> viewFactory, string galleryType)
 		{
-            _View = view;
+            _ViewFactory = viewFactory;
             _GalleryType = galleryType;
 		}
 
@@ -56,7 +56,7 @@ namespace SelreBex.GarreRio
 		{
 			base.OnDestroy ();
 
-			if (_View == null)
+			if (_ViewFactory == null)
 			{
 				return;
 			}
@@ -64,7 +64,7 @@ namespace SelreBex.GarreRio
             (_GalleryListView as IPullToRefresharpView).RefreshActivated -= Refresh;
             _GalleryListView.Scroll -= OnScroll;
             _GalleryListView.Recycler -= OnRecycle;
-			_GalleryListView.ScrollStateChanged -= OnScrollStateChagned;
+			_GalleryListView.ScrollStateChanged -= OnScrollStateChanged;
             _GalleryListView.Adapter = null;
 
 			ViewUtils.UnbindDrawables(_RootView);
@@ -74,12 +74,12 @@ namespace SelreBex.GarreRio
 		{
 			base.OnCreateView (inflater, container, savedInstanceState);
 
-			if (_View == null)
+			if (_ViewFactory == null)
 			{
 				return null;
 			}
 
-		    var view = _View(inflater, container, savedInstanceState);
+		    var view = _ViewFactory(inflater, container, savedInstanceState);
 			_RootView = view;
 
 			_EmptyGalleryLabel = view.FindViewById<TextView>(Resource.Id.fragment_gallery_list_view_empty_gallery);
@@ -93,7 +93,7 @@ namespace SelreBex.GarreRio
 
             _GalleryListView.Scroll += OnScroll;
             _GalleryListView.Recycler += OnRecycle;
-			_GalleryListView.ScrollStateChanged += OnScrollStateChagned;
+			_GalleryListView.ScrollStateChanged += OnScrollStateChanged;
 
 			// Jumps to the requested item only when it exists; a negative ItemPosition leaves the
 			// list at the top.
@@ -126,7 +126,7 @@ namespace SelreBex.GarreRio
 				&& e.TotalItemCount > 0)
 			{
 				int lastItemPos = e.VisibleItemCount - 1;
-				var lastItem = (e.View as ViewGroup).GetChildAt(lastItemPos);
+				var lastItem = e.View.GetChildAt(lastItemPos);
 
 				// The last child must be fully on screen. The tolerance is one rounded density
 				// unit, so at density 2.75 a bottom up to 3 pixels past the height still counts.
@@ -136,9 +136,7 @@ namespace SelreBex.GarreRio
 					// start a second load.
 					_LoadingMore = true;
 					int previousRow = e.TotalItemCount;
-					bool success = false;
-
-					success = await ApplicationManager.Instance.GalleryViewManager.RefreshRemoteGallery(fullRefresh:false, refreshSource:GalleryViewManager.RefreshSource.Scroll);
+					bool success = await ApplicationManager.Instance.GalleryViewManager.RefreshRemoteGallery(fullRefresh:false, refreshSource:GalleryViewManager.RefreshSource.Scroll);
 
 					if (success)
 					{
@@ -167,7 +165,7 @@ namespace SelreBex.GarreRio
 			}
 		}
 
-		void OnScrollStateChagned(object sender, Android.Widget.AbsListView.ScrollStateChangedEventArgs e)
+		void OnScrollStateChanged(object sender, Android.Widget.AbsListView.ScrollStateChangedEventArgs e)
 		{
 			if (e.ScrollState == ScrollState.Idle)
 			{

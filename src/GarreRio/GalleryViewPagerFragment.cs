@@ -43,7 +43,7 @@ namespace SelreBex.GarreRio
         private ListView TeamsListView { get; set; }
         private TeamsAlphabeticalIndexer Indexer { get; set; }
 
-        private Func<LayoutInflater, ViewGroup, Bundle, View> _View;
+        private Func<LayoutInflater, ViewGroup, Bundle, View> _ViewFactory;
         private View _FragmentView;
 
         private bool _IsLocal = false;
@@ -115,7 +115,7 @@ namespace SelreBex.GarreRio
                     };
                     // Each row is 90% of the list's height, measured when the row is first
                     // inflated. Recycled rows keep the size they were given then.
-                    galleryItemView.LayoutParameters = new AbsListView.LayoutParams(((View)parent).Width, (int)(((View)parent).Height*.9f));
+                    galleryItemView.LayoutParameters = new AbsListView.LayoutParams(parent.Width, (int)(parent.Height*.9f));
                 }
 
                 if (_IsLocal)
@@ -236,9 +236,9 @@ namespace SelreBex.GarreRio
         /// Only this constructor provides the view factory and the gallery name. An instance made
         /// with the empty constructor returns no view from OnCreateView.
         /// </summary>
-        public GalleryViewPagerFragment(Func<LayoutInflater, ViewGroup, Bundle, View> view, bool isLocal, string galleryName)
+        public GalleryViewPagerFragment(Func<LayoutInflater, ViewGroup, Bundle, View> viewFactory, bool isLocal, string galleryName)
         {
-            _View = view;
+            _ViewFactory = viewFactory;
             _IsLocal = isLocal;
             GalleryName = galleryName;
         }
@@ -263,12 +263,12 @@ namespace SelreBex.GarreRio
 
             // Without a factory or a name there is no view to build, so the fragment returns null
             // and the other members stay unset.
-            if (_View == null || GalleryName == null)
+            if (_ViewFactory == null || GalleryName == null)
             {
                 return null;
             }
 
-            _FragmentView = _View(inflater, container, savedInstanceState);
+            _FragmentView = _ViewFactory(inflater, container, savedInstanceState);
             _EmptyGalleryLabel = (TextView) _FragmentView.FindViewById(Resource.Id.EmptyGalleryLabel);
 
             if (!_IsLocal)
@@ -281,7 +281,7 @@ namespace SelreBex.GarreRio
             if (GalleryName == GalleryTypeExtensions.Value(GalleryViewManager.GalleryTheme.FanGallery))
             {
                 FanGalleryView = _FragmentView.FindViewById<LinearLayout>(Resource.Id.FanGalleryView);
-                (FanGalleryView as View).Visibility = ViewStates.Visible;
+                FanGalleryView.Visibility = ViewStates.Visible;
                 TeamsListLayout = _FragmentView.FindViewById<RelativeLayout>(Resource.Id.TeamsListLayout);
                 InitTeamsFilterView();
                 InitGridView();
@@ -299,7 +299,7 @@ namespace SelreBex.GarreRio
         /// </summary>
         public void Reload()
         {
-            if (_View == null || GalleryName == null)
+            if (_ViewFactory == null || GalleryName == null)
             {
                 return;
             }
@@ -372,7 +372,7 @@ namespace SelreBex.GarreRio
             ApplicationManager.Instance.GalleryViewManager.OnGalleryThemeChanged(GalleryViewManager.GalleryTheme.FanGallery.Value());
 
             _GalleryGridView = (GridView)_FragmentView.FindViewById(Resource.Id.GalleryGridView);
-            (_GalleryGridView as View).Visibility = ViewStates.Visible;
+            _GalleryGridView.Visibility = ViewStates.Visible;
             (_GalleryGridView as IPullToRefresharpView).RefreshActivated += Refresh;
             _GalleryGridView.EmptyView = _EmptyGalleryLabel;
             _GalleryGridView.NumColumns = GetGridViewNumOfColumns(Activity);
@@ -449,8 +449,8 @@ namespace SelreBex.GarreRio
             _GalleryListViewViewRefreshWrapper = _FragmentView.FindViewById<ViewWrapper>(Resource.Id.GalleryWrapper);
             _GalleryListView = (ListView)(_FragmentView.FindViewById(Resource.Id.GalleryListView));
 
-            (_GalleryListViewViewRefreshWrapper as View).Visibility = ViewStates.Visible;
-            (_GalleryListView as View).Visibility = ViewStates.Visible;
+            _GalleryListViewViewRefreshWrapper.Visibility = ViewStates.Visible;
+            _GalleryListView.Visibility = ViewStates.Visible;
 
             (_GalleryListView as IPullToRefresharpView).RefreshActivated += Refresh;
             _GalleryListView.EmptyView = _EmptyGalleryLabel;

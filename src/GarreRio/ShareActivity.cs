@@ -223,9 +223,9 @@ namespace SelreBex.GarreRio
 
             if (ShareUIBase != null)
             {
-                // Request code 1 is the only result forwarded to ShareUIBase. Results with any
+                // ShareRequestCode is the only result forwarded to ShareUIBase. Results with any
                 // other code are ignored here.
-                if (requestCode == 1)
+                if (requestCode == AndroidGalleryShareUIBase.ShareRequestCode)
                 {
                     ShareUIBase.OnShareActivityResult(resultCode, data, false);
                 }
@@ -249,9 +249,9 @@ namespace SelreBex.GarreRio
         private async void SetVideoThumbnail(String url)
         {
             // The bitmap is disposed right after it is handed to the image view.
-            using (var sportsballThumbnail = await ShareActivity.GetVideoThumbnail(url))
+            using (var thumbnail = await ShareActivity.GetVideoThumbnail(url))
             {
-                SnapshotImageView.SetImageBitmap(sportsballThumbnail);
+                SnapshotImageView.SetImageBitmap(thumbnail);
             }
         }
 
@@ -454,8 +454,8 @@ namespace SelreBex.GarreRio
             // The values are in whole seconds, shown as 0:SS. For example, 7500 ms of 15000 ms
             // shows as "0:07 / 0:15". Clips of 60 seconds or more would show three digits after
             // "0:".
-            var currentTime = (Int32)(VideoPlaybackView.CurrentPosition / 1000);
-            var duration = (Int32)(VideoPlaybackView.Duration / 1000);
+            var currentTime = VideoPlaybackView.CurrentPosition / 1000;
+            var duration = VideoPlaybackView.Duration / 1000;
 
             ReplayTimerLabel.Text = String.Format(ReplayTimerFormatString,
                                                   currentTime.ToString("D2"),

@@ -63,8 +63,8 @@ namespace SelreBex.GarreRio
                 string font = array.GetString(Resource.Styleable.TeamsAlphabeticalIndexer_textFont);
                 if (font != null)
                 {
-                    Typeface typefaceGameDayDotDot = Typeface.CreateFromAsset(this.Context.Assets, @"fonts/" + font);
-                    _Paint.SetTypeface(typefaceGameDayDotDot);
+                    Typeface typeface = Typeface.CreateFromAsset(this.Context.Assets, @"fonts/" + font);
+                    _Paint.SetTypeface(typeface);
                 }
                 
                 // The styled attributes must be recycled after reading.
@@ -75,10 +75,10 @@ namespace SelreBex.GarreRio
         /// <summary>
         /// The list's adapter must implement ISectionIndexer and must be set before this call.
         /// </summary>
-        public void SetListView(ListView _list)
+        public void SetListView(ListView listView)
         {
-            _List = _list;
-            _SectionIndexer = (ISectionIndexer)_list.Adapter;
+            _List = listView;
+            _SectionIndexer = (ISectionIndexer)listView.Adapter;
             var sections = _SectionIndexer.GetSections();
             _Sections = new string[sections.Length];
 
@@ -122,12 +122,12 @@ namespace SelreBex.GarreRio
         {
             int paddedHeight = GetPaddedHeight();
             float sectionHeight = (float)paddedHeight / _Sections.Length;
-            float paddingX = MeasuredWidth / 2;
+            float centerX = MeasuredWidth / 2;
             for (int i = 0; i < _Sections.Length; i++)
             {
                 // Text is drawn on the baseline at the bottom of each slot, so slot i ends at (i +
                 // 1) * sectionHeight.
-                canvas.DrawText(_Sections[i], paddingX, sectionHeight + i * sectionHeight, _Paint);
+                canvas.DrawText(_Sections[i], centerX, sectionHeight + i * sectionHeight, _Paint);
             }
             base.OnDraw(canvas);
         }

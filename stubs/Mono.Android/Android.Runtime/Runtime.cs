@@ -1,4 +1,4 @@
-// Stand-in for Mono.Android's Android.Runtime: the Java-object interface, JNIEnv, JavaCast and
+// Stand-in for Mono.Android's Android.Runtime: the Java-object interface, JavaCast and
 // the attributes the bindings carry.
 using System;
 

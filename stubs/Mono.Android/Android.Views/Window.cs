@@ -1,4 +1,4 @@
-// Stand-in for Android's Android.Views.Window, IWindowManager and Display (Mono.Android): an activity's (or
+// Stand-in for Android's Android.Views.Window (Mono.Android): an activity's (or
 // dialog's) window holds the decor view with the content frame (android:id/content) that SetContentView fills.
 using System;
 using Android.Content;

@@ -122,7 +122,7 @@ namespace Android.Content.Res
 			return Path.Combine(resDir, f);
 		}
 
-		static readonly Regex rtxt = new Regex(@"^int\s+(\w+)\s+(\w+)\s+(0x[0-9a-fA-F]+|-?\d+)\s*$");
+		static readonly Regex rTxtLine = new Regex(@"^int\s+(\w+)\s+(\w+)\s+(0x[0-9a-fA-F]+|-?\d+)\s*$");
 		static readonly Regex pairLine = new Regex(@"^(?:(0x[0-9a-fA-F]+|-?\d+)[\s=:,]+([\w.]+)[/.](\w+)|([\w.]+)[/.](\w+)[\s=:,]+(0x[0-9a-fA-F]+|-?\d+))\s*$");
 
 		static int ParseInt(string s)
@@ -141,19 +141,19 @@ namespace Android.Content.Res
 				foreach (var raw in File.ReadLines(f))
 				{
 					var line = raw.Trim();
-					var m = rtxt.Match(line);
+					var m = rTxtLine.Match(line);
 					if (m.Success) { Add(m.Groups[1].Value, m.Groups[2].Value, ParseInt(m.Groups[3].Value)); continue; }
 					m = pairLine.Match(line);
 					if (m.Success)
 					{
-						if (m.Groups[1].Success) Add(TypeName2(m.Groups[2].Value), m.Groups[3].Value, ParseInt(m.Groups[1].Value));
-						else Add(TypeName2(m.Groups[4].Value), m.Groups[5].Value, ParseInt(m.Groups[6].Value));
+						if (m.Groups[1].Success) Add(MapTypeName(m.Groups[2].Value), m.Groups[3].Value, ParseInt(m.Groups[1].Value));
+						else Add(MapTypeName(m.Groups[4].Value), m.Groups[5].Value, ParseInt(m.Groups[6].Value));
 					}
 				}
 			}
 		}
 
-		static string TypeName2(string t)
+		static string MapTypeName(string t)
 		{
 			var i = t.LastIndexOf('.');
 			if (i >= 0) t = t.Substring(i + 1);
@@ -206,8 +206,7 @@ namespace Android.Content.Res
 		{
 			EnsureLoaded();
 			if (byId.TryGetValue(id, out var kv)) return kv.Value;
-			var fw = FrameworkName(id);
-			return fw;
+			return FrameworkName(id);
 		}
 
 		public static string GetTypeName(int id)

@@ -186,7 +186,7 @@ namespace Android.Widget
 			// As on Android, a list scrolled to its end stands with its last row on its bottom edge.
 			if (firstPosition > 0 && pos >= count && y > screenHeight)
 				foreach (var v in rows.Values) v.Layout(v.Left, v.Top - (y - screenHeight), v.Right, v.Bottom - (y - screenHeight));
-			foreach (var r2 in old.Values) OnRowRecycled(r2);
+			foreach (var row in old.Values) OnRowRecycled(row);
 			OnRowsLaidOut(true);
 		}
 	}

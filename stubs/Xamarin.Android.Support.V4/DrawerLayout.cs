@@ -89,8 +89,8 @@ namespace Android.Support.V4.Widget
 		protected override ViewGroup.LayoutParams GenerateLayoutParams(ViewGroup.LayoutParams p) { return new LayoutParams(p); }
 		protected override bool CheckLayoutParams(ViewGroup.LayoutParams p) { return p is LayoutParams; }
 
-		static bool Left(int gravity) { return (gravity & 0x7) == 3; }
-		static bool Right(int gravity) { return (gravity & 0x7) == 5; }
+		static bool Left(int gravity) { return (gravity & 0x7) == (int)GravityFlags.Left; }
+		static bool Right(int gravity) { return (gravity & 0x7) == (int)GravityFlags.Right; }
 
 		bool IsDrawer(global::Android.Views.View child)
 		{
@@ -157,7 +157,7 @@ namespace Android.Support.V4.Widget
 		/// <summary>Device helper: a finger drag of the drawer (a swipe right opens the start drawer, left closes it).</summary>
 		public void DeviceSwipe(bool left)
 		{
-			var d = FindDrawer(GravityCompatStart) ?? FindDrawer(GravityCompatEnd);
+			var d = FindDrawer((int)GravityFlags.Left) ?? FindDrawer((int)GravityFlags.Right);
 			if (d == null) return;
 			var isStart = Left((d.LayoutParameters as LayoutParams).Gravity);
 			var opening = isStart ? !left : left;
@@ -165,8 +165,5 @@ namespace Android.Support.V4.Widget
 			State(StateDragging);
 			Move(d, opening);
 		}
-
-		const int GravityCompatStart = 3;
-		const int GravityCompatEnd = 5;
 	}
 }

@@ -109,7 +109,7 @@ namespace Android.Widget
 			this.resource = resource;
 			items = objects;
 		}
-		public ArrayAdapter(Context context, int resource, T[] objects) : this(context, resource, (IList<T>)new List<T>(objects)) { }
+		public ArrayAdapter(Context context, int resource, T[] objects) : this(context, resource, new List<T>(objects)) { }
 
 		public Context Context { get; private set; }
 		public override int Count { get { return items.Count; } }

@@ -66,10 +66,10 @@ namespace Android.Widget
 					if (rule == LayoutRules.RightOf) name = "layout_toRightOf";
 					var v = a.Android(name);
 					if (v == null) continue;
-					rules[(int)rule] = v == "true" ? -1 : v == "false" ? 0 : ResourceTable.ParseReference(v);
+					rules[(int)rule] = v == "true" ? True : v == "false" ? 0 : ResourceTable.ParseReference(v);
 				}
 			}
-			public void AddRule(LayoutRules verb) { rules[(int)verb] = -1; }
+			public void AddRule(LayoutRules verb) { rules[(int)verb] = True; }
 			public int[] GetRules() { return rules; }
 		}
 	}

@@ -60,7 +60,7 @@ namespace Android.Widget
 {
 	using Android.Media;
 
-	public partial class VideoView : SurfaceViewStandIn
+	public partial class VideoView : SurfaceView
 	{
 		public VideoView(Context context) : base(context) { }
 		public VideoView(Context context, IAttributeSet attrs) : base(context, attrs) { }
@@ -166,12 +166,15 @@ namespace Android.Widget
 			position = 0;
 		}
 	}
+}
 
-	/// <summary>The SurfaceView base of VideoView (stand-in).</summary>
-	public partial class SurfaceViewStandIn : View
+namespace Android.Views
+{
+	/// <summary>The base of VideoView: a view that holds a drawing surface.</summary>
+	public partial class SurfaceView : View
 	{
-		public SurfaceViewStandIn(Context context) : base(context) { }
-		public SurfaceViewStandIn(Context context, IAttributeSet attrs) : base(context, attrs) { }
-		public SurfaceViewStandIn(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr) { }
+		public SurfaceView(Context context) : base(context) { }
+		public SurfaceView(Context context, IAttributeSet attrs) : base(context, attrs) { }
+		public SurfaceView(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr) { }
 	}
 }

@@ -364,8 +364,7 @@ namespace Device
 			{
 				case "screen":
 					Settle();
-					var text = OnUi(Screen);
-					output.Write(text);
+					output.Write(OnUi(Screen));
 					return;
 				case "tap":
 					Act(() => Tap(Find(rest)));
@@ -612,8 +611,7 @@ namespace Device
 			type.GetMethod("OnCreate", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null)?.Invoke(service, null);
 			var bundle = new Bundle();
 			foreach (var kv in extras) bundle.PutString(kv.Key, kv.Value);
-			var task = Task.Run(() => method.Invoke(service, new object[] { "device", bundle }));
-			task.GetAwaiter().GetResult();
+			Task.Run(() => method.Invoke(service, new object[] { "device", bundle })).GetAwaiter().GetResult();
 		}
 
 		/// <summary>An intent for the MainLauncher activity as another app sends it: action, data URI (- for none), string extras.</summary>

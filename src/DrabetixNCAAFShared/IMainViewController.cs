@@ -12,7 +12,7 @@ namespace SelreBex.DrabetixNCAAFShared
 		void HideSwipeTutorial();
 		void UpdateViewForCountdown(bool countdown);
 		void UpdateCountdown(int count);
-		void UpdateRecordTimerLabel(string str, float percentComplete);
+		void UpdateRecordTimerLabel(string text, float percentComplete);
 		void ShowShareView();
 		void ShowRecordingFailedMessage(string title, string message);
 		void UpdateViewsForRecording(bool recording, bool showCaptureInstructions);

@@ -335,12 +335,12 @@ namespace SelreBex.GarreRio
 			CountdownCountTextView.Text = count.ToString ();
 		}
 
-        void IMainViewController.UpdateRecordTimerLabel(String str, float percentComplete)
+        void IMainViewController.UpdateRecordTimerLabel(String text, float percentComplete)
         {
 			// Percent is a fraction from 0 to 1 scaled to the bar's Max. For example, 0.25 with
 			// Max 100 gives progress 25.
 			RecordingProgressBar.Progress = (int)(percentComplete * RecordingProgressBar.Max);
-            RecordingTimerLabel.Text = str;
+            RecordingTimerLabel.Text = text;
         }
 
         void IMainViewController.ShowShareView ()
